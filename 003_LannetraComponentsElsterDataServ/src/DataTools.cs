@@ -7,13 +7,9 @@ using System.Security.Cryptography;
 using System.Text.RegularExpressions;
 using System.Xml;
 using System.Xml.XPath;
-using Valvavel.Core.Diagnostics;
 using Valvavel.Core.Persistence;
 using Lannetra.Components.Elster.DbDeclarations;
 using Lannetra.Components.Elster.DbUtilities;
-using Lannetra.Components.ElsterCrypt;
-using Lannetra.Components.ElsterInterfaces;
-using Lannetra.Components.ElsterObjects;
 using Lannetra.Components.ElsterUtilities;
 
 namespace Lannetra.Components.Elster.DataServer

@@ -66,10 +66,9 @@ namespace Lannetra.Components.Elster.DataServer
             var slOrtChildNode = GetNewChildNode(ref xmlDoc, "Ort", generalEntity.SlOrt);
             sendungsLieferantChildNode.AppendChild(slOrtChildNode);
             var slTelChildNode = GetNewChildNode(ref xmlDoc, "Tel", generalEntity.SlTel);
-            // These two children go under Konfiguration, not SendungsLieferant, even though they
-            // are built in this block.
-            konfigurationChildNode.AppendChild(slTelChildNode);
-            var slCertificateChildNode = GetNewChildNode(ref xmlDoc, "ActiveCertificateCharacteristics", generalEntity.ActiveCertificateCharacteristics);
+            sendungsLieferantChildNode.AppendChild(slTelChildNode);
+            // The certificate characteristics go under Konfiguration, where the configuration program reads them.
+            var slCertificateChildNode = GetNewChildNode(ref xmlDoc, "CertificateCharacteristics", generalEntity.ActiveCertificateCharacteristics);
             konfigurationChildNode.AppendChild(slCertificateChildNode);
             var slEmailChildNode = GetNewChildNode(ref xmlDoc, "Email", generalEntity.SlEmail);
             sendungsLieferantChildNode.AppendChild(slEmailChildNode);
