@@ -262,7 +262,7 @@ namespace Lannetra.Components.Elster.DataServer
       var firmaId = GetNewChildNode(ref doc, "FirmaId", taxDataEntity.FirmaId);
       lxElsa.AppendChild(firmaId);
       // nur wenn Feld gefüllt schreiben
-      if (!string.IsNullOrWhiteSpace(taxDataEntity.ReserveText1))
+      if (!string.IsNullOrWhiteSpace(taxDataEntity.CompanyGuid))
       {
         var firmaGuid = GetNewChildNode(ref doc, "FirmaGuid", taxDataEntity.CompanyGuid);
         lxElsa.AppendChild(firmaGuid);
@@ -431,7 +431,7 @@ namespace Lannetra.Components.Elster.DataServer
         steuerdaten.AppendChild(result);
       }
 
-      xmlDataOut = steuerdaten.InnerXml;
+      xmlDataOut = steuerdaten.OuterXml;
     }
 
     /// <summary>

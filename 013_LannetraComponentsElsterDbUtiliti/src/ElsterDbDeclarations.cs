@@ -43,6 +43,7 @@ namespace Lannetra.Components.Elster.DbDeclarations
     {
       GetConfig,
       SetConfig,
+      TaxData,
     }
 
     /// <summary>The folder of the program's data files and database templates.</summary>
