@@ -16,12 +16,12 @@ namespace Lannetra.Components.Elster.DbUpdate.Assistant
     /// <summary>True when Magpie.sdb can be used: updated now, or nothing to update.</summary>
     public bool StartElsterDbUpdate(IntPtr ownerHandle)
     {
-      var update = new ElsterDbUpdate { DataPath = DataPath };
       if (!IsUpdateNeeded())
       {
         return true;
       }
 
+      var update = new ElsterDbUpdate { DataPath = DataPath };
       using (var window = new Form())
       using (var progressBar = new ProgressBar { Dock = DockStyle.Bottom, Height = 24 })
       {
