@@ -46,9 +46,7 @@ namespace Valvavel.Core.Persistence
 
     public T New()
     {
-      var data = EntityData.CreateNew(DataInterface, Table);
-      _context.Track(EntityData.Of(data));
-      return Wrap(data);
+      return Wrap(EntityData.CreateNew(DataInterface, Table, _context));
     }
 
     /// <summary>Deletes the entity's row at once, inside the open transaction if there is one.</summary>
@@ -69,9 +67,7 @@ namespace Valvavel.Core.Persistence
       {
         while (reader.Read())
         {
-          var data = EntityData.CreateFromRow(DataInterface, Table, reader);
-          _context.Track(EntityData.Of(data));
-          entities.Add(Wrap(data));
+          entities.Add(Wrap(EntityData.CreateFromRow(DataInterface, Table, reader, _context)));
         }
       }
 
@@ -107,7 +103,7 @@ namespace Valvavel.Core.Persistence
         while (reader.Read())
         {
           var entity = (T)Activator.CreateInstance(typeof(T), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, new object[] { _context }, null);
-          ((IQueryEntityDataHandler)entity).Data = (IQueryEntityData)EntityData.CreateFromRow(dataInterface, typeof(T).Name, reader);
+          ((IQueryEntityDataHandler)entity).Data = (IQueryEntityData)EntityData.CreateFromRow(dataInterface, typeof(T).Name, reader, _context);
           entities.Add(entity);
         }
       }

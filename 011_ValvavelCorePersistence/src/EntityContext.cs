@@ -8,12 +8,12 @@ using Valvavel.Core.Persistence.Runtime;
 namespace Valvavel.Core.Persistence
 {
   /// <summary>
-  /// An SQLite database file with the catalog of its named SQL. It keeps the entities it handed
-  /// out, so that a completed transaction writes the new and the changed ones.
+  /// An SQLite database file with the catalog of its named SQL. It keeps the new and the changed
+  /// entities, so that a completed transaction writes them.
   /// </summary>
   public sealed class EntityContext : IEntityContext
   {
-    private readonly List<WeakReference> _tracked = new List<WeakReference>();
+    private readonly List<EntityData> _pending = new List<EntityData>();
     private SQLiteTransaction _transaction;
     private int _transactionDepth;
     private bool _rollbackOnly;
@@ -55,9 +55,10 @@ namespace Valvavel.Core.Persistence
       return command;
     }
 
+    /// <summary>Keeps a new or changed entity until the next completed or rolled back transaction.</summary>
     internal void Track(EntityData data)
     {
-      _tracked.Add(new WeakReference(data));
+      _pending.Add(data);
     }
 
     internal void BeginTransaction()
@@ -91,6 +92,7 @@ namespace Valvavel.Core.Persistence
       }
       finally
       {
+        _pending.Clear();
         _transaction.Dispose();
         _transaction = null;
       }
@@ -99,11 +101,9 @@ namespace Valvavel.Core.Persistence
     /// <summary>Inserts the new entities and updates the changed ones.</summary>
     private void Flush()
     {
-      _tracked.RemoveAll(reference => !reference.IsAlive);
-      foreach (var reference in _tracked)
+      foreach (var data in _pending)
       {
-        var data = (EntityData)reference.Target;
-        if (data == null || (!data.IsNew && !data.IsModified))
+        if (!data.IsNew && !data.IsModified)
         {
           continue;
         }

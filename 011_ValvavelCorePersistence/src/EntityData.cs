@@ -19,9 +19,11 @@ namespace Valvavel.Core.Persistence.Runtime
     private readonly Dictionary<string, object> _values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
     private readonly HashSet<string> _modified = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
     private readonly Dictionary<string, Type> _columns;
+    private readonly EntityContext _context;
 
-    private EntityData(Type dataInterface, string table) : base(dataInterface)
+    private EntityData(Type dataInterface, string table, EntityContext context) : base(dataInterface)
     {
+      _context = context;
       Table = table;
       _columns = GetColumns(dataInterface);
     }
@@ -35,15 +37,17 @@ namespace Valvavel.Core.Persistence.Runtime
     public bool IsModified => _modified.Count > 0;
 
     /// <summary>The data object for a new row.</summary>
-    public static object CreateNew(Type dataInterface, string table)
+    public static object CreateNew(Type dataInterface, string table, EntityContext context)
     {
-      return new EntityData(dataInterface, table) { IsNew = true }.GetTransparentProxy();
+      var data = new EntityData(dataInterface, table, context) { IsNew = true };
+      context.Track(data);
+      return data.GetTransparentProxy();
     }
 
     /// <summary>The data object filled from the reader's current row.</summary>
-    public static object CreateFromRow(Type dataInterface, string table, DbDataReader reader)
+    public static object CreateFromRow(Type dataInterface, string table, DbDataReader reader, EntityContext context)
     {
-      var data = new EntityData(dataInterface, table);
+      var data = new EntityData(dataInterface, table, context);
       for (var i = 0; i < reader.FieldCount; i++)
       {
         var name = reader.GetName(i);
@@ -112,6 +116,11 @@ namespace Valvavel.Core.Persistence.Runtime
       {
         var column = method.Name.Substring(4);
         _values[column] = call.InArgs[0];
+        if (!IsNew && !IsModified)
+        {
+          _context.Track(this);
+        }
+
         _modified.Add(column);
       }
       else if (method.DeclaringType == typeof(object))
