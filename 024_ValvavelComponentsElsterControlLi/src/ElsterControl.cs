@@ -258,6 +258,8 @@ namespace Valvavel.Components.ElsterControl20
             dataGrid.Columns.Add(LinkColumn("ActionType", "Protokoll", 70));
             dataGrid.Columns.Add(LinkColumn("InfoType", "Info", 70));
 
+            // Rows to send or delete are picked by the user; none is preselected.
+            dataGrid.DataBindingComplete += (sender, e) => dataGrid.ClearSelection();
             dataGrid.CellFormatting += GridCellFormatting;
             dataGrid.CellContentClick += GridCellContentClick;
             return dataGrid;
@@ -283,7 +285,6 @@ namespace Valvavel.Components.ElsterControl20
                 Name = property,
                 HeaderText = header,
                 FillWeight = weight,
-                TrackVisitedState = false,
                 SortMode = DataGridViewColumnSortMode.Automatic
             };
         }
