@@ -247,8 +247,8 @@ namespace Valvavel.Components.ElsterControl20
                 AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill
             };
 
-            dataGrid.Columns.Add(TextColumn("StatusID", "Status", 110));
-            dataGrid.Columns.Add(TextColumn("TaxTypeText", "Steuerart", 170));
+            dataGrid.Columns.Add(TextColumn("StatusID", "Status", 150));
+            dataGrid.Columns.Add(TextColumn("TaxTypeText", "Steuerart", 160));
             dataGrid.Columns.Add(TextColumn("Period", "Zeitraum", 100));
             dataGrid.Columns.Add(TextColumn("Company", "Firma", 140));
             dataGrid.Columns.Add(TextColumn("User", "Benutzer", 90));
