@@ -16,8 +16,7 @@ namespace Lannetra.Components.ElsterUiLibrary
   public partial class ElsterTaskDialogs : TaskDialogBase
   {
     /// <summary>
-    /// Static, so one tick in any consent dialog counts for every later dialog in the process until
-    /// SetVerificationBtnChecked resets it.
+    /// Static; holds the state of the box after the last click on it in a consent dialog.
     /// </summary>
     internal static bool VerificationBtnChecked = false;
     private static readonly Logger Log = LogManager.GetCurrentClassLogger();
@@ -212,17 +211,14 @@ namespace Lannetra.Components.ElsterUiLibrary
 
               case ActiveTaskDialogNotification.ClickVerificationBox:
 
-                // The flag is only ever set to true here, even if the box is unticked again, which
-                // is why the caller also checks the return value.
-                VerificationBtnChecked = true; // Verwaltungsvariable setzen
-                // Button id 1 is OK. It is enabled at Created and disabled once the box is
-                // clicked.
-                taskDialog.EnableButton(1, false);
+                VerificationBtnChecked = args.VerificationFlagChecked; // Verwaltungsvariable setzen
+                // Button id 1 is OK. It is disabled at Created and enabled while the box is ticked.
+                taskDialog.EnableButton(1, args.VerificationFlagChecked);
                 ret = true;
                 break;
 
               case ActiveTaskDialogNotification.Created:
-                taskDialog.EnableButton(1, true);
+                taskDialog.EnableButton(1, false);
                 break;
 
               case ActiveTaskDialogNotification.Navigated:
@@ -297,15 +293,14 @@ namespace Lannetra.Components.ElsterUiLibrary
     }
 
     /// <summary>
-    /// A stored acceptance or an existing registry key skips the dialog. Any answer other than Yes,
-    /// closing included, stores a refusal.
+    /// A stored answer skips the dialog and is returned. Any answer other than Yes, closing
+    /// included, stores a refusal.
     /// </summary>
     public static bool UserDidReadTemporaryCertificateStoringNote(IWin32Window parent)
     {
-      if (Options.UserDidAcceptTemporaryCertificateStoringNote ||
-          Options.TemporaryCertificateStoringNoteRegKeyExists)
+      if (Options.TemporaryCertificateStoringNoteRegKeyExists)
       {
-        return true;
+        return Options.UserDidAcceptTemporaryCertificateStoringNote;
       }
 
       if (new TemporaryCertificateStoringDialog().Show(parent) == (int) DialogResult.Yes)
