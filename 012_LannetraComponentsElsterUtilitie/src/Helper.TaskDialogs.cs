@@ -7,12 +7,6 @@ namespace Lannetra.Components.ElsterUtilities
   {
     private const string ElsterConfigExe = "ElsterConfig.exe";
 
-    /// <summary>The folder of the ELSTER programs: the folder of this library.</summary>
-    public static string GetElsterProgPath()
-    {
-      return Path.GetDirectoryName(typeof(Helper).Assembly.Location);
-    }
-
     /// <summary>
     /// Runs the ELSTER configuration for the given application and database folder and waits until
     /// it is closed; htmlPath (the help folder) is passed on when given.

@@ -1,5 +1,3 @@
-using System.IO;
-
 namespace Lannetra.Components.ElsterUtilities
 {
   /// <summary>Consents the ELSTER task dialogs ask for, stored as "1"/"0" under <see cref="OptionsKey"/>.</summary>
@@ -27,8 +25,5 @@ namespace Lannetra.Components.ElsterUtilities
     /// <summary>The user has answered the temporary certificate storing question (either way).</summary>
     public static bool TemporaryCertificateStoringNoteRegKeyExists =>
       RegUtil.GetRegString(TemporaryCertificateStoringValue).Length > 0;
-
-    /// <summary>The folder of the ELSTER data files, such as EricDataProtectionNote.pdf.</summary>
-    public static string ElsterDataDir => Path.Combine(Helper.GetElsterProgPath(), "Data");
   }
 }
