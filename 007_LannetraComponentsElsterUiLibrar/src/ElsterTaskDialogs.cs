@@ -330,7 +330,11 @@ namespace Lannetra.Components.ElsterUiLibrary
     {
       try
       {
-        Process.Start(resource);
+        // Mono opens no document through the shell (its xdg-open fallback never runs), so on
+        // Unix xdg-open gets the document itself.
+        Process.Start(Environment.OSVersion.Platform == PlatformID.Unix
+          ? new ProcessStartInfo("xdg-open", "\"" + resource + "\"")
+          : new ProcessStartInfo(resource));
       }
       catch (Exception e)
       {

@@ -37,7 +37,10 @@ namespace Lannetra.Components.DataProtectionTaskDialogs
           {
             try
             {
-              Process.Start(args.Hyperlink);
+              // Mono opens no link through the shell, so on Unix xdg-open gets it.
+              Process.Start(Environment.OSVersion.Platform == PlatformID.Unix
+                ? new ProcessStartInfo("xdg-open", "\"" + args.Hyperlink + "\"")
+                : new ProcessStartInfo(args.Hyperlink));
             }
             catch (Exception)
             {
