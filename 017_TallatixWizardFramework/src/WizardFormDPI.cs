@@ -153,6 +153,18 @@ namespace Tallatix.WizardFramework
       ClientSize = new Size((int)(ClientSize.Width * factor), (int)(ClientSize.Height * factor));
     }
 
+    /// <summary>F1 asks the sheet for help (OnHelpRequested), wherever the focus is.</summary>
+    protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+    {
+      if (keyData == Keys.F1)
+      {
+        OnHelpRequested(new HelpEventArgs(MousePosition));
+        return true;
+      }
+
+      return base.ProcessCmdKey(ref msg, keyData);
+    }
+
     private void AddStandardButton(Buttons which, string text, DialogResult result)
     {
       var button = new WizardButton
