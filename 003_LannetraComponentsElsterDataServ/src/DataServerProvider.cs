@@ -1,7 +1,10 @@
 using System;
 using System.IO;
 using Lannetra.Components.Elster.DataServer;
-using Lannetra.Components.Elster.DbDeclarations;
+using Lannetra.Components.Elster.TransmissionInterfaces;
+using Lannetra.Components.ElsterUtilities;
+using Valvavel.Core.Persistence;
+using Valvavel.Core.Persistence.SqlQuery;
 
 namespace Lannetra.Components.Elster.DataProvider
 {
@@ -34,6 +37,19 @@ namespace Lannetra.Components.Elster.DataProvider
       catch (Exception)
       {
         return null;
+      }
+    }
+
+    /// <summary>The properties of the certificate a case was sent with; null when none were stored.</summary>
+    public static ICertificateProperties GetCertificatePropertiesFromSendCase(IDataServer dataServer, Guid guid)
+    {
+      using (new EntityContextScope(dataServer.GetEntityContextScope()))
+      {
+        var query = new EntityQuery();
+        query.WherePhrase.Terms.AddCompare(BlobDataEntity.Fields.TaxDataGuid, CompareOperator.Equal, guid.ToString());
+        return new EntityAccessor<BlobDataEntity>().TryLoadEntity(query, out var blobData)
+          ? CertificateProperties.Create(StringUtil.ByteArrayToString(blobData.SendCaseCertificateCharacteristics), true)
+          : null;
       }
     }
   }

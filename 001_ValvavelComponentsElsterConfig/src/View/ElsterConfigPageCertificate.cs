@@ -8,7 +8,6 @@ using Valvavel.Components.ElsterConfig.Controller;
 using Valvavel.Components.ElsterConfig.Data;
 using Valvavel.Components.ElsterConfig.Model;
 using Valvavel.Components.ElsterConfig.Properties;
-using Valvavel.Components.ElsterConfig.Useroptions;
 using VALVAVEL.Core.Diagnostics.LoggingV4;
 using Lannetra.Components.Elster.TransmissionInterfaces;
 using Lannetra.Components.ElsterUtilities;
