@@ -16,13 +16,13 @@ namespace Valvavel.Components.ElsterConfig.Model
             {
                 switch (TypeId)
                 {
-                    case CertificateType.Stick:
+                    case CertificateType.Software:
                         return "ELSTER-Basis (Software-Zertifikat)";
-                    case CertificateType.Crypt:
+                    case CertificateType.Stick:
                         return "ELSTER-Spezial (Sicherheitsstick)";
                     default:
-                        // Any type other than Stick or Crypt has no display name, so reading Name
-                        // or calling ToString throws.
+                        // Any type other than Software or Stick has no display name, so reading
+                        // Name or calling ToString throws.
                         throw new ArgumentOutOfRangeException();
                 }
 
