@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Xml;
+using Lannetra.Components.Elster.DbUtilities;
 using Lannetra.Components.ElsterUtilities;
 using Valvavel.Core.Persistence;
 using Valvavel.Core.Persistence.SqlQuery;
@@ -14,7 +15,7 @@ namespace Tallatix.Elster.DataServer
     /// The schema-specific part of the old data server's DataTools: the database of one data path,
     /// field access by column name and the read side of the central data and the tax cases.
     /// </summary>
-    public partial class DataTools
+    public partial class DataTools : DataToolsBase
     {
         /// <summary>Stamped into TaxData.Version by the write of a tax case.</summary>
         internal const string ProviderVersion = "1.0";
@@ -22,7 +23,7 @@ namespace Tallatix.Elster.DataServer
         private const string DateFormat = "yyyyMMddHHmmss";
 
         /// <summary>The schema and the named SQL of Elster.sdb.</summary>
-        internal static readonly SqlCatalog Catalog = SqlCatalog.FromResource(typeof(DataTools), "Tallatix.Elster.DataServer.Elster.sql");
+        private static readonly Lazy<SqlCatalog> ElsterCatalog = new Lazy<SqlCatalog>(() => SqlCatalog.FromResource(typeof(DataTools), "Elster.sql"));
 
         /// <summary>
         /// The central data as XML elements (section, element) and the General column behind each;
@@ -93,40 +94,25 @@ namespace Tallatix.Elster.DataServer
             ("KorbInfo", "Code", "Code"),
         };
 
-        private readonly string _databaseFile;
-        private EntityContext _entityContext;
-
         /// <summary>Opens the tax-case database in the given file.</summary>
         internal DataTools(string databaseFile)
         {
-            _databaseFile = databaseFile;
+            SqLiteEntityContext = new EntityContext(databaseFile, ElsterCatalog.Value);
         }
 
-        /// <summary>The context of Elster.sdb, opened on first use.</summary>
-        internal IEntityContext SqLiteEntityContext
-        {
-            get
-            {
-                if (_entityContext == null)
-                {
-                    _entityContext = new EntityContext(_databaseFile, Catalog);
-                }
-
-                return _entityContext;
-            }
-        }
+        /// <summary>The context of Elster.sdb.</summary>
+        internal IEntityContext SqLiteEntityContext { get; }
 
         /// <summary>Makes a new, empty database file from the schema.</summary>
         internal static void CreateDatabase(string file)
         {
-            EntityContext.CreateDatabase(file, Catalog);
+            EntityContext.CreateDatabase(file, ElsterCatalog.Value);
         }
 
-        /// <summary>Closes the database file.</summary>
-        internal void CloseDatabase()
+        protected override void Dispose(bool disposing)
         {
-            _entityContext?.Dispose();
-            _entityContext = null;
+            SqLiteEntityContext.Dispose();
+            base.Dispose(disposing);
         }
 
         /// <summary>
@@ -186,6 +172,7 @@ namespace Tallatix.Elster.DataServer
         private static void WriteConfigDataToDb(GeneralEntity generalEntity, EntityAccessor<SendCasesEntity> sendCasesEntityAccessor,
             EntityAccessor<CertificatesEntity> certificatesEntityAccessor, XmlNode zentraleNode)
         {
+
             foreach (var field in ConfigFields)
             {
                 var element = zentraleNode.SelectSingleNode(field.Section + "/" + field.Element);
