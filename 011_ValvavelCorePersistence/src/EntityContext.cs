@@ -14,7 +14,6 @@ namespace Valvavel.Core.Persistence
   public sealed class EntityContext : IEntityContext
   {
     private readonly List<WeakReference> _tracked = new List<WeakReference>();
-    private readonly List<EntityData> _unsaved = new List<EntityData>();
     private SQLiteTransaction _transaction;
     private int _transactionDepth;
     private bool _rollbackOnly;
@@ -59,11 +58,6 @@ namespace Valvavel.Core.Persistence
     internal void Track(EntityData data)
     {
       _tracked.Add(new WeakReference(data));
-      if (data.IsNew)
-      {
-        // A new entity must live until a transaction writes it, even when its caller dropped it.
-        _unsaved.Add(data);
-      }
     }
 
     internal void BeginTransaction()
@@ -89,7 +83,6 @@ namespace Valvavel.Core.Persistence
         {
           Flush();
           _transaction.Commit();
-          _unsaved.RemoveAll(data => !data.IsNew);
         }
         else
         {
