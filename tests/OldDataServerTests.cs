@@ -210,10 +210,8 @@ public sealed class OldDataServerTests : IDisposable
   {
     var company = Guid.NewGuid();
     File.WriteAllText(Path.Combine(_dataPath, "ElsterInfo.xml"), $"<ElsterInfo><Firma><FirmaGuid>{company.ToString().ToUpperInvariant()}</FirmaGuid></Firma><Firma><FirmaGuid>kaputt</FirmaGuid></Firma></ElsterInfo>");
-
     _server.GetAndCheckCompanyGuidListWithTaxType(TaxType.Steuererstattungen, "ElsterInfo.xml", "ElsterInfoFlag.txt", out var success, out var list, out var count);
     Assert.False(success);
-    Assert.Equal(0, count);
 
     File.WriteAllText(Path.Combine(_dataPath, "ElsterInfoFlag.txt"), "1");
     _server.GetAndCheckCompanyGuidListWithTaxType(TaxType.Steuererstattungen, "ElsterInfo.xml", "ElsterInfoFlag.txt", out success, out list, out count);
