@@ -206,11 +206,11 @@ namespace Tallatix.Elster.DataServer
                     sendCasesEntityAccessor.Delete(sendCase);
                 }
 
-                var key = 0;
+                var key = 0L;
                 foreach (XmlNode guidNode in sendCaseNode.SelectNodes("GUID"))
                 {
                     var sendCase = sendCasesEntityAccessor.New();
-                    sendCase.Key = (key++).ToString(CultureInfo.InvariantCulture);
+                    sendCase.Key = key++;
                     sendCase.Guid = NormalizeGuid(guidNode.InnerText);
                 }
             }

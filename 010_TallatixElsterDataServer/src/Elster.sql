@@ -94,7 +94,7 @@ CREATE TABLE [TaxData] (
   [ReserveBlob3] BLOB
 );
 CREATE TABLE [General] (
-  [Key] TEXT,
+  [Key] INTEGER,
   [ScaleOption] TEXT,
   [SendCase] TEXT,
   [SlName] TEXT,
@@ -103,7 +103,7 @@ CREATE TABLE [General] (
   [SlOrt] TEXT,
   [SlTel] TEXT,
   [SlEmail] TEXT,
-  [SlSignatur] TEXT,
+  [SlSignatur] INTEGER,
   [SlSignaturType] INTEGER,
   [SlStickName] TEXT,
   [SlCardName] TEXT,
@@ -121,7 +121,7 @@ CREATE TABLE [Certificates] (
   [CertificateName] TEXT
 );
 CREATE TABLE [SendCases] (
-  [Key] TEXT,
+  [Key] INTEGER,
   [Guid] TEXT
 );
 CREATE INDEX [IX_TaxData_Status] ON [TaxData] ([Status]);

@@ -17,7 +17,7 @@ namespace Tallatix.Elster.DataServer
 
         public interface IData : IEntityData, IEntityHandleProvider, IModifiedFlagProvider
         {
-            string Key
+            System.Nullable<System.Int64> Key
             {
                 get;
                 set;
@@ -71,7 +71,7 @@ namespace Tallatix.Elster.DataServer
                 set;
             }
 
-            string SlSignatur
+            System.Nullable<System.Boolean> SlSignatur
             {
                 get;
                 set;
@@ -205,7 +205,7 @@ namespace Tallatix.Elster.DataServer
 
         #region Public Properties
 
-        public string Key
+        public System.Nullable<System.Int64> Key
         {
             get
             {
@@ -313,7 +313,7 @@ namespace Tallatix.Elster.DataServer
             }
         }
 
-        public string SlSignatur
+        public System.Nullable<System.Boolean> SlSignatur
         {
             get
             {

@@ -17,7 +17,7 @@ namespace Tallatix.Elster.DataServer
 
         public interface IData : IEntityData, IEntityHandleProvider, IModifiedFlagProvider
         {
-            string Key
+            System.Nullable<System.Int64> Key
             {
                 get;
                 set;
@@ -91,7 +91,7 @@ namespace Tallatix.Elster.DataServer
 
         #region Public Properties
 
-        public string Key
+        public System.Nullable<System.Int64> Key
         {
             get
             {
