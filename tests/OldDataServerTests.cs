@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Xml;
+using Lannetra.Components.ElsterDataServerUtilities;
 using Microsoft.Win32;
 using Tallatix.Elster.DataServer;
 using Tallatix.Elster.DataServer.Provider;
@@ -206,18 +207,45 @@ public sealed class OldDataServerTests : IDisposable
   }
 
   [Fact]
-  public void CompanyGuidsComeFromTheInfoFileOnlyWithItsFlagFile()
+  public void KnownCompaniesComeFromTheInfoFilesOnlyWithTheirFlagFiles()
   {
-    var company = Guid.NewGuid();
-    File.WriteAllText(Path.Combine(_dataPath, "ElsterInfo.xml"), $"<ElsterInfo><Firma><FirmaGuid>{company.ToString().ToUpperInvariant()}</FirmaGuid></Firma><Firma><FirmaGuid>kaputt</FirmaGuid></Firma></ElsterInfo>");
-    _server.GetAndCheckCompanyGuidListWithTaxType(TaxType.Steuererstattungen, "ElsterInfo.xml", "ElsterInfoFlag.txt", out var success, out var list, out var count);
-    Assert.False(success);
+    Guid lg = Guid.NewGuid(), bh = Guid.NewGuid();
+    File.WriteAllText(Path.Combine(_dataPath, "ElsterInfo.xml"), $"<ElsterInfo><Firma><FirmaGuid>{lg.ToString().ToUpperInvariant()}</FirmaGuid></Firma><Firma><FirmaGuid>kaputt</FirmaGuid></Firma></ElsterInfo>");
+    File.WriteAllText(Path.Combine(_dataPath, "ElsterInfoBh.xml"), $"<ElsterInfo><Firma><FirmaGuid>{bh}</FirmaGuid></Firma></ElsterInfo>");
+    Assert.Null(DataServerTools.GetKnownCompanyGuids(_server));
 
     File.WriteAllText(Path.Combine(_dataPath, "ElsterInfoFlag.txt"), "1");
-    _server.GetAndCheckCompanyGuidListWithTaxType(TaxType.Steuererstattungen, "ElsterInfo.xml", "ElsterInfoFlag.txt", out success, out list, out count);
-    Assert.True(success);
-    Assert.Equal(company.ToString(), list);
-    Assert.Equal(1, count);
+    Assert.Equal(new[] { lg }, DataServerTools.GetKnownCompanyGuids(_server));
+    File.WriteAllText(Path.Combine(_dataPath, "ElsterInfoBhFlag.txt"), "1");
+    Assert.Equal(new[] { lg, bh }, DataServerTools.GetKnownCompanyGuids(_server));
+  }
+
+  [Fact]
+  public void DataServerToolsReadTheTaxDataAndOneFieldOfACase()
+  {
+    var guid = Guid.NewGuid();
+    Write(Case(guid, "UStVA", "Sent"));
+    Assert.Contains("<Steuernummer>9198012345678</Steuernummer>", DataServerTools.GetElsterTaxDataXmlString(_server, guid));
+
+    DataServerTools.SetSingleFieldToElsterDatabase(guid, "UserIdSender", "Max", _dataPath, "LG");
+    Assert.Equal("Max", DataServerTools.GetSingleFieldFromElsterDatabase(guid, "UserIdSender", _dataPath, "LG"));
+  }
+
+  [Fact]
+  public void CertificateTypeIsValidForASetSoftwareCertificateOrAStick()
+  {
+    Assert.False(DataServerTools.CertificateTypeIsValid(ConfigDataProvider.Create(_server)));
+    Assert.False(ConfigDataProvider.Create(_server).IsCertificateUsed);
+    foreach (var (type, history, valid) in new[] { ("0", "<HistoryItem>/c/a.pfx</HistoryItem>", true), ("1", "", true), ("2", "", false) })
+    {
+      string scope = "", error = "";
+      var errorCode = ErrorCode.NO_ERROR;
+      var zentrale = $"<Zentrale><SendungsLieferant><Signatur>1</Signatur><SignaturType>{type}</SignaturType><HistoryItemList>{history}</HistoryItemList></SendungsLieferant></Zentrale>";
+      _server.SetData(DataProviderActionType.CentralData, "", ref scope, "", zentrale, ref errorCode, ref error);
+      var config = ConfigDataProvider.Create(_server);
+      Assert.Equal(valid, DataServerTools.CertificateTypeIsValid(config));
+      Assert.True(config.IsCertificateUsed);
+    }
   }
 
   [Fact]
