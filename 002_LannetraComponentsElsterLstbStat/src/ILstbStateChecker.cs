@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 
-using Lannetra.Components.Elster.DataServer;
+using Tallatix.Elster.DataServer;
 
 
 namespace Lannetra.Components.Elster.LstbStateChecker
@@ -18,7 +18,7 @@ namespace Lannetra.Components.Elster.LstbStateChecker
     #region Methoden
 
     [DispId(1)]
-    void Init(IDataServer elsterDataServer);
+    void Init(IElsterDataServer elsterDataServer);
 
     #endregion
 

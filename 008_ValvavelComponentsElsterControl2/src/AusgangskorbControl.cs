@@ -16,7 +16,6 @@ namespace Valvavel.Components.ElsterControl20
     // Requires reference: Janus.Windows.Common.v4
     // Requires reference: System.Data.DataSetExtensions
 
-    using Diagnostics;
     using Lannetra.Components.Elster.TransmissionInterfaces;
     using Lannetra.Components.ElsterDataServerUtilities;
     using Lannetra.Components.ElsterUiLibrary;

@@ -677,9 +677,8 @@ namespace Valvavel.Components.ElsterControl20
         {
             if (item.State == StatusIDs.SendError || item.State == StatusIDs.AcceptedWithError)
             {
-                // Error cases stay in the outbox only while their delivery date is now or in the
-                // future; once past, both calls return false, so ShowInHistory becomes true.
-                return item.DateDelivered >= DateTime.Now;
+                // Error cases stay in the outbox until they are sent again or deleted.
+                return true;
             }
 
             if (item.Type == TaxType.Lstb && item.State == StatusIDs.Accepted)
@@ -696,6 +695,9 @@ namespace Valvavel.Components.ElsterControl20
                 // because ShowInHistory is the negation of this result.
                 return false;
             }
+
+            // Sent and accepted cases belong to the history.
+            if (item.State == StatusIDs.Sent || item.State == StatusIDs.Accepted) return false;
 
             return true;
         }

@@ -12,6 +12,7 @@ namespace Tallatix.Elster.DataServer
         Ustva = 1,
         TaxAdvanceReturn = Ustva,
         UStVA = Ustva,
+        UstVA = Ustva,
         SteuerVO = Ustva,
 
         Lsta = 2,

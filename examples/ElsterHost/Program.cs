@@ -1,0 +1,54 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using Lannetra.Components.ElsterUtilities;
+using Valvavel.Components.ElsterControl20;
+
+namespace ElsterHost
+{
+    /// <summary>
+    /// Does the host application's part for the ELSTER-Zentrale: a window with ElsterContainer
+    /// (/container:single, the default) or ElsterTabContainer (/container:tab) that gets the data
+    /// path and application id of the command line and shows the outbox or (/view:history) the history.
+    /// </summary>
+    internal static class Program
+    {
+        [STAThread]
+        private static void Main()
+        {
+            var flags = new CommandLineParser(Environment.CommandLine).Flags.ToList();
+            Func<string, string, string> flag = (name, fallback) =>
+                flags.Where(f => string.Equals(f.Option, name, StringComparison.OrdinalIgnoreCase)).Select(f => f.Argument).DefaultIfEmpty(fallback).First();
+
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+            Application.Run(new HostForm(flag("datapath", string.Empty), flag("appid", "LG"),
+                                         flag("view", "outbox"), flag("container", "single")));
+        }
+    }
+
+    internal class HostForm : Form
+    {
+        public HostForm(string dataPath, string appId, string view, string container)
+        {
+            Text = "ELSTER-Zentrale (" + appId + ")";
+            ClientSize = new System.Drawing.Size(1000, 640);
+
+            var control = container == "tab" ? (UserControl)new ElsterTabContainer() : new ElsterContainer();
+            control.Dock = DockStyle.Fill;
+            Controls.Add(control);
+
+            // The host calls the COM interface once its window is there.
+            Shown += (sender, e) =>
+            {
+                var elster = (IElsterContainer20)control;
+                elster.SetDataPath(dataPath);
+                elster.SetAppId(appId);
+                if (view == "history")
+                    elster.ShowHistory();
+                else
+                    elster.ShowOutbox();
+            };
+        }
+    }
+}
