@@ -602,9 +602,8 @@ namespace Lannetra.Components.Elster.DbUpdate
 						string certificateName = string.Empty;
 						if (!string.IsNullOrEmpty(c.CertificateName))
 						{
-							// The old CertificateName holds "path|name"; only the path part is
-							// kept, split into directory and file name. The name and password are
-							// written empty.
+							// The old CertificateName holds "path|name"; the path part is also
+							// split into directory and file name. The password is written empty.
 							var splittedPathToCertificateAndName = c.CertificateName.Split('|');
 							certificateName = string.Empty;
 							// pathToCertificate
@@ -618,7 +617,7 @@ namespace Lannetra.Components.Elster.DbUpdate
 						certificateEntityMagpie.PathToCertificate = Path.GetDirectoryName(pathToCertificateAndName);
 						certificateEntityMagpie.Password = string.Empty;
 						certificateEntityMagpie.Filename = Path.GetFileName(pathToCertificateAndName);
-						certificateEntityMagpie.CertificateName = string.Empty;
+						certificateEntityMagpie.CertificateName = c.CertificateName;
 
 						count++;
 					}
@@ -783,19 +782,15 @@ namespace Lannetra.Components.Elster.DbUpdate
 							useCard = dummy;
 						}
 
-						// The first SlCardName field is written to SlCardName and the second to
-						// SlSignaturePin, while the third drives SlSignatureSavePin below; the
-						// destination columns are deliberately not the same as the local variable
-						// names.
-						generalEntity.SlCardName = slSignaturPin;
-						generalEntity.SlSignaturePin = slSignatureSavePin;
+						// The first SlCardName field is the PIN and the second the save-pin flag.
+						generalEntity.SlSignaturePin = slSignaturPin;
 				  
 
 						#endregion 
 
-						// The flag is true only when the third SlCardName field is exactly "1"; a
-						// missing third field defaults to "1" and so also yields true.
-						generalEntity.SlSignatureSavePin = (string.Compare(useCard, "1") == 0) ? true : false;
+						// The flag is true only when the second SlCardName field is exactly "1"; an
+						// empty SlCardName defaults to "1" and so also yields true.
+						generalEntity.SlSignatureSavePin = (string.Compare(slSignatureSavePin, "1") == 0) ? true : false;
 						generalEntity.SlDecryptCertificate = string.Empty;
 						generalEntity.DatBerName = datBerName;
 						generalEntity.DatBerStrasse = datBerStrasse;
