@@ -32,7 +32,7 @@ namespace Lannetra.Components.EricWrapper
     {
       if (!File.Exists(_path))
       {
-        throw new CertificateNotValidException("Zertifikatsdatei nicht gefunden: " + _path, null);
+        throw new TransmissionException("Zertifikatsdatei nicht gefunden: " + _path);
       }
 
       try
