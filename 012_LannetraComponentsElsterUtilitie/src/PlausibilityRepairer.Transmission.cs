@@ -2,7 +2,7 @@ namespace Lannetra.Components.ElsterUtilities
 {
   using System.Linq;
   using System.Xml;
-  using Lannetra.Components.ElsterBsObjectLibrary;
+  using Tallatix.Elster.DataServer;
 
   /// <summary>The data transmitter (sender) written into ELSTER XML.</summary>
   public class ProviderInfo
