@@ -93,10 +93,10 @@ namespace Lannetra.Components.Elster.Transmission.Dialog
                     dataServer.GetField(transmissionGuid.ToString(), "DateSupplied", out dateDelivered);
                     dataServer.GetTaxType(transmissionGuid.ToString(), ref taxType, ref code);
 
-                    ContentDialog protocolDlg = new ContentDialog { DataPath = dataPath, AppId = appId };
-                    // The print form name returned alongside the protocol selects the form; the
-                    // protocol text itself is not passed to the dialog.
-                    protocolDlg.ShowModalEx(parentWindow.Handle, printFormName, string.Empty, code, dateDelivered, PrintActionType.Original, string.Empty, dataServer);
+                    ContentDialog protocolDlg = new ContentDialog { DataPath = dataPath, AppId = appId, ProtocolXml = protocol };
+                    // The dialog shows the case's data on the print form returned alongside the
+                    // protocol, with the protocol below it.
+                    protocolDlg.ShowModalEx(parentWindow.Handle, DataServerProvider.GetTaxCaseData(dataServer, transmissionGuid), printFormName, taxType.ToString().ToLower(), dateDelivered, PrintActionType.Original, string.Empty, dataServer);
                 }
                 catch (Exception ex)
                 {
