@@ -35,6 +35,8 @@ namespace Tallatix.Elster.DataServer.LstbStateError
 
       var ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Size = new Size(80, 24) };
       var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 36, FlowDirection = FlowDirection.RightToLeft, Padding = new Padding(6) };
+      // A box shown without ShowDialog does not close by itself on its OK button.
+      ok.Click += (sender, e) => Close();
       buttons.Controls.Add(ok);
       AcceptButton = ok;
 

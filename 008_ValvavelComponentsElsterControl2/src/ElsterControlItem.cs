@@ -632,9 +632,9 @@ namespace Valvavel.Components.ElsterControl20
             {
                 Log.Warn(e, "ElsterControllItem::GetElstamZeitraum");
             }
-            // Month is filled with the year value and Year stays 0 when no date was found;
-            // consumers of this period should read Text.
-            return new CPeriod() { Text = periodYear, Code = 100, Year = elsterYear, Month = elsterYear };
+            // Year and Month stay 0 when no date was found; consumers of this period should read
+            // Text.
+            return new CPeriod() { Text = periodYear, Code = 100, Year = elsterYear, Month = elsterMonth };
         }
 
         private static DateTime GetDateDelivered(ProminentTaxDataFieldsQueryEntity entity)

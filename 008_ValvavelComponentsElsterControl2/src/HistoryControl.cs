@@ -112,7 +112,7 @@ namespace Valvavel.Components.ElsterControl20
 			}
 			finally
 			{
-				if (contextHelpManager != null)
+				if (contextHelpManager != null && Marshal.IsComObject(contextHelpManager))
 				{
 					// Released in finally, so the COM reference is freed even when RegisterDialog
 					// throws.
