@@ -265,7 +265,9 @@ namespace Valvavel.Components.ElsterControl20
             historyControl.EcObject.Clear();
             ausgangskorbControl.EcObject.Clear();
 
-            Dispose();
+            // Disposing destroys the handle again, which comes back here.
+
+            if (!Disposing) Dispose();
 
             // Statistics
             ApplicationId appId = ElsterControlItem.GetApplicationId(_appId);

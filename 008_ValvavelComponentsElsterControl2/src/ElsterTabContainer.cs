@@ -156,7 +156,9 @@ namespace Valvavel.Components.ElsterControl20
 				_dataServer = null;
 			}
 
-			Dispose();
+			// Disposing destroys the handle again, which comes back here.
+
+			if (!Disposing) Dispose();
 
 			// Statistics
 			ApplicationId appId = ElsterControlItem.GetApplicationId(_appId);
