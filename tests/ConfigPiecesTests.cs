@@ -79,10 +79,9 @@ namespace Elster.Tests
         OpenSsl(folder, "req -x509 -newkey rsa:2048 -nodes -keyout key.pem -out cert.pem -days 30 -subj \"/CN=Erika Muster\"");
         OpenSsl(folder, "pkcs12 -export -inkey key.pem -in cert.pem -out zertifikat.pfx -passout pass:4711 -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1");
 
-        using (var wrong = new KeyStoreHandler(new SoftwareCertificate(pfx, "1234")))
-        {
-          Assert.False(wrong.Credentials.PinIsValid);
-        }
+        var model = new Valvavel.Components.ElsterConfig.Model.SoftwareCertificateModel { Identifier = pfx };
+        Assert.False(Valvavel.Components.ElsterConfig.Controller.ConfigController.PinIsValid(model, "1234"));
+        Assert.True(Valvavel.Components.ElsterConfig.Controller.ConfigController.PinIsValid(model, "4711"));
 
         ICertificateProperties properties;
         using (var right = new KeyStoreHandler(new SoftwareCertificate(pfx, "4711")))
@@ -99,7 +98,7 @@ namespace Elster.Tests
         Assert.Null(CertificateProperties.Create(string.Empty, true));
 
         File.WriteAllText(pfx, "kein Zertifikat");
-        Assert.Throws<CertificateNotValidException>(() => new KeyStoreHandler(new SoftwareCertificate(pfx, "4711")));
+        Assert.Throws<CertificateNotValidException>(() => Valvavel.Components.ElsterConfig.Controller.ConfigController.PinIsValid(model, "4711"));
       }
       finally
       {
