@@ -52,6 +52,7 @@ namespace Lannetra.Components.ElsterUtilities
       using (var subKey = root.OpenSubKey(key, true))
       {
         subKey?.DeleteValue(name, false);
+        subKey?.Flush();
       }
     }
 
@@ -72,6 +73,10 @@ namespace Lannetra.Components.ElsterUtilities
       using (var key = root.CreateSubKey(subKey))
       {
         key.SetValue(name, value, kind);
+
+        // Mono keeps a changed key in memory for a while; a key opened again after this one is
+        // closed reads the file, so the value is written now.
+        key.Flush();
       }
     }
 
