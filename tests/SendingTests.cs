@@ -1,0 +1,168 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Lannetra.Components.Elster.Transmission.Dialog;
+using Lannetra.Components.Elster.Transmission.Dialog.Model;
+using Lannetra.Components.Elster.TransmissionInterfaces;
+using Tallatix.Elster.DataServer;
+using Tallatix.Elster.DataServer.Provider;
+using Xunit;
+
+public sealed class SendingTests : IDisposable
+{
+  private readonly string _dataPath = Path.Combine(Path.GetTempPath(), "elster-" + Guid.NewGuid().ToString("N"));
+  private readonly IElsterDataServer _server;
+
+  public SendingTests()
+  {
+    _server = DataServerProvider.GetInitializedDataServer(_dataPath, "LG");
+  }
+
+  public void Dispose()
+  {
+    _server.Dispose();
+    Directory.Delete(_dataPath, true);
+  }
+
+  /// <summary>Records what the sending tells the dialog.</summary>
+  private sealed class Controller : ITransmissionController
+  {
+    public readonly List<string> Calls = new List<string>();
+    public TransmissionFailureModel Failure;
+
+    public void SetStepToTransmission() => Calls.Add("transmission");
+    public void SetTransmissionStepDataRetrieval(TransmissionStepDataRetrieval step) => Calls.Add(step.ToString());
+    public void SetSuccess(string appId) => Calls.Add("success " + appId);
+    public void SetLstbProtocolPendingLongLasting(string appId, string transferTicket, DateTime dateSupplied) => Calls.Add("long");
+    public void SetLstbProtocolPending(string appId) => Calls.Add("pending");
+    public void SetLstbProtocolDifferentCertificate(string appId, string errorMessage) => Calls.Add("certificate");
+    public void SetLstbProtocolPartiallyAccepted(string appId) => Calls.Add("partially");
+    public void SetLstbProtocolRejected(string appId) => Calls.Add("rejected");
+    public void SetFailure(TransmissionFailureModel failure)
+    {
+      Failure = failure;
+      Calls.Add("failure");
+    }
+  }
+
+  /// <summary>An ELSTER UStVA as the tax office needs it; the tax number can be left out.</summary>
+  internal static string UStVA(string steuernummer = "9198012345678", string zeitraum = "01") =>
+    "<Elster xmlns='http://www.elster.de/elsterxml/schema/v11'><TransferHeader version='11'><Verfahren>ElsterAnmeldung</Verfahren><DatenArt>UStVA</DatenArt>" +
+    "<Vorgang>send-Auth</Vorgang><Testmerker>700000004</Testmerker><DatenLieferant>Muster GmbH</DatenLieferant></TransferHeader>" +
+    "<DatenTeil><Nutzdatenblock><NutzdatenHeader version='11'><NutzdatenTicket>1</NutzdatenTicket><Empfaenger id='F'>9198</Empfaenger></NutzdatenHeader>" +
+    "<Nutzdaten><Anmeldungssteuern art='UStVA' version='202401'><DatenLieferant><Name>Muster GmbH</Name><Strasse>Hauptstr. 1</Strasse><PLZ>90402</PLZ><Ort>Nürnberg</Ort></DatenLieferant>" +
+    $"<Erstellungsdatum>20240205</Erstellungsdatum><Steuerfall><Umsatzsteuervoranmeldung><Jahr>2024</Jahr><Zeitraum>{zeitraum}</Zeitraum>" +
+    (steuernummer == null ? "" : $"<Steuernummer>{steuernummer}</Steuernummer>") +
+    "<Kz81>1000</Kz81></Umsatzsteuervoranmeldung></Steuerfall></Anmeldungssteuern></Nutzdaten></Nutzdatenblock></DatenTeil></Elster>";
+
+  /// <summary>Writes the cases, as the payroll program puts them into the outbox, and the send list, as "Erneut senden" does.</summary>
+  private Guid[] Outbox(params (string TaxType, string Data)[] cases)
+  {
+    var guids = cases.Select(c => Guid.NewGuid()).ToArray();
+    var xml = string.Concat(cases.Select((c, i) =>
+    {
+      var parts = MagpieDataServerTests.TaxCase(guids[i], c.TaxType, "PreviewOnly", "7").Replace("<Preview>N</Preview>", "<Preview>Y</Preview>")
+        .Replace("<Code>1</Code>", "<Code>41</Code>").Split(new[] { "<RealData>", "</RealData>" }, StringSplitOptions.None);
+      return parts[0] + "<RealData>" + c.Data + "</RealData>" + parts[2];
+    }));
+    string scope = null, error = null;
+    var errorCode = ErrorCode.NO_BEBUH;
+    _server.SetData(DataProviderActionType.DataProviderSetDEI, "", ref scope, "", "<ElsterDaten>" + xml + "</ElsterDaten>", ref errorCode, ref error);
+    _server.SetData(DataProviderActionType.CentralData, "", ref scope, "",
+      "<Zentrale><SendCase>" + string.Concat(guids.Select(g => "<GUID>" + g + "</GUID>")) + "</SendCase></Zentrale>", ref errorCode, ref error);
+    Assert.Equal(ErrorCode.NO_ERROR, errorCode);
+    return guids;
+  }
+
+  private List<string> SendAll(Controller controller)
+  {
+    var captions = new List<string>();
+    foreach (var guid in SendCaseTransmission.ReadSendCaseList(_server))
+    {
+      var transmission = new SendCaseTransmission(_server, "LG", guid);
+      captions.Add(transmission.Caption);
+      transmission.Run(controller);
+    }
+
+    return captions;
+  }
+
+  [Fact]
+  public void TwoGoodCasesAreAcceptedWithTicketAndProtocolAndMoveFromOutboxToHistory()
+  {
+    var guids = Outbox(("UStVA", UStVA()), ("UStVA", UStVA(zeitraum: "02")));
+
+    // The program's window sends the send list when it is shown and offers "Schließen" at the end.
+    var form = new TransmissionForm(_server, "LG", SendCaseTransmission.ReadSendCaseList(_server));
+    var rows = new List<string>();
+    form.Shown += (s, e) => form.BeginInvoke((Action)(() =>
+    {
+      rows.AddRange(form.Controls.OfType<ListView>().Single().Items.Cast<ListViewItem>().Select(i => i.Text + " | " + i.SubItems[1].Text));
+      form.Controls.OfType<Panel>().SelectMany(p => p.Controls.OfType<Button>()).Single(b => b.Enabled).PerformClick();
+    }));
+    form.ShowDialog();
+
+    Assert.Equal(new[] { "Umsatzsteuervoranmeldung 1. Quartal 2024 | Gesendet: die Daten wurden angenommen." }, rows.Distinct());
+    Assert.Equal(2, rows.Count);
+    foreach (var guid in guids)
+    {
+      Assert.Equal(StatusIDs.Accepted, DataServerProvider.GetStatus(_server, guid));
+      Assert.True((DateTime.Now - DataServerProvider.GetDateDelivered(_server, guid).Value).TotalMinutes < 1);
+      _server.GetField(guid.ToString(), "TransferTicket", out var ticket);
+      Assert.StartsWith("et", ticket);
+      Assert.Contains(ticket, DataServerProvider.GetProtocol(_server, guid));
+      Assert.Contains("erfolgreich angenommen", DataServerProvider.GetProtocol(_server, guid));
+    }
+
+    Assert.Empty(_server.GetProminentTaxDataOutboxFieldList());
+    Assert.Equal(guids, _server.GetProminentTaxDataHistoryFieldList().Select(e => new Guid(e.Guid)));
+  }
+
+  [Fact]
+  public void ACaseTheTaxOfficeRejectsEndsErroneousInTheOutboxWithItsErrorProtocol()
+  {
+    var guid = Outbox(("UStVA", UStVA(steuernummer: null))).Single();
+    var controller = new Controller();
+    SendAll(controller);
+
+    Assert.Equal(new[] { "transmission", "failure" }, controller.Calls);
+    Assert.False(controller.Failure.Repeat);
+    Assert.Contains("Umsatzsteuervoranmeldung/Steuernummer", controller.Failure.Explanation);
+    Assert.Equal(StatusIDs.SendError, DataServerProvider.GetStatus(_server, guid));
+    _server.GetData(DataProviderActionType.Protocol, guid.ToString(), out var protocol, "", out _, ElsterNamespaceVersion.ElsterInternetErklaerungValidierungV11);
+    Assert.Contains("Das Element 'Umsatzsteuervoranmeldung/Steuernummer' fehlt", protocol);
+    _server.GetField(guid.ToString(), "TransferTicket", out var ticket);
+    Assert.Equal("", ticket);
+    Assert.Equal(new[] { guid }, _server.GetProminentTaxDataOutboxFieldList().Select(e => new Guid(e.Guid)));
+  }
+
+  [Fact]
+  public void ProgressAndEndStatesOfAStandardSendingAndADataRetrieval()
+  {
+    var retrieval = UStVA().Replace("<DatenArt>UStVA</DatenArt>", "<DatenArt>ElsterAenderungslistenAbholung</DatenArt>");
+    Outbox(("UStVA", UStVA()), ("ElstamAenListAbh", retrieval), ("UStVA", "kein XML"));
+    var controller = new Controller();
+
+    var captions = SendAll(controller);
+
+    Assert.Equal(new[] { "transmission", "success LG", "Confirmation", "success LG", "transmission", "failure" }, controller.Calls);
+    Assert.Equal(610101200, controller.Failure.ErrorCode);
+    Assert.Equal("ELSTAM-Änderungslistenabholung 05.01.2024", captions[1]);
+  }
+
+  [Fact]
+  public void TheTransmissionProgramIsStartedWithAppIdDataPathAndHelpPathAndAwaited()
+  {
+    var exe = Path.Combine(_dataPath, "LxElster.exe");
+    var log = Path.Combine(_dataPath, "args.txt");
+    File.WriteAllText(exe, "#!/bin/sh\nsleep 1\necho \"$@\" > '" + log + "'\n");
+    System.Diagnostics.Process.Start("chmod", "+x '" + exe + "'").WaitForExit();
+
+    Transmitter.Transmit(_server, exe, "LG", "/tmp/daten", "/tmp/hilfe");
+
+    Assert.Equal("/appid:LG /datapath:/tmp/daten /helppath:/tmp/hilfe", File.ReadAllText(log).Trim());
+  }
+}
