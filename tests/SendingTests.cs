@@ -64,7 +64,7 @@ public sealed class SendingTests : IDisposable
     var guids = cases.Select(c => Guid.NewGuid()).ToArray();
     var xml = string.Concat(cases.Select((c, i) =>
     {
-      var parts = MagpieDataServerTests.TaxCase(guids[i], c.TaxType, "PreviewOnly", "7").Replace("<Preview>N</Preview>", "<Preview>Y</Preview>")
+      var parts = MagpieDataServerTests.TaxCase(guids[i], c.TaxType, "PreviewOnly", "7")
         .Replace("<Code>1</Code>", "<Code>41</Code>").Split(new[] { "<RealData>", "</RealData>" }, StringSplitOptions.None);
       return parts[0] + "<RealData>" + c.Data + "</RealData>" + parts[2];
     }));

@@ -29,7 +29,9 @@ namespace Lannetra.Components.Elster.Transmission.Dialog
 
         private readonly ListView _results = new ListView { Dock = DockStyle.Fill, View = View.Details, FullRowSelect = true, HeaderStyle = ColumnHeaderStyle.Nonclickable };
 
-        private readonly Button _closeButton = new Button { Text = "Schließen", Enabled = false, DialogResult = DialogResult.OK, Anchor = AnchorStyles.Right | AnchorStyles.Bottom };
+        private readonly TextBox _details = new TextBox { Dock = DockStyle.Bottom, Height = 70, Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical, Visible = false };
+
+        private readonly Button _closeButton = new Button { Text = "Schließen", Enabled = false, Anchor = AnchorStyles.Right | AnchorStyles.Bottom };
 
         private ListViewItem _current;
 
@@ -40,26 +42,28 @@ namespace Lannetra.Components.Elster.Transmission.Dialog
             this._sendCases = sendCases;
 
             this.Text = "ELSTER-Übertragung";
-            this.ClientSize = new Size(560, 300);
+            this.ClientSize = new Size(640, 340);
             this.FormBorderStyle = FormBorderStyle.FixedDialog;
             this.MaximizeBox = false;
             this.MinimizeBox = false;
             this.StartPosition = FormStartPosition.CenterScreen;
             this.Padding = new Padding(10);
-            this._results.Columns.Add("Steuerfall", 250);
-            this._results.Columns.Add("Ergebnis", 280);
+            this._results.Columns.Add("Steuerfall", 260);
+            this._results.Columns.Add("Ergebnis", 350);
             this._progressBar.Maximum = sendCases.Count;
 
             var buttons = new Panel { Dock = DockStyle.Bottom, Height = 36 };
             this._closeButton.Location = new Point(buttons.Width - this._closeButton.Width, 8);
             buttons.Controls.Add(this._closeButton);
             this.Controls.Add(this._results);
+            this.Controls.Add(this._details);
             this.Controls.Add(new Panel { Dock = DockStyle.Top, Height = 8 });
             this.Controls.Add(this._progressBar);
             this.Controls.Add(this._stepLabel);
             this.Controls.Add(this._caseLabel);
             this.Controls.Add(buttons);
             this.AcceptButton = this._closeButton;
+            this._closeButton.Click += (sender, e) => this.Close();
         }
 
         protected override void OnShown(EventArgs e)
@@ -142,8 +146,8 @@ namespace Lannetra.Components.Elster.Transmission.Dialog
             this.ShowState(string.Format(CultureInfo.CurrentCulture, "Fehlerhaft ({0}): {1}{2}", failure.ErrorCode, failure.ErrorMessage, failure.Repeat ? " Bitte senden Sie erneut." : string.Empty));
             if (!string.IsNullOrEmpty(failure.Explanation))
             {
-                this._current.ToolTipText = failure.Explanation;
-                this._results.ShowItemToolTips = true;
+                this._details.AppendText(this._current.Text + ":" + Environment.NewLine + failure.Explanation + Environment.NewLine);
+                this._details.Visible = true;
             }
         }
 
