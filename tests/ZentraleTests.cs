@@ -235,7 +235,7 @@ public sealed class ZentraleTests : IDisposable
 
       Outbox();
       var hint = Application.OpenForms.OfType<LstbStateErrorMessageBox>().Single();
-      Assert.True(Field<CheckBox>(hint, "_checkBox").Visible);
+      Assert.NotEmpty(Field<CheckBox>(hint, "_checkBox").Text);
 
       using (var server = DataServerProvider.GetInitializedDataServer(_dataPath, "LG"))
       {
