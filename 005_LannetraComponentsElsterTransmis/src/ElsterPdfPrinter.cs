@@ -74,7 +74,7 @@ namespace Lannetra.Components.Elster.Transmission.Dialog
                 dateDelivered = DataServerProvider.GetDateSuppliedAsString(dataServer, guid);
             }
 
-            ContentDialog protocolDlg1 = new ContentDialog { AppId = string.Empty, DataPath = string.Empty };
+            ContentDialog protocolDlg1 = new ContentDialog { AppId = string.Empty, DataPath = string.Empty, ProtocolXml = DataServerProvider.GetProtocol(dataServer, guid) };
             Collection<PreviewObject> preview1 = new Collection<PreviewObject>() { preview };
             protocolDlg1.ShowModalPreview(Handle, preview1, dateDelivered, guid);
 

@@ -89,8 +89,7 @@ namespace Lannetra.Components.Elster.Transmission.Dialog
                         string.Empty,
                         out printFormName,
                         ElsterNamespaceVersion.ElsterInternetErklaerungValidierungV11);
-                    // The delivery date is read from the field named "DateSupplied".
-                    dataServer.GetField(transmissionGuid.ToString(), "DateSupplied", out dateDelivered);
+                    dataServer.GetField(transmissionGuid.ToString(), "DateDelivered", out dateDelivered);
                     dataServer.GetTaxType(transmissionGuid.ToString(), ref taxType, ref code);
 
                     ContentDialog protocolDlg = new ContentDialog { DataPath = dataPath, AppId = appId, ProtocolXml = protocol };

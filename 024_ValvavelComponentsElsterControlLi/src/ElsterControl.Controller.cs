@@ -11,6 +11,7 @@ namespace Valvavel.Components.ElsterControl20
     using System.Globalization;
     using System.Linq;
     using System.Security;
+    using Lannetra.Components.Elster.Transmission.Dialog;
     using Tallatix.Components.ElsterControl;
     using Tallatix.Elster.DataServer;
     using Tallatix.Elster.DataServer.LstbStateError;
@@ -115,9 +116,15 @@ namespace Valvavel.Components.ElsterControl20
             return ElsterControlItem.GetZeitraum(taxCaseType, strCode, strJahr);
         }
 
+        /// <summary>"Vorschau": the print preview of the case; otherwise its error protocol (erroneous cases) or transmission protocol.</summary>
         partial void OnRowAction(ElsterDataSet.ElsterDatenRow row, string action)
         {
-            new CPrintPreview { AppId = AppId, DataPath = DataPath }.PrintPreview(row.Guid.ToString(), Handle);
+            if (action == "Vorschau")
+                new CPrintPreview { AppId = AppId, DataPath = DataPath }.PrintPreview(row.Guid.ToString(), Handle);
+            else if (row.StatusID == (int)StatusIDs.SendError || row.StatusID == (int)StatusIDs.AcceptedWithError)
+                ProtocolViewProvider.ShowErrorProtocol(this, DataPath, AppId, row.Guid);
+            else
+                ProtocolViewProvider.ShowTransmissionProtocol(this, DataPath, AppId, row.Guid);
         }
 
         partial void FormatStatus(int statusId, ref string text, ref Color color)

@@ -35,7 +35,7 @@ namespace Lannetra.Components.ElsterBsObjectLibrary.PdfGenerator
             var lines = new List<string>
             {
                 "Vorgang: " + id.ToString("D"),
-                string.IsNullOrEmpty(date) ? "Erstellt am: " + DataServerProvider.GetDateSuppliedAsString(dataServer, id) : "Übermittelt am: " + date,
+                string.IsNullOrEmpty(date) ? "Erstellt am: " + FormatDate(DataServerProvider.GetDateSuppliedAsString(dataServer, id)) : "Übermittelt am: " + FormatDate(date),
                 "Ausdruck: " + GetActionCaption(actionType),
                 string.Empty
             };
@@ -69,6 +69,15 @@ namespace Lannetra.Components.ElsterBsObjectLibrary.PdfGenerator
             }
 
             return form;
+        }
+
+        /// <summary>A date of the data server (yyyyMMddHHmmss) as dd.MM.yyyy HH:mm; other text as it is.</summary>
+        internal static string FormatDate(string date)
+        {
+            DateTime parsed;
+            return DateTime.TryParseExact(date, "yyyyMMddHHmmss", CultureInfo.InvariantCulture, DateTimeStyles.None, out parsed)
+                ? parsed.ToString("dd.MM.yyyy HH:mm", CultureInfo.InvariantCulture)
+                : date;
         }
 
         internal static string GetActionCaption(PrintActionType actionType)

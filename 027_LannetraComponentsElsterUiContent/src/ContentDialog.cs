@@ -82,7 +82,10 @@ namespace Lannetra.Components.ElsterUiLibrary
         public DialogResult ShowModalEx(IntPtr owner, string xmlData, string formular, string taxTypeName, string displayDate, PrintActionType actionType, string echo, IElsterDataServer dataServer)
         {
             var title = ReadFormTitle(formular);
-            SetHeader(string.IsNullOrEmpty(title) ? taxTypeName : title, displayDate, Generator.GetActionCaption(actionType));
+            TaxType taxType;
+            // The callers give the tax type's name in any case ("ustva", "Lstb").
+            var caption = Enum.TryParse(taxTypeName, true, out taxType) ? Generator.GetTaxTypeCaption(taxType) : taxTypeName;
+            SetHeader(string.IsNullOrEmpty(title) ? caption : title, displayDate, Generator.GetActionCaption(actionType));
             ShowFields(PreviewObject.Create(xmlData));
             ShowNotes(HtmlToText(echo), ProtocolLines());
             return ShowFor(owner);
@@ -148,7 +151,7 @@ namespace Lannetra.Components.ElsterUiLibrary
         {
             _title = string.IsNullOrEmpty(title) ? "Steuerfall" : title;
             Text = "ELSTER – " + _title;
-            _header.Text = string.IsNullOrEmpty(date) ? _title + "  (" + action + ")" : _title + "  (" + action + ")  vom " + date;
+            _header.Text = string.IsNullOrEmpty(date) ? _title + "  (" + action + ")" : _title + "  (" + action + ")  vom " + Generator.FormatDate(date);
         }
 
         private void ShowFields(PreviewObject preview)

@@ -10,6 +10,7 @@ namespace ElsterHost
     /// Does the host application's part for the ELSTER-Zentrale: a window with ElsterContainer
     /// (/container:single, the default) or ElsterTabContainer (/container:tab) that gets the data
     /// path and application id of the command line and shows the outbox or (/view:history) the history.
+    /// /printpreview: then calls PrintPreview: with the LStB XML of that file (single) or with that case GUID (tab).
     /// </summary>
     internal static class Program
     {
@@ -23,13 +24,13 @@ namespace ElsterHost
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
             Application.Run(new HostForm(flag("datapath", string.Empty), flag("appid", "LG"),
-                                         flag("view", "outbox"), flag("container", "single")));
+                                         flag("view", "outbox"), flag("container", "single"), flag("printpreview", string.Empty)));
         }
     }
 
     internal class HostForm : Form
     {
-        public HostForm(string dataPath, string appId, string view, string container)
+        public HostForm(string dataPath, string appId, string view, string container, string printPreview)
         {
             Text = "ELSTER-Zentrale (" + appId + ")";
             ClientSize = new System.Drawing.Size(1000, 640);
@@ -48,6 +49,8 @@ namespace ElsterHost
                     elster.ShowHistory();
                 else
                     elster.ShowOutbox();
+                if (printPreview.Length > 0)
+                    elster.PrintPreview(container == "tab" ? printPreview : System.IO.File.ReadAllText(printPreview), Handle.ToInt32());
             };
         }
     }
