@@ -323,8 +323,11 @@ namespace Valvavel.Components.ElsterControl20
                     }
                 }
             }
-            Options.EchoPosition = Options.ForceElsterInfoFallbackFunctionality ? "ElsterInfo Fallback forced" : "ElsterInfo Fallback triggered";
-            knownCompanyGuids = DataServerTools.GetKnownCompanyGuids(dataServer);
+            if (knownCompanyGuids.Count == 0 || Options.ForceElsterInfoFallbackFunctionality)
+            {
+                Options.EchoPosition = Options.ForceElsterInfoFallbackFunctionality ? "ElsterInfo Fallback forced" : "ElsterInfo Fallback triggered";
+                knownCompanyGuids = DataServerTools.GetKnownCompanyGuids(dataServer);
+            }
             // Only the tax types listed in FilterItems are checked against the known company
             // guids. Every other type passes regardless of company.
             entities = FilterItems(entities, item => item.CompanyGuidIsKnown(knownCompanyGuids));

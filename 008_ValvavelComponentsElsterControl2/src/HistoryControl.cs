@@ -12,7 +12,7 @@ namespace Valvavel.Components.ElsterControl20
 	/// Also the base of AusgangskorbControl. The "this is AusgangskorbControl" test in
 	/// InitializeComponent runs in the base constructor but already sees the derived runtime type.
 	/// </summary>
-	public class HistoryControl : UserControl
+	public partial class HistoryControl : UserControl
 	{
 		protected IElsterDataServer DataServer;
 

@@ -13,6 +13,7 @@ using Lannetra.Components.ElsterUtilities;
 using System.Xml;
 using Lannetra.Components.Elster.DbUpdate;
 using Tallatix.UI;
+using ApplicationId = Valvavel.Components.ElsterControl20.ApplicationId;
 
 namespace Tallatix.Components.ElsterControl
 {
@@ -232,7 +233,7 @@ namespace Tallatix.Components.ElsterControl
         /// <summary>
         /// Internal MANAGED Access to DbAccess object
         /// </summary>
-        public ElsterControl EcObject
+        public Valvavel.Components.ElsterControl20.ElsterControl EcObject
         {
             // Valid only after InitializeComponent, since it is read from historyControl.
             get { return historyControl.ecObject; }
@@ -638,8 +639,8 @@ namespace Tallatix.Components.ElsterControl
             this.viewHeaderControl1 = new Tallatix.Common.UI.ViewHeader.ViewHeaderControl40();
             this.tableLayoutPanel1 = new System.Windows.Forms.TableLayoutPanel();
             this.panel1 = new System.Windows.Forms.Panel();
-            this.ausgangskorbControl = new Tallatix.Components.ElsterControl.AusgangskorbControl();
-            this.historyControl = new Tallatix.Components.ElsterControl.HistoryControl();
+            this.ausgangskorbControl = new AusgangskorbControl();
+            this.historyControl = new HistoryControl();
             this.elsterTabControl.SuspendLayout();
             this.tabPageAusgangskorb.SuspendLayout();
             this.tabPageHistory.SuspendLayout();

@@ -67,6 +67,21 @@ namespace Tallatix.Elster.DataServer
 
         /// <summary>Registrations of the accounting program (ElsterInfoBh.xml).</summary>
         BuchhaltungDatev = 17,
+
+        /// <summary>
+        /// Prepayment kinds the Tallatix host names in its rights requests (part 009); the old
+        /// kinds are asked as the monthly ones.
+        /// </summary>
+        ADV_MONTHLY = 18,
+        ADV_QUARTERLY = 19,
+        ADV_YEARLY = 20,
+        ADHOC = 21,
+        NOTSPECIFIED = 22,
+        RCHG_MONTHLY = 23,
+        RCHG_QUARTERLY = 24,
+        RCHG_YEARLY = 25,
+        RCHG = 26,
+        RCHG_NOTSPECIFIED = 27,
     }
 
     /// <summary>

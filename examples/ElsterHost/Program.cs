@@ -9,7 +9,9 @@ namespace ElsterHost
     /// <summary>
     /// Does the host application's part for the ELSTER-Zentrale: a window with ElsterContainer
     /// (/container:single, the default) or ElsterTabContainer (/container:tab) that gets the data
-    /// path and application id of the command line and shows the outbox or (/view:history) the history.
+    /// path and application id of the command line and shows the outbox or (/view:history) the history;
+    /// or (/container:tallatix) part 009's container, which loads by itself and asks the host
+    /// through its events (/companies:GUID,GUID the active companies).
     /// </summary>
     internal static class Program
     {
@@ -22,8 +24,11 @@ namespace ElsterHost
 
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            Application.Run(new HostForm(flag("datapath", string.Empty), flag("appid", "LG"),
-                                         flag("view", "outbox"), flag("container", "single")));
+            if (flag("container", "single") == "tallatix")
+                Application.Run(new TallatixHostForm(flag("companies", string.Empty)));
+            else
+                Application.Run(new HostForm(flag("datapath", string.Empty), flag("appid", "LG"),
+                                             flag("view", "outbox"), flag("container", "single")));
         }
     }
 
@@ -49,6 +54,42 @@ namespace ElsterHost
                 else
                     elster.ShowOutbox();
             };
+        }
+    }
+
+    /// <summary>
+    /// The Tallatix host of part 009: answers the container's events and writes each one to the
+    /// console; the title shows the help id of the shown list. CloseClick closes the window.
+    /// </summary>
+    internal class TallatixHostForm : Form
+    {
+        public TallatixHostForm(string companies)
+        {
+            Text = "ELSTER-Zentrale (Tallatix)";
+            ClientSize = new System.Drawing.Size(1000, 640);
+
+            var control = new Tallatix.Components.ElsterControl.ElsterTabContainer { Dock = DockStyle.Fill };
+            control.ActiveCompanies += (out string activeCompanies, int mode, string progPath) =>
+            {
+                activeCompanies = companies;
+                Console.WriteLine("ActiveCompanies " + mode + ": " + companies);
+            };
+            control.ElsterRights += (string rightsRequest, out bool rights) =>
+            {
+                rights = true;
+                Console.WriteLine("ElsterRights " + rightsRequest + ": yes");
+            };
+            control.SetActiveControlId += id =>
+            {
+                Text = "ELSTER-Zentrale (Tallatix) - Hilfe " + id;
+                Console.WriteLine("SetActiveControlId " + id);
+            };
+            control.CloseClick += () =>
+            {
+                Console.WriteLine("CloseClick");
+                Close();
+            };
+            Controls.Add(control);
         }
     }
 }
