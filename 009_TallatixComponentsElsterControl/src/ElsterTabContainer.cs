@@ -195,8 +195,8 @@ namespace Tallatix.Components.ElsterControl
                 _dataServer = null;
             }
 
-            // Dispose Usercontrol
-            Dispose();
+            // Dispose Usercontrol; disposing destroys the handle again, which comes back here.
+            if (!Disposing) Dispose();
 
             // Save Info-Id Recorder
             InfoIdMeasurementRecorder.Instance.Save(ApplicationId.TALLATIX_READYTAX);
