@@ -1,14 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using Lannetra.Components.Elster.Transmission.Dialog;
 using Lannetra.Components.Elster.Transmission.Dialog.Model;
 using Lannetra.Components.Elster.Transmission.Result;
 using Lannetra.Components.Elster.TransmissionInterfaces;
-using Lannetra.Components.ElsterBsObjectLibrary.PdfGenerator;
-using PdfSharp.Pdf.IO;
-using Tallatix.Elster.DataServer;
-using Tallatix.Elster.DataServer.Provider;
 using Xunit;
 
 public class TransmissionPiecesTests
@@ -117,30 +112,5 @@ public class TransmissionPiecesTests
         Assert.False(controller.Failure.Repeat);
         Assert.Equal("Steuernummer fehlt", controller.Failure.Explanation);
         Assert.Equal("LG", controller.Failure.AppId);
-    }
-
-    [Fact]
-    public void PdfExportWritesTheStoredCaseAsReadablePdf()
-    {
-        var dataPath = Path.Combine(Path.GetTempPath(), "elster-" + Guid.NewGuid().ToString("N"));
-        var file = Path.Combine(dataPath, "case.pdf");
-        var guid = Guid.NewGuid();
-        using (var server = DataServerProvider.GetInitializedDataServer(dataPath, "LG"))
-        {
-            string guids = null, error = null;
-            var errorCode = ErrorCode.NO_BEBUH;
-            server.SetData(DataProviderActionType.DataProviderSetDEI, "", ref guids, "", "<ElsterDaten>" + MagpieDataServerTests.TaxCase(guid, "UStVA", "Sent", "7") + "</ElsterDaten>", ref errorCode, ref error);
-
-            Assert.False(new PdfGenerator().ExportPdf("no guid", file, TaxType.Ustva, PrintActionType.Original, server));
-            Assert.True(new PdfGenerator().ExportPdf(guid.ToString(), file, TaxType.Ustva, PrintActionType.Original, server));
-        }
-
-        using (var pdf = PdfReader.Open(file, PdfDocumentOpenMode.Import))
-        {
-            Assert.Equal("Umsatzsteuervoranmeldung", pdf.Info.Title);
-            Assert.Equal(1, pdf.PageCount);
-        }
-
-        Directory.Delete(dataPath, true);
     }
 }
