@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Lannetra.Components.Elster.DataServer;
+using Lannetra.Components.Elster.DbDeclarations;
 using Lannetra.Components.Elster.TransmissionInterfaces;
 using Lannetra.Components.ElsterUtilities;
 using Valvavel.Core.Persistence;
@@ -12,10 +13,11 @@ namespace Lannetra.Components.Elster.DataProvider
   public static class DataServerProvider
   {
     public const string DatabaseFileName = "Magpie.sdb";
+    public const string TemplateFileName = "MagpieTemplate.sdb";
 
     /// <summary>
     /// The data server on Magpie.sdb in the data path (or its Elster subfolder); a missing database is
-    /// made from the schema. Null when it cannot be opened.
+    /// copied from MagpieTemplate.sdb, which is made from the schema. Null when it cannot be opened.
     /// </summary>
     public static IDataServer GetInitializedDataServer(string path, string appId)
     {
@@ -29,7 +31,14 @@ namespace Lannetra.Components.Elster.DataProvider
 
         if (!File.Exists(databaseFile))
         {
-          DataTools.CreateDatabase(databaseFile);
+          var templateFile = Path.Combine(ElsterDbDeclarations.ElsterDataPath, TemplateFileName);
+          if (!File.Exists(templateFile))
+          {
+            DataTools.CreateDatabase(templateFile);
+          }
+
+          Directory.CreateDirectory(path);
+          File.Copy(templateFile, databaseFile);
         }
 
         return new DataServer.DataServer(databaseFile);
