@@ -19,23 +19,14 @@ namespace Lannetra.Components.Elster.DataServer
   {
     private static readonly Lazy<SqlCatalog> MagpieCatalog = new Lazy<SqlCatalog>(() => SqlCatalog.FromResource(typeof(DataTools), "Magpie.sql"));
 
-    public DataTools(string databaseFile)
+    public DataTools(string databaseFile) : base(databaseFile, MagpieCatalog.Value)
     {
-      SqLiteEntityContext = new EntityContext(databaseFile, MagpieCatalog.Value);
     }
-
-    internal IEntityContext SqLiteEntityContext { get; }
 
     /// <summary>Makes an empty Magpie database from the schema.</summary>
     public static void CreateDatabase(string databaseFile)
     {
       EntityContext.CreateDatabase(databaseFile, MagpieCatalog.Value);
-    }
-
-    protected override void Dispose(bool disposing)
-    {
-      SqLiteEntityContext.Dispose();
-      base.Dispose(disposing);
     }
 
     #region entry points of the data server

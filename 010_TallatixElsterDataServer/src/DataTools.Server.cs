@@ -95,24 +95,14 @@ namespace Tallatix.Elster.DataServer
         };
 
         /// <summary>Opens the tax-case database in the given file.</summary>
-        internal DataTools(string databaseFile)
+        internal DataTools(string databaseFile) : base(databaseFile, ElsterCatalog.Value)
         {
-            SqLiteEntityContext = new EntityContext(databaseFile, ElsterCatalog.Value);
         }
-
-        /// <summary>The context of Elster.sdb.</summary>
-        internal IEntityContext SqLiteEntityContext { get; }
 
         /// <summary>Makes a new, empty database file from the schema.</summary>
         internal static void CreateDatabase(string file)
         {
             EntityContext.CreateDatabase(file, ElsterCatalog.Value);
-        }
-
-        protected override void Dispose(bool disposing)
-        {
-            SqLiteEntityContext.Dispose();
-            base.Dispose(disposing);
         }
 
         /// <summary>

@@ -2,24 +2,29 @@ using System;
 using System.IO;
 using System.Xml;
 using Lannetra.Components.ElsterUtilities;
+using Valvavel.Core.Persistence;
 
 namespace Lannetra.Components.Elster.DbUtilities
 {
   /// <summary>
-  /// What the data tools of both databases share: the XML value helpers, the linked-file lookup and
-  /// the identifiers of a tax case read from its data.
+  /// What the data tools of both databases share: the context on the database file, the XML value
+  /// helpers, the linked-file lookup and the identifiers of a tax case read from its data.
   /// </summary>
   public abstract partial class DataToolsBase : IDisposable
   {
     private bool _disposed;
 
-    public void Dispose()
+    protected DataToolsBase(string databaseFile, SqlCatalog catalog)
     {
-      Dispose(true);
+      SqLiteEntityContext = new EntityContext(databaseFile, catalog);
     }
 
-    protected virtual void Dispose(bool disposing)
+    /// <summary>The context on the database file.</summary>
+    internal IEntityContext SqLiteEntityContext { get; }
+
+    public void Dispose()
     {
+      SqLiteEntityContext.Dispose();
       _disposed = true;
     }
 
