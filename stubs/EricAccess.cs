@@ -1,7 +1,7 @@
 // Stand-in for ERiC, the tax authority's native library, and the ELSTER server behind it:
 // plausibility check and sending of ELSTER XML (Lannetra.Components.ElsterAccess). The answers
 // are computed from the XML it gets: well-formedness, the elements the tax office needs, and a
-// transfer ticket derived from the data.
+// transfer ticket derived from the data. A signed sending first opens its certificate with the PIN.
 namespace Lannetra.Components.ElsterAccess
 {
     using System;
@@ -11,7 +11,9 @@ namespace Lannetra.Components.ElsterAccess
     using System.Security.Cryptography;
     using System.Text;
     using System.Xml;
+    using Lannetra.Components.Elster.TransmissionInterfaces.Exceptions;
     using Lannetra.Components.ElsterInterfaces.V2;
+    using Lannetra.Components.EricWrapper;
 
     /// <summary>An opened ERiC instance.</summary>
     public sealed class EricAccess : IDisposable
@@ -33,6 +35,9 @@ namespace Lannetra.Components.ElsterAccess
         /// <summary>The data breaks one or more rules of the plausibility check.</summary>
         public const int PlausibilityError = 610001002;
 
+        /// <summary>The certificate cannot sign: no file, a wrong PIN, expired, or its stick is not connected.</summary>
+        public const int CertificateError = 610201200;
+
         private const string SchemeElsterV11 = "http://www.elster.de/elsterxml/schema/v11";
 
         private readonly EricAccess _access;
@@ -50,13 +55,15 @@ namespace Lannetra.Components.ElsterAccess
         }
 
         /// <summary>
-        /// Checks and sends the ELSTER XML. Accepted data gets a transfer ticket derived from the
-        /// data; the server's answer lists the ticket or the failed rules.
+        /// Signs with the certificate and its PIN (none: unsigned), checks and sends the ELSTER XML.
+        /// Accepted data gets a transfer ticket derived from the data; the server's answer lists the
+        /// ticket or the failed rules. A certificate that cannot sign sends nothing.
         /// </summary>
-        public IProcessResult ElsterSend(string data)
+        public IProcessResult ElsterSend(string data, Certificate certificate)
         {
             CheckOpen();
-            var result = Check(data);
+            var signingError = certificate == null ? null : SigningError(certificate);
+            var result = signingError == null ? Check(data) : new ProcessResult { ServerResult = new EricBearbeiteVorgang(), ErrorCode = CertificateError, ErrorText = signingError };
             if (result.ErrorCode == 0)
             {
                 using (var sha = SHA256.Create())
@@ -75,6 +82,28 @@ namespace Lannetra.Components.ElsterAccess
             if (_access.IsDisposed)
             {
                 throw new ObjectDisposedException(nameof(EricAccess));
+            }
+        }
+
+        /// <summary>Why the certificate cannot sign; null when it can.</summary>
+        private static string SigningError(Certificate certificate)
+        {
+            try
+            {
+                using (var keyStore = new KeyStoreHandler(certificate))
+                {
+                    if (!keyStore.Credentials.PinIsValid)
+                    {
+                        return "PIN falsch.";
+                    }
+
+                    var validTo = keyStore.Credentials.Properties.ValidTo;
+                    return validTo < DateTime.Now ? string.Format(CultureInfo.CurrentCulture, "Das Zertifikat ist am {0:d} abgelaufen.", validTo) : null;
+                }
+            }
+            catch (TransmissionException ex)
+            {
+                return ex.Message;
             }
         }
 

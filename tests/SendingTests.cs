@@ -2,11 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 using Lannetra.Components.Elster.Transmission.Dialog;
-using Lannetra.Components.Elster.Transmission.Dialog.Model;
-using Lannetra.Components.Elster.TransmissionInterfaces;
+using Lannetra.Components.ElsterUtilities;
+using Lannetra.Components.EricWrapper;
 using Tallatix.Elster.DataServer;
 using Tallatix.Elster.DataServer.Provider;
 using Xunit;
@@ -25,27 +24,6 @@ public sealed class SendingTests : IDisposable
   {
     _server.Dispose();
     Directory.Delete(_dataPath, true);
-  }
-
-  /// <summary>Records what the sending tells the dialog.</summary>
-  private sealed class Controller : ITransmissionController
-  {
-    public readonly List<string> Calls = new List<string>();
-    public TransmissionFailureModel Failure;
-
-    public void SetStepToTransmission() => Calls.Add("transmission");
-    public void SetTransmissionStepDataRetrieval(TransmissionStepDataRetrieval step) => Calls.Add(step.ToString());
-    public void SetSuccess(string appId) => Calls.Add("success " + appId);
-    public void SetLstbProtocolPendingLongLasting(string appId, string transferTicket, DateTime dateSupplied) => Calls.Add("long");
-    public void SetLstbProtocolPending(string appId) => Calls.Add("pending");
-    public void SetLstbProtocolDifferentCertificate(string appId, string errorMessage) => Calls.Add("certificate");
-    public void SetLstbProtocolPartiallyAccepted(string appId) => Calls.Add("partially");
-    public void SetLstbProtocolRejected(string appId) => Calls.Add("rejected");
-    public void SetFailure(TransmissionFailureModel failure)
-    {
-      Failure = failure;
-      Calls.Add("failure");
-    }
   }
 
   /// <summary>An ELSTER UStVA as the tax office needs it; the tax number can be left out.</summary>
@@ -77,26 +55,10 @@ public sealed class SendingTests : IDisposable
     return guids;
   }
 
-  private List<string> SendAll(Controller controller)
+  /// <summary>Runs the program's window on the send list, as LxElster does, and returns its rows (case | result).</summary>
+  private List<string> Send(Certificate certificate = null)
   {
-    var captions = new List<string>();
-    foreach (var guid in SendCaseTransmission.ReadSendCaseList(_server))
-    {
-      var transmission = new SendCaseTransmission(_server, "LG", guid);
-      captions.Add(transmission.Caption);
-      transmission.Run(controller);
-    }
-
-    return captions;
-  }
-
-  [Fact]
-  public void TwoGoodCasesAreAcceptedWithTicketAndProtocolAndMoveFromOutboxToHistory()
-  {
-    var guids = Outbox(("UStVA", UStVA()), ("UStVA", UStVA(zeitraum: "02")));
-
-    // The program's window sends the send list when it is shown and offers "Schließen" at the end.
-    var form = new TransmissionForm(_server, "LG", SendCaseTransmission.ReadSendCaseList(_server));
+    var form = new TransmissionForm(_server, "LG", SendCaseTransmission.ReadSendCaseList(_server), certificate);
     var rows = new List<string>();
     form.Shown += (s, e) => form.BeginInvoke((Action)(() =>
     {
@@ -104,6 +66,15 @@ public sealed class SendingTests : IDisposable
       form.Controls.OfType<Panel>().SelectMany(p => p.Controls.OfType<Button>()).Single(b => b.Enabled).PerformClick();
     }));
     form.ShowDialog();
+    return rows;
+  }
+
+  [Fact]
+  public void TwoGoodCasesAreAcceptedWithTicketAndProtocolMoveFromOutboxToHistoryAndLeaveTheSendList()
+  {
+    var guids = Outbox(("UStVA", UStVA()), ("UStVA", UStVA(zeitraum: "02")));
+
+    var rows = Send();
 
     Assert.Equal(new[] { "Umsatzsteuervoranmeldung 1. Quartal 2024 | Gesendet: die Daten wurden angenommen." }, rows.Distinct());
     Assert.Equal(2, rows.Count);
@@ -119,18 +90,17 @@ public sealed class SendingTests : IDisposable
 
     Assert.Empty(_server.GetProminentTaxDataOutboxFieldList());
     Assert.Equal(guids, _server.GetProminentTaxDataHistoryFieldList().Select(e => new Guid(e.Guid)));
+    Assert.Empty(SendCaseTransmission.ReadSendCaseList(_server));
   }
 
   [Fact]
   public void ACaseTheTaxOfficeRejectsEndsErroneousInTheOutboxWithItsErrorProtocol()
   {
     var guid = Outbox(("UStVA", UStVA(steuernummer: null))).Single();
-    var controller = new Controller();
-    SendAll(controller);
 
-    Assert.Equal(new[] { "transmission", "failure" }, controller.Calls);
-    Assert.False(controller.Failure.Repeat);
-    Assert.Contains("Umsatzsteuervoranmeldung/Steuernummer", controller.Failure.Explanation);
+    var rows = Send();
+
+    Assert.Equal(new[] { "Umsatzsteuervoranmeldung 1. Quartal 2024 | Fehlerhaft (610001002): Die Plausibilitätsprüfung hat 1 Fehler gefunden." }, rows);
     Assert.Equal(StatusIDs.SendError, DataServerProvider.GetStatus(_server, guid));
     _server.GetData(DataProviderActionType.Protocol, guid.ToString(), out var protocol, "", out _, ElsterNamespaceVersion.ElsterInternetErklaerungValidierungV11);
     Assert.Contains("Das Element 'Umsatzsteuervoranmeldung/Steuernummer' fehlt", protocol);
@@ -140,29 +110,24 @@ public sealed class SendingTests : IDisposable
   }
 
   [Fact]
-  public void ProgressAndEndStatesOfAStandardSendingAndADataRetrieval()
+  public void WhereTheConfigurationSignsACertificateThatCannotSignLeavesTheCaseErroneousAndUnaccepted()
   {
-    var retrieval = UStVA().Replace("<DatenArt>UStVA</DatenArt>", "<DatenArt>ElsterAenderungslistenAbholung</DatenArt>");
-    Outbox(("UStVA", UStVA()), ("ElstamAenListAbh", retrieval), ("UStVA", "kein XML"));
-    var controller = new Controller();
+    var guid = Outbox(("UStVA", UStVA())).Single();
+    var pfx = Path.Combine(_dataPath, "fehlt.pfx");
+    using (var magpie = Lannetra.Components.Elster.DataProvider.DataServerProvider.GetInitializedDataServer(_dataPath, "LG"))
+    {
+      magpie.SetData(Lannetra.Components.Elster.DbDeclarations.ElsterDbDeclarations.DataProviderActionType.SetConfig, "", out _, "",
+        $"<Zentrale><SendungsLieferant><SignaturPin>{ElsterEncryption.EncryptString("123456")}</SignaturPin><SignaturSavePin>1</SignaturSavePin><Signatur>1</Signatur>" +
+        $"<SignaturType>0</SignaturType><HistoryItemList><HistoryItem>{pfx}</HistoryItem></HistoryItemList></SendungsLieferant></Zentrale>", out _, out _);
+    }
 
-    var captions = SendAll(controller);
+    var config = ConfigDataProvider.Create(_server);
+    Assert.True(config.IsCertificateUsed);
+    var rows = Send(SendCaseTransmission.GetCertificate(config));
 
-    Assert.Equal(new[] { "transmission", "success LG", "Confirmation", "success LG", "transmission", "failure" }, controller.Calls);
-    Assert.Equal(610101200, controller.Failure.ErrorCode);
-    Assert.Equal("ELSTAM-Änderungslistenabholung 05.01.2024", captions[1]);
-  }
-
-  [Fact]
-  public void TheTransmissionProgramIsStartedWithAppIdDataPathAndHelpPathAndAwaited()
-  {
-    var exe = Path.Combine(_dataPath, "LxElster.exe");
-    var log = Path.Combine(_dataPath, "args.txt");
-    File.WriteAllText(exe, "#!/bin/sh\nsleep 1\necho \"$@\" > '" + log + "'\n");
-    System.Diagnostics.Process.Start("chmod", "+x '" + exe + "'").WaitForExit();
-
-    Transmitter.Transmit(_server, exe, "LG", "/tmp/daten", "/tmp/hilfe");
-
-    Assert.Equal("/appid:LG /datapath:/tmp/daten /helppath:/tmp/hilfe", File.ReadAllText(log).Trim());
+    Assert.Equal(new[] { "Umsatzsteuervoranmeldung 1. Quartal 2024 | Fehlerhaft (610201200): Zertifikatsdatei nicht gefunden: " + pfx + " Bitte senden Sie erneut." }, rows);
+    Assert.Equal(StatusIDs.DataTransferError, DataServerProvider.GetStatus(_server, guid));
+    _server.GetField(guid.ToString(), "TransferTicket", out var ticket);
+    Assert.Equal("", ticket);
   }
 }

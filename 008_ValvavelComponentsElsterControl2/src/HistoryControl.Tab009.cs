@@ -15,8 +15,8 @@ namespace Valvavel.Components.ElsterControl20
 	{
 		/// <summary>
 		/// As Initialize(controller, dataServer, dataPath, appId) for the Tallatix host: the data path
-		/// is the one the data server opened, the AppId is Tallatix ReadyTax's, and the host answers
-		/// the rights checks of the list.
+		/// is the one the data server opened, the AppId is Lohn+Gehalt's (the pages' send and configure
+		/// rules know no Tallatix AppId), and the host answers the rights checks of the list.
 		/// </summary>
 		public void Initialize(IElsterTabContainer host, ElsterController controller, IElsterDataServer dataServer)
 		{
@@ -24,7 +24,7 @@ namespace Valvavel.Components.ElsterControl20
 			DataServer.GetTaxDataCount(out nrOfTaxCaseRecords);
 			_elsterListControl.DataPath = DataServerProvider.GetDefinedDataPath(dataServer);
 #pragma warning disable CS0618 // Typ oder Element ist veraltet
-			_elsterListControl.AppId = ApplicationId.TALLATIX_READYTAX.GetBridgeIdentifier();
+			_elsterListControl.AppId = ApplicationId.LOHN_GEHALT.GetBridgeIdentifier();
 #pragma warning restore CS0618 // Typ oder Element ist veraltet
 			_elsterListControl.Initialize(host, controller, dataServer);
 		}

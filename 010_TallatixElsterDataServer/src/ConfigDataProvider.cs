@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Xml;
+using Lannetra.Components.Elster.DbDeclarations;
 using Lannetra.Components.Elster.TransmissionInterfaces;
 using Lannetra.Components.ElsterUtilities;
 
@@ -18,6 +19,12 @@ namespace Tallatix.Elster.DataServer.Provider
         /// <summary>Whether the transmissions are signed (SendungsLieferant/Signatur).</summary>
         bool IsCertificateUsed { get; }
 
+        /// <summary>The name of the chosen security stick (SendungsLieferant/StickName).</summary>
+        string StickName { get; }
+
+        /// <summary>The saved PIN of the certificate; null when no PIN is saved (SendungsLieferant/SignaturSavePin).</summary>
+        string SavedPin { get; }
+
         /// <summary>The chosen certificate as the Engel service compares it.</summary>
         IEnumerable<EngelHelper.ComparisonValue> CertificateComparisonValues { get; }
     }
@@ -25,15 +32,14 @@ namespace Tallatix.Elster.DataServer.Provider
     /// <summary>Reads the signing settings from the central data of a data server.</summary>
     public sealed class ConfigDataProvider : IConfigDataProvider
     {
-        private readonly string _stickName;
-
         private ConfigDataProvider(XmlNode sendungsLieferant)
         {
             int type;
             int.TryParse(sendungsLieferant?.SelectSingleNode("SignaturType")?.InnerText, out type);
             ActiveCertificateType = (CertificateType)type;
-            _stickName = sendungsLieferant?.SelectSingleNode("StickName")?.InnerText ?? string.Empty;
+            StickName = sendungsLieferant?.SelectSingleNode("StickName")?.InnerText ?? string.Empty;
             IsCertificateUsed = sendungsLieferant?.SelectSingleNode("Signatur")?.InnerText == "1";
+            SavedPin = sendungsLieferant?.SelectSingleNode("SignaturSavePin")?.InnerText == "1" ? ElsterEncryption.DecryptString(sendungsLieferant.SelectSingleNode("SignaturPin")?.InnerText) : null;
             var history = sendungsLieferant?.SelectSingleNode("HistoryItemList/*")?.InnerText;
             FirstSoftwareCertificate = string.IsNullOrEmpty(history) ? null : history;
         }
@@ -44,22 +50,42 @@ namespace Tallatix.Elster.DataServer.Provider
 
         public bool IsCertificateUsed { get; }
 
+        public string StickName { get; }
+
+        public string SavedPin { get; }
+
         public IEnumerable<EngelHelper.ComparisonValue> CertificateComparisonValues
         {
             get
             {
-                var name = ActiveCertificateType == CertificateType.Software ? Path.GetFileName(FirstSoftwareCertificate ?? string.Empty) : _stickName;
+                var name = ActiveCertificateType == CertificateType.Software ? Path.GetFileName(FirstSoftwareCertificate ?? string.Empty) : StickName;
                 return string.IsNullOrEmpty(name) ? new EngelHelper.ComparisonValue[0] : new[] { new EngelHelper.ComparisonValue("Certificate", name) };
             }
         }
 
-        /// <summary>The settings of the data server's central data; null when they cannot be read.</summary>
+        /// <summary>
+        /// The settings where the configuration program saves them: the configuration of Magpie.sdb
+        /// when the data server's data path holds one, else the data server's central data. Null
+        /// when they cannot be read.
+        /// </summary>
         public static IConfigDataProvider Create(IElsterDataServer dataServer)
         {
             try
             {
                 string scope, xml;
-                dataServer.GetData(DataProviderActionType.CentralData, string.Empty, out scope, string.Empty, out xml);
+                var dataPath = DataServerProvider.GetDefinedDataPath(dataServer);
+                if (File.Exists(Path.Combine(dataPath, Lannetra.Components.Elster.DataProvider.DataServerProvider.DatabaseFileName)))
+                {
+                    using (var configServer = Lannetra.Components.Elster.DataProvider.DataServerProvider.GetInitializedDataServer(dataPath, string.Empty))
+                    {
+                        configServer.GetData(ElsterDbDeclarations.DataProviderActionType.GetConfig, string.Empty, out scope, string.Empty, out xml);
+                    }
+                }
+                else
+                {
+                    dataServer.GetData(DataProviderActionType.CentralData, string.Empty, out scope, string.Empty, out xml);
+                }
+
                 var document = new XmlDocument();
                 document.LoadXml(xml);
                 return new ConfigDataProvider(document.SelectSingleNode("ElsterDaten/Zentrale/SendungsLieferant"));

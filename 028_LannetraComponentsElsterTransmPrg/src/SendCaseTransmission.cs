@@ -3,21 +3,26 @@ namespace Lannetra.Components.Elster.Transmission.Dialog
     using System;
     using System.Collections.Generic;
     using System.Globalization;
+    using System.IO;
     using System.Linq;
+    using System.Windows.Forms;
     using System.Xml;
     using Lannetra.Components.ElsterAccess;
     using Lannetra.Components.ElsterInterfaces.V2;
     using Lannetra.Components.Elster.Transmission.Dialog.Model;
     using Lannetra.Components.Elster.Transmission.Result;
     using Lannetra.Components.Elster.TransmissionInterfaces;
+    using Lannetra.Components.ElsterUiLibrary;
     using Lannetra.Components.ElsterUtilities;
+    using Lannetra.Components.EricWrapper;
     using Tallatix.Elster.DataServer;
     using Tallatix.Elster.DataServer.Provider;
 
     /// <summary>
     /// Sends one tax case of the send list through ERiC, reports progress and result to the
-    /// controller through <see cref="ProgressHandler"/> and <see cref="ResultHandler"/>, and writes
-    /// the outcome back to the case: state, delivery date, transfer ticket and protocol.
+    /// controller through <see cref="ProgressHandler"/> and <see cref="ResultHandler"/>, writes
+    /// the outcome back to the case: state, delivery date, transfer ticket and protocol, and takes
+    /// the case off the send list.
     /// </summary>
     internal class SendCaseTransmission
     {
@@ -52,15 +57,35 @@ namespace Lannetra.Components.Elster.Transmission.Dialog
         /// <summary>The GUIDs of the send list (<c>Zentrale/SendCase/GUID</c>) of the central data.</summary>
         public static IList<Guid> ReadSendCaseList(IElsterDataServer dataServer)
         {
-            string scope, xml;
-            dataServer.GetData(DataProviderActionType.CentralData, string.Empty, out scope, string.Empty, out xml);
-            var document = new XmlDocument();
-            document.LoadXml(xml);
-            return document.SelectNodes("ElsterDaten/Zentrale/SendCase/GUID").Cast<XmlNode>().Select(n => Guid.Parse(n.InnerText)).ToList();
+            return ReadCentralData(dataServer).SelectNodes("ElsterDaten/Zentrale/SendCase/GUID").Cast<XmlNode>().Select(n => Guid.Parse(n.InnerText)).ToList();
         }
 
-        /// <summary>Sends the case and writes the outcome to it.</summary>
-        public void Run(ITransmissionController controller)
+        /// <summary>
+        /// The certificate the signing settings choose, with the saved PIN, else with the PIN that
+        /// the PIN dialog asks; null when the dialog is cancelled.
+        /// </summary>
+        public static Certificate GetCertificate(IConfigDataProvider config)
+        {
+            var isSoftware = config.ActiveCertificateType == CertificateType.Software;
+            var pin = config.SavedPin;
+            if (pin == null)
+            {
+                using (var dialog = new PinDialog { CertificateName = isSoftware ? Path.GetFileName(config.FirstSoftwareCertificate) : config.StickName, CertificateType = isSoftware ? "Software-Zertifikat" : "Sicherheitsstick" })
+                {
+                    if (dialog.ShowDialog() != DialogResult.OK)
+                    {
+                        return null;
+                    }
+
+                    pin = dialog.Pin;
+                }
+            }
+
+            return isSoftware ? (Certificate)new SoftwareCertificate(config.FirstSoftwareCertificate, pin) : new StickCertificate(config.StickName, string.Empty, pin);
+        }
+
+        /// <summary>Sends the case, signed with the certificate unless it is null, and writes the outcome to it.</summary>
+        public void Run(ITransmissionController controller, Certificate certificate)
         {
             var progress = new ProgressHandler(controller, this.SendCaseType);
             var resultHandler = new ResultHandler(controller);
@@ -71,7 +96,7 @@ namespace Lannetra.Components.Elster.Transmission.Dialog
             using (var access = new EricAccess())
             {
                 progress.OnProgress(TransmissionStep.TransmissionToOutbox);
-                answer = new ElsterExecuteOperation(access).ElsterSend(data);
+                answer = new ElsterExecuteOperation(access).ElsterSend(data, certificate);
             }
 
             progress.OnProgress(TransmissionStep.Completed);
@@ -104,6 +129,23 @@ namespace Lannetra.Components.Elster.Transmission.Dialog
             this._dataServer.SetSingleTaxDataField(this._guid.ToString(), "TransferTicket", answer.TransferTicket, out errorCode, out errorMessage);
             string scope = string.Empty;
             this._dataServer.SetData(DataProviderActionType.Protocol, this._guid.ToString(), ref scope, string.Empty, answer.ServerAnswer, ref errorCode, ref errorMessage);
+
+            var sendCase = ReadCentralData(this._dataServer).SelectSingleNode("ElsterDaten/Zentrale/SendCase");
+            foreach (var node in sendCase.SelectNodes("GUID").Cast<XmlNode>().Where(n => Guid.Parse(n.InnerText) == this._guid).ToList())
+            {
+                sendCase.RemoveChild(node);
+            }
+
+            this._dataServer.SetData(DataProviderActionType.CentralData, string.Empty, ref scope, string.Empty, "<Zentrale>" + sendCase.OuterXml + "</Zentrale>", ref errorCode, ref errorMessage);
+        }
+
+        private static XmlDocument ReadCentralData(IElsterDataServer dataServer)
+        {
+            string scope, xml;
+            dataServer.GetData(DataProviderActionType.CentralData, string.Empty, out scope, string.Empty, out xml);
+            var document = new XmlDocument();
+            document.LoadXml(xml);
+            return document;
         }
 
         /// <summary>The transmission result of ERiC's answer: success, or the failure of its error code.</summary>

@@ -7,6 +7,7 @@ namespace Lannetra.Components.Elster.Transmission.Dialog
     using System.Windows.Forms;
     using Lannetra.Components.Elster.Transmission.Dialog.Model;
     using Lannetra.Components.Elster.TransmissionInterfaces;
+    using Lannetra.Components.EricWrapper;
     using Tallatix.Elster.DataServer;
 
     /// <summary>
@@ -20,6 +21,8 @@ namespace Lannetra.Components.Elster.Transmission.Dialog
         private readonly string _appId;
 
         private readonly IList<Guid> _sendCases;
+
+        private readonly Certificate _certificate;
 
         private readonly Label _caseLabel = new Label { Dock = DockStyle.Top, Height = 24, Font = new Font(SystemFonts.DefaultFont, FontStyle.Bold) };
 
@@ -35,11 +38,12 @@ namespace Lannetra.Components.Elster.Transmission.Dialog
 
         private ListViewItem _current;
 
-        public TransmissionForm(IElsterDataServer dataServer, string appId, IList<Guid> sendCases)
+        public TransmissionForm(IElsterDataServer dataServer, string appId, IList<Guid> sendCases, Certificate certificate)
         {
             this._dataServer = dataServer;
             this._appId = appId;
             this._sendCases = sendCases;
+            this._certificate = certificate;
 
             this.Text = "ELSTER-Übertragung";
             this.ClientSize = new Size(640, 340);
@@ -78,7 +82,7 @@ namespace Lannetra.Components.Elster.Transmission.Dialog
                 this._current = this._results.Items.Add(transmission.Caption);
                 this._current.SubItems.Add(string.Empty);
                 this.Refresh();
-                transmission.Run(this);
+                transmission.Run(this, this._certificate);
                 this._progressBar.Value = i + 1;
             }
 

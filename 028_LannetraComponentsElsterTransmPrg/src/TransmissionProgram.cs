@@ -3,11 +3,12 @@ namespace Lannetra.Components.Elster.Transmission.Dialog
     using System.Globalization;
     using System.Windows.Forms;
     using Lannetra.Components.ElsterUtilities;
+    using Lannetra.Components.EricWrapper;
     using Tallatix.Elster.DataServer.Provider;
 
     /// <summary>
     /// The transmission program LxElster.exe: /appid /datapath /helppath. Sends the tax cases of
-    /// the send list in the database of the data path.
+    /// the send list in the database of the data path, signed where the signing settings say so.
     /// </summary>
     public static class TransmissionProgram
     {
@@ -35,7 +36,18 @@ namespace Lannetra.Components.Elster.Transmission.Dialog
                     return -1;
                 }
 
-                Application.Run(new TransmissionForm(dataServer, appId, SendCaseTransmission.ReadSendCaseList(dataServer)));
+                Certificate certificate = null;
+                var config = ConfigDataProvider.Create(dataServer);
+                if (config.IsCertificateUsed)
+                {
+                    certificate = SendCaseTransmission.GetCertificate(config);
+                    if (certificate == null)
+                    {
+                        return -1;
+                    }
+                }
+
+                Application.Run(new TransmissionForm(dataServer, appId, SendCaseTransmission.ReadSendCaseList(dataServer), certificate));
             }
 
             return 0;
