@@ -56,9 +56,9 @@ namespace Lannetra.Components.Elster.Transmission.Dialog
                 }
                 catch (Exception ex)
                 {
-                    // Errors are logged and rethrown unchanged, leaving the message to the caller.
+                    // Errors are logged and their message is shown; the caller goes on.
                     ProtocolViewProvider.Log.Error(ex.ToString());
-                    throw;
+                    System.Windows.Forms.MessageBox.Show(ex.Message);
                 }
             }
         }
@@ -76,8 +76,7 @@ namespace Lannetra.Components.Elster.Transmission.Dialog
             {
                 string protocol, printFormName, dateDelivered;
                 string code = null;
-                // code stays null and taxType stays at its default if GetTaxType does not fill
-                // them before the dialog shows them.
+                // taxType stays at its default if GetTaxType does not fill it before the dialog shows it.
                 TaxType taxType = default(TaxType);
 
                 try
@@ -100,7 +99,7 @@ namespace Lannetra.Components.Elster.Transmission.Dialog
                 catch (Exception ex)
                 {
                     ProtocolViewProvider.Log.Error(ex.ToString());
-                    throw;
+                    System.Windows.Forms.MessageBox.Show(ex.Message);
                 }
             }
         }
