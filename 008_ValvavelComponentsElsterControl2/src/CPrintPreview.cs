@@ -19,7 +19,9 @@ namespace Valvavel.Components.ElsterControl20
         /// <summary>Preview of the LStB XML of the host (a wage tax certificate not stored yet).</summary>
         public void PrintPreviewLstB(string xmlData, IntPtr parent)
         {
-            var year = DateTime.Now.Year;
+            // The year of the certificate's Dauer (yyyyMMdd-yyyyMMdd); the current year if it has none.
+            var dauer = new PrintManager(this).GetTagFromRoot(xmlData, "//*[local-name()='Lohnsteuerbescheinigung']//*[local-name()='Dauer']");
+            var year = dauer.Length >= 4 ? int.Parse(dauer.Substring(0, 4), CultureInfo.InvariantCulture) : DateTime.Now.Year;
             using (var dataServer = DataServerProvider.GetInitializedDataServer(DataPath, AppId))
             {
                 new PrintManager(this).ExecPrintFunction(xmlData, string.Empty,

@@ -430,7 +430,7 @@ namespace Valvavel.Components.ElsterControl20
         /// Evaluates tag as an XPath on the whole document. It returns "" for empty input, no match
         /// or a parse error.
         /// </summary>
-        protected string GetTagFromRoot(string xml, string tag)
+        internal string GetTagFromRoot(string xml, string tag)
         {
             if (tag == "" || xml == "")
             {
