@@ -143,6 +143,15 @@ public sealed class PrintingTests : IDisposable
   }
 
   [Fact]
+  public void LstbPrintPreviewIsHeadedWithTheYearOfTheCertificatesDauer()
+  {
+    var xml = "<Elster xmlns='" + Ns + "'><DatenTeil><Nutzdatenblock><Nutzdaten><Lohnsteuerbescheinigung xmlns='http://finkonsens.de/rms/elo/lstb/v202501'>"
+      + "<Dauer>20250101-20251231</Dauer></Lohnsteuerbescheinigung></Nutzdaten></Nutzdatenblock></DatenTeil></Elster>";
+    var shown = Shown(() => new CPrintPreview { AppId = "LG", DataPath = _dataPath }.PrintPreviewLstB(xml, IntPtr.Zero));
+    Assert.StartsWith("Lohnsteuerbescheinigung 2025  (Vorschau)", shown.Header);
+  }
+
+  [Fact]
   public void PdfExportWritesAReadablePdfOfTheCase()
   {
     var file = Path.Combine(_dataPath, "export.pdf");
