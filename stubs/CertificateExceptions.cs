@@ -24,10 +24,6 @@ namespace Lannetra.Components.Elster.TransmissionInterfaces.Exceptions
   /// <summary>The security device holding the certificate is not connected.</summary>
   public class CertificateNotConnectedException : TransmissionException
   {
-    public CertificateNotConnectedException()
-    {
-    }
-
     public CertificateNotConnectedException(string message) : base(message)
     {
     }

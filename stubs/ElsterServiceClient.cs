@@ -7,8 +7,6 @@ namespace Lannetra.Components.ElsterService
 {
   public sealed class ErrorInfo
   {
-    public string Key { get; set; }
-
     public string Explanation { get; set; }
   }
 
@@ -21,7 +19,7 @@ namespace Lannetra.Components.ElsterService
     {
       using (var settings = Registry.CurrentUser.OpenSubKey(SettingsKey))
       {
-        return new ErrorInfo { Key = key, Explanation = settings?.GetValue(key) as string };
+        return new ErrorInfo { Explanation = settings?.GetValue(key) as string };
       }
     }
   }

@@ -1,6 +1,6 @@
 // Stands in for the maker's COM help viewer LxHhlp10 (LXHelpClass, which opens a Windows .chm
 // file at a context id through HTML Help). Here the help file must exist; it is then handed to
-// WinForms' Help.ShowHelp with the topic id, and the request is kept in LastRequest.
+// WinForms' Help.ShowHelp with the topic id.
 using System;
 using System.Globalization;
 using System.IO;
@@ -18,9 +18,6 @@ namespace LxHhlp10
     /// <summary>HTML Help's HH_HELP_CONTEXT: show the topic mapped to a context id.</summary>
     public const int HelpContext = 15;
 
-    /// <summary>The help file and context id of the last shown topic.</summary>
-    public static Tuple<string, int> LastRequest { get; private set; }
-
     public void CallHelp(int hwnd, string helpFile, int command, int contextId)
     {
       if (command != HelpContext)
@@ -33,7 +30,6 @@ namespace LxHhlp10
         throw new FileNotFoundException("Hilfedatei nicht gefunden: " + helpFile, helpFile);
       }
 
-      LastRequest = Tuple.Create(helpFile, contextId);
       Help.ShowHelp(null, helpFile, HelpNavigator.TopicId, contextId.ToString(CultureInfo.InvariantCulture));
     }
   }

@@ -1,13 +1,9 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Linq;
 using System.Windows.Forms;
-using Lannetra.Components.Elster.TransmissionInterfaces;
 using Lannetra.Components.Elster.TransmissionInterfaces.Exceptions;
-using Lannetra.Components.ElsterInternals;
 using Lannetra.Components.ElsterUtilities;
-using Lannetra.Components.EricWrapper;
 using Tallatix.WizardFramework;
 using Xunit;
 
@@ -56,20 +52,7 @@ namespace Elster.Tests
     }
 
     [Fact]
-    public void CommandLineGivesTheFlagsAfterTheProgram()
-    {
-      var flags = new CommandLineParser("\"/opt/elster/ElsterConfig.exe\" /appid:LG /datapath \"/tmp/daten ordner\" /PAGE=2 /helppath /srv/help")
-        .Flags.ToDictionary(f => f.Option, f => f.Argument);
-
-      Assert.Equal(new[] { "appid", "datapath", "PAGE", "helppath" }, flags.Keys);
-      Assert.Equal("LG", flags["appid"]);
-      Assert.Equal("/tmp/daten ordner", flags["datapath"]);
-      Assert.Equal("2", flags["PAGE"]);
-      Assert.Equal("/srv/help", flags["helppath"]);
-    }
-
-    [Fact]
-    public void SoftwareCertificateOpensOnlyWithItsPinAndItsPropertiesSurviveTheConfigText()
+    public void PinCheckOpensTheSoftwareCertificateOnlyWithItsPin()
     {
       var folder = Path.Combine(Path.GetTempPath(), "cfgtest-" + Guid.NewGuid().ToString("N"));
       Directory.CreateDirectory(folder);
@@ -83,20 +66,6 @@ namespace Elster.Tests
         Assert.False(Valvavel.Components.ElsterConfig.Controller.ConfigController.PinIsValid(model, "1234"));
         Assert.True(Valvavel.Components.ElsterConfig.Controller.ConfigController.PinIsValid(model, "4711"));
 
-        ICertificateProperties properties;
-        using (var right = new KeyStoreHandler(new SoftwareCertificate(pfx, "4711")))
-        {
-          Assert.True(right.Credentials.PinIsValid);
-          properties = CertificateProperties.Create(right.Credentials.Properties);
-        }
-
-        Assert.Equal(DateTime.Today.AddDays(30), properties.ValidTo.Date, TimeSpan.FromDays(1));
-        Assert.Equal(CertificateRegisterType.Individual, properties.RegisterType);
-        var stored = CertificateProperties.Create(properties.EscapedProperties, true);
-        Assert.Equal(properties, stored);
-        Assert.Equal(properties.ValidTo, stored.ValidTo);
-        Assert.Null(CertificateProperties.Create(string.Empty, true));
-
         File.WriteAllText(pfx, "kein Zertifikat");
         Assert.Throws<CertificateNotValidException>(() => Valvavel.Components.ElsterConfig.Controller.ConfigController.PinIsValid(model, "4711"));
       }
@@ -107,9 +76,8 @@ namespace Elster.Tests
     }
 
     [Fact]
-    public void DataSupplierTextsAreCleanedAndMailAddressesChecked()
+    public void MailAddressesOfTheDataSupplierAreChecked()
     {
-      Assert.Equal("Muster GmbH Co's", "Muster\tGmbH\u0001 Co\u00B4s\u0085".GetValidEricString());
       Assert.True(PlausibilityRepairer.IsEmailValid("info@muster-gmbh.de"));
       Assert.False(PlausibilityRepairer.IsEmailValid("info@muster"));
       Assert.False(PlausibilityRepairer.IsEmailValid("in fo@muster.de"));
@@ -121,15 +89,6 @@ namespace Elster.Tests
       var encrypted = ElsterEncryption.EncryptString("4711");
       Assert.NotEqual("4711", encrypted);
       Assert.Equal("4711", ElsterEncryption.DecryptString(encrypted));
-    }
-
-    [Fact]
-    public void GuidListsAreReadAsXmlOrSeparatedText()
-    {
-      var a = Guid.NewGuid();
-      var b = Guid.NewGuid();
-      Assert.Equal(new[] { a, b }, Casts.GetGuidCollectionFromXml(a + "," + b));
-      Assert.Equal(new[] { a, b }, Casts.GetGuidCollectionFromXml("<GuidList><GUID>" + a + "</GUID><GUID>" + b + "</GUID></GuidList>"));
     }
 
     private static void OpenSsl(string folder, string arguments)

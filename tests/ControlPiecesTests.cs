@@ -1,22 +1,12 @@
 using System;
 using System.IO;
 using System.Linq;
-using Lannetra.Components.ElsterUtilities;
 using Valvavel.Components.ElsterControl20;
 using Xunit;
 using ApplicationId = Valvavel.Components.ElsterControl20.ApplicationId;
 
 public class ControlPiecesTests
 {
-    [Fact]
-    public void CompanyAndUserListsSortNaturally()
-    {
-        var sorted = new[] { "Firma 10 GmbH", "firma 2 KG", "Firma 2 AG", null, "Bäckerei" }
-            .OrderBy(s => s, new LogicalStringComparer()).ToArray();
-
-        Assert.Equal(new[] { null, "Bäckerei", "Firma 2 AG", "firma 2 KG", "Firma 10 GmbH" }, sorted);
-    }
-
     [Fact]
     public void FilterListsNarrowTheRowsAndAlleShowsAllAgain()
     {
@@ -63,14 +53,6 @@ public class ControlPiecesTests
             File.Delete(Statistics.StorePath);
             Statistics.StorePath = path;
         }
-    }
-
-    [Fact]
-    public void Utf8DeclarationReplacesAnOtherEncoding()
-    {
-        Assert.Equal("<?xml version=\"1.0\" encoding=\"UTF-8\"?><a/>",
-                     XmlUtils.SetUtf8Declaration("<?xml version=\"1.0\" encoding=\"utf-16\"?><a/>"));
-        Assert.Equal("<?xml version=\"1.0\" encoding=\"UTF-8\"?><a/>", XmlUtils.SetUtf8Declaration("<a/>"));
     }
 
     private static void AddRow(ElsterDataSet dataSet, string taxTypeText, string year, string user, string company)

@@ -4,7 +4,6 @@ using System.Xml;
 using Lannetra.Components.Elster.DataProvider;
 using Lannetra.Components.Elster.DataServer;
 using Lannetra.Components.Elster.DbDeclarations;
-using Microsoft.Win32;
 using Valvavel.Core.Persistence;
 using Xunit;
 using Action = Lannetra.Components.Elster.DbDeclarations.ElsterDbDeclarations.DataProviderActionType;
@@ -177,38 +176,6 @@ public sealed class MagpieDataServerTests : IDisposable
 
     _server.GetData(Action.TaxData, "*", out _, "", out var xml);
     Assert.Single(Load(xml).SelectNodes("//Steuerdaten"));
-  }
-
-  [Fact]
-  public void DeletingACaseRemovesTheLohnGehaltExportItWasMadeFrom()
-  {
-    var database = Path.Combine(_dataPath, "loge");
-    var folder = Path.Combine(database, "F7", "LG", "Elster");
-    Directory.CreateDirectory(folder);
-    var export = "<Elster xmlns='http://www.elster.de/elsterxml/schema/v11'><Empfaenger id='L'>BY</Empfaenger><Steuernummer>9198012345678</Steuernummer><Jahr>2024</Jahr><Zeitraum>1</Zeitraum></Elster>";
-    File.WriteAllText(Path.Combine(folder, "LSTB_20240105101000.xml"), export);
-    File.WriteAllText(Path.Combine(folder, "LSTB_20240105101200.xml"), export);
-    using (var key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Tallatix\lohn + gehalt\Verzeichnisse"))
-    {
-      key.SetValue("Datenbank", database);
-    }
-
-    try
-    {
-      var guid = Guid.NewGuid();
-      Write(TaxCase(guid, "LStB", "Delayed", "7"));
-      _server.DeleteTaxCase(guid.ToString());
-
-      // The newest export before the supply date went with the case; the later one stays.
-      Assert.False(File.Exists(Path.Combine(folder, "LSTB_20240105101000.xml")));
-      Assert.True(File.Exists(Path.Combine(folder, "LSTB_20240105101200.xml")));
-      _server.GetData(Action.TaxData, guid.ToString(), out _, "", out var xml);
-      Assert.Empty(Load(xml).SelectNodes("//Steuerdaten"));
-    }
-    finally
-    {
-      Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Tallatix\lohn + gehalt");
-    }
   }
 
   [Fact]

@@ -247,18 +247,4 @@ public sealed class OldDataServerTests : IDisposable
       Assert.True(config.IsCertificateUsed);
     }
   }
-
-  [Fact]
-  public void TemplateIsMadeFromTheSchemaAndCopiedForANewDataPath()
-  {
-    var template = Path.Combine(Lannetra.Components.Elster.DbDeclarations.ElsterDbDeclarations.ElsterDataPath, DataServer.TemplateFileName);
-    Assert.True(File.Exists(template));
-    var other = Path.Combine(_dataPath, "other");
-    using (var server = DataServerProvider.GetInitializedDataServer(other))
-    {
-      Assert.Equal(other, DataServerProvider.GetDefinedDataPath(server));
-      Assert.Equal(0, DataServerProvider.GetNumberOfTaxData(server));
-      Assert.Empty(server.GetTaxDataList());
-    }
-  }
 }

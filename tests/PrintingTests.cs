@@ -127,8 +127,8 @@ public sealed class PrintingTests : IDisposable
   public void StoredPdfProtocolIsWrittenForTheViewerAndTheDialogSaysWhereWithoutOne()
   {
     var shown = Shown(() => ProtocolViewProvider.ShowTransmissionProtocol(new NoOwner(), _dataPath, "LG", _withPdf));
-    Assert.Equal(_pdf, File.ReadAllBytes(shown.Dialog.PdfFile));
-    Assert.Contains("PDF-Protokoll: " + shown.Dialog.PdfFile, shown.Notes);
+    var pdfFile = shown.Notes.Split('\n').Single(line => line.StartsWith("PDF-Protokoll: ")).Substring("PDF-Protokoll: ".Length).Trim();
+    Assert.Equal(_pdf, File.ReadAllBytes(pdfFile));
   }
 
   [Fact]

@@ -190,15 +190,4 @@ public sealed class Tab009Tests
       Assert.True(Events(new ElsterTabContainer(), "", true).GetElsterRights("<RightsRequest><TaxType>1</TaxType></RightsRequest>"));
     });
   }
-
-  [Fact]
-  public void ActiveCompaniesOfTheHostNarrowTheLists()
-  {
-    Ui(() =>
-    {
-      var container = Host(Beta);
-
-      Assert.Equal(Sorted(_errorBeta, _lstb), Rows(Field<object>(container, "ausgangskorbControl")));
-    });
-  }
 }

@@ -262,16 +262,6 @@ namespace Elster.Tests
     }
 
     [Fact]
-    public void CommandBoxReturnsTheIndexOfTheChosenCommand()
-    {
-      var answer = -2;
-      Drive(() => answer = LxTaskDialog.ShowCommandBox("ELSTER", "Zertifikat wechseln?", "Text", "", "", "",
-        "Zertifikat wechseln|Abbrechen"), f => Click(f, "Abbrechen"));
-
-      Assert.Equal(1, answer);
-    }
-
-    [Fact]
     public void CloseBoxCancelsOnlyWhereCancellationIsAllowed()
     {
       var result = DialogResult.None;

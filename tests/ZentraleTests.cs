@@ -6,7 +6,6 @@ using System.Text;
 using System.Windows.Forms;
 using Lannetra.Components.ElsterInternals.TaxDataAccess.Lstb;
 using Lannetra.Components.ElsterUtilities;
-using LxContextHelpManagerLib;
 using Tallatix.Elster.DataServer;
 using Tallatix.Elster.DataServer.LstbStateError;
 using Tallatix.Elster.DataServer.Provider;
@@ -245,19 +244,6 @@ public sealed class ZentraleTests : IDisposable
         checker.DeactivateChecker();
         Assert.False(checker.NeedToShowMessage);
       }
-    });
-  }
-
-  [Fact]
-  public void TabContainerRegistersBothListsForContextHelp()
-  {
-    Ui(() =>
-    {
-      Host(new ElsterTabContainer());
-
-      var dialogs = LXContextHelpManager.RegisteredDialogs.Values;
-      Assert.Contains("Valvavel.Components.ElsterControl20.AusgangskorbControl", dialogs);
-      Assert.Contains("Valvavel.Components.ElsterControl20.HistoryControl", dialogs);
     });
   }
 

@@ -79,11 +79,6 @@ namespace Lannetra.Components.Elster.DataServer
       }
     }
 
-    public void DeleteTaxCase(string guid)
-    {
-      _dataTools.ExecDeleteTaxCase(guid);
-    }
-
     public IEntityContext GetEntityContextScope()
     {
       return _dataTools.SqLiteEntityContext;

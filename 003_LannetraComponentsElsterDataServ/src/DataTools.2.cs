@@ -1,7 +1,9 @@
+using Valvavel.Core.Diagnostics;
 using Valvavel.Core.Persistence;
 using Valvavel.Core.Persistence.SqlQuery;
 using Lannetra.Components.Elster.DbDeclarations;
 using Lannetra.Components.Elster.DbUtilities;
+using Lannetra.Components.ElsterInterfaces.V2;
 using Lannetra.Components.ElsterUtilities;
 using System;
 using System.IO;

@@ -75,32 +75,6 @@ namespace Lannetra.Components.Elster.DataServer
       guidListOut = string.Join(",", guids);
     }
 
-    /// <summary>Deletes a tax case with its blobs and the Lohn+Gehalt files it was made from.</summary>
-    public void ExecDeleteTaxCase(string guid)
-    {
-      CheckIfObjectIsDisposed();
-      RemoveReferencedXmlFilesInLogeDatabase(guid);
-      using (new EntityContextScope(SqLiteEntityContext))
-      {
-        var taxDataStore = new EntityAccessor<TaxDataEntity>();
-        var blobDataStore = new EntityAccessor<BlobDataEntity>();
-        using (var transaction = new EntityTransactionScope())
-        {
-          if (taxDataStore.TryLoadEntity(Query(TaxDataEntity.Fields.Guid, guid), out var taxDataEntity))
-          {
-            taxDataStore.Delete(taxDataEntity);
-          }
-
-          if (blobDataStore.TryLoadEntity(Query(BlobDataEntity.Fields.TaxDataGuid, guid), out var blobDataEntity))
-          {
-            blobDataStore.Delete(blobDataEntity);
-          }
-
-          transaction.Complete();
-        }
-      }
-    }
-
     /// <summary>The configuration as a Zentrale element.</summary>
     public void ExecGetConfig(ref string xmlDataOut)
     {

@@ -7,6 +7,7 @@ using System.Security.Cryptography;
 using System.Text.RegularExpressions;
 using System.Xml;
 using System.Xml.XPath;
+using Valvavel.Core.Diagnostics;
 using Valvavel.Core.Persistence;
 using Lannetra.Components.Elster.DbDeclarations;
 using Lannetra.Components.Elster.DbUtilities;

@@ -22,9 +22,6 @@ namespace Lannetra.Components.Elster.DataServer
     /// <summary>SetConfig: stores a configuration; TaxData: writes the Steuerdaten of the XML, guidListOut their GUIDs.</summary>
     void SetData(ElsterDbDeclarations.DataProviderActionType action, string guidList, out string guidListOut, string dataIn, string xmlData, out int errorCode, out string errorMessage);
 
-    /// <summary>Deletes a tax case and the Lohn+Gehalt export files it was made from.</summary>
-    void DeleteTaxCase(string guid);
-
     IEntityContext GetEntityContextScope();
 
     IList<GeneralEntity> GetGeneralList();

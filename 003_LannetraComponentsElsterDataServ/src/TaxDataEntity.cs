@@ -503,12 +503,6 @@ namespace Lannetra.Components.Elster.DataServer
                 get;
                 set;
             }
-
-            string ReserveText1
-            {
-                get;
-                set;
-            }
         }
 
         #endregion
@@ -1541,18 +1535,6 @@ namespace Lannetra.Components.Elster.DataServer
             set
             {
                 _data.EricReturnCode = value;
-            }
-        }
-
-        public string ReserveText1
-        {
-            get
-            {
-                return _data.ReserveText1;
-            }
-            set
-            {
-                _data.ReserveText1 = value;
             }
         }
 

@@ -749,8 +749,6 @@ namespace Lannetra.Components.Elster.DbUpdate
 						#endregion 
 
 						#region //Operational Array SlSignatur
-						string useCard = "1";
-
 						generalEntity.SlTel = slTel;
 						generalEntity.SlEmail = slEmail;
 						generalEntity.SlWeb = slWeb;
@@ -777,9 +775,6 @@ namespace Lannetra.Components.Elster.DbUpdate
 							// If SlCardName has only one field, the save-pin value becomes an
 							// empty string here, not the "1" used when SlCardName is empty.
 							slSignatureSavePin = dummy;
-							// useCard
-							dummy = splCardName.Length > 2 ? splCardName[2] : "1";
-							useCard = dummy;
 						}
 
 						// The first SlCardName field is the PIN and the second the save-pin flag.

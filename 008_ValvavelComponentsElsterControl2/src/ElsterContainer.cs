@@ -266,8 +266,10 @@ namespace Valvavel.Components.ElsterControl20
             ausgangskorbControl.EcObject.Clear();
 
             // Disposing destroys the handle again, which comes back here.
-
-            if (!Disposing) Dispose();
+            if (!Disposing)
+            {
+                Dispose();
+            }
 
             // Statistics
             ApplicationId appId = ElsterControlItem.GetApplicationId(_appId);

@@ -697,7 +697,10 @@ namespace Valvavel.Components.ElsterControl20
             }
 
             // Sent and accepted cases belong to the history.
-            if (item.State == StatusIDs.Sent || item.State == StatusIDs.Accepted) return false;
+            if (item.State == StatusIDs.Sent || item.State == StatusIDs.Accepted)
+            {
+                return false;
+            }
 
             return true;
         }

@@ -157,8 +157,10 @@ namespace Valvavel.Components.ElsterControl20
 			}
 
 			// Disposing destroys the handle again, which comes back here.
-
-			if (!Disposing) Dispose();
+			if (!Disposing)
+			{
+				Dispose();
+			}
 
 			// Statistics
 			ApplicationId appId = ElsterControlItem.GetApplicationId(_appId);

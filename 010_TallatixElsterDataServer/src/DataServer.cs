@@ -10,8 +10,8 @@ using Valvavel.Core.Persistence;
 namespace Tallatix.Elster.DataServer
 {
     /// <summary>
-    /// The data server on Elster.sdb of a data path: SetParam names the data path and the
-    /// application, Initialize opens the database (made from ElsTemplate.sdb when missing).
+    /// The data server on Elster.sdb of a data path: SetParam names the data path (the application
+    /// it is also given is not needed), Initialize opens the database (made from ElsTemplate.sdb when missing).
     /// </summary>
     public class DataServer : IElsterDataServer
     {
@@ -19,13 +19,10 @@ namespace Tallatix.Elster.DataServer
         public const string TemplateFileName = "ElsTemplate.sdb";
 
         private string _dataPath = string.Empty;
-        private string _appId = string.Empty;
         private DataTools _dataTools;
 
         /// <summary>The data path the database lies in.</summary>
         public string DataPath => string.IsNullOrEmpty(_dataPath) ? ElsterDbDeclarations.ProAppDataPath : _dataPath;
-
-        public string AppId => _appId;
 
         private DataTools Tools => _dataTools ?? throw new InvalidOperationException("The data server is not initialized.");
 
@@ -39,7 +36,6 @@ namespace Tallatix.Elster.DataServer
                     _dataPath = value ?? string.Empty;
                     break;
                 case ParamIdentifier.FACHANWENDUNG_IDENTIFIER:
-                    _appId = value ?? string.Empty;
                     break;
                 default:
                     errorcode = ErrorCode.INVALID_PARAMETER;

@@ -127,9 +127,6 @@ CREATE TABLE [SendCases] (
 CREATE INDEX [IX_TaxData_Status] ON [TaxData] ([Status]);
 CREATE INDEX [IX_TaxData_Year] ON [TaxData] ([Year]);
 
--- name: ProminentTaxDataFieldsQueryEntity.SelectProminentTaxDataFields
-SELECT Guid, ReserveText1, TaxType, Status, FirmaId, UserIdAuthor, Year, Code, Preview, Data, ReserveFlag1 AS HiddenFlag, Firma1, DateDelivered, DateSupplied FROM [TaxData] ORDER BY rowid
-
 -- name: ProminentTaxDataFieldsQueryEntity.SelectProminentTaxDataOutboxFields
 SELECT Guid, ReserveText1, TaxType, Status, FirmaId, UserIdAuthor, Year, Code, Preview, Data, ReserveFlag1 AS HiddenFlag, Firma1, DateDelivered, DateSupplied FROM [TaxData]
 WHERE IFNULL([Status], '') NOT IN ('Sent', 'Accepted') OR [TaxType] = 'LStB'

@@ -466,24 +466,5 @@ namespace Tallatix.Elster.DataServer
         }
 
         #endregion
-
-        #region Fields
-
-        public sealed partial class Fields
-        {
-            private Fields()
-            {
-            }
-            private static IFieldInfo _key = new FieldInfo(typeof(GeneralEntity), "Key");
-            public static IFieldInfo Key
-            {
-                get
-                {
-                    return _key;
-                }
-            }
-        }
-
-        #endregion
     }
 }

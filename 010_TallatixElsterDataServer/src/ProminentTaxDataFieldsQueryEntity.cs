@@ -254,12 +254,6 @@ namespace Tallatix.Elster.DataServer
 
         #region Public Methods
 
-        public static IList<ProminentTaxDataFieldsQueryEntity> LoadEntitiesSelectProminentTaxDataFields()
-        {
-            ISqlParameterCollection parameters = (new SqlParameterCollection());
-            return new QueryEntityAccessor<ProminentTaxDataFieldsQueryEntity>().LoadEntities(parameters, ProminentTaxDataFieldsQueryEntity.Selects.SelectProminentTaxDataFields);
-        }
-
         public static IList<ProminentTaxDataFieldsQueryEntity> LoadEntitiesSelectProminentTaxDataOutboxFields()
         {
             ISqlParameterCollection parameters = (new SqlParameterCollection());
@@ -338,14 +332,6 @@ namespace Tallatix.Elster.DataServer
         {
             private Selects()
             {
-            }
-            private static ISelectInfo _selectProminentTaxDataFields = new SelectInfo("SelectProminentTaxDataFields");
-            public static ISelectInfo SelectProminentTaxDataFields
-            {
-                get
-                {
-                    return _selectProminentTaxDataFields;
-                }
             }
             private static ISelectInfo _selectProminentTaxDataOutboxFields = new SelectInfo("SelectProminentTaxDataOutboxFields");
             public static ISelectInfo SelectProminentTaxDataOutboxFields

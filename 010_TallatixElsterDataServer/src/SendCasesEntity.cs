@@ -124,24 +124,5 @@ namespace Tallatix.Elster.DataServer
         }
 
         #endregion
-
-        #region Fields
-
-        public sealed partial class Fields
-        {
-            private Fields()
-            {
-            }
-            private static IFieldInfo _guid = new FieldInfo(typeof(SendCasesEntity), "Guid");
-            public static IFieldInfo Guid
-            {
-                get
-                {
-                    return _guid;
-                }
-            }
-        }
-
-        #endregion
     }
 }

@@ -102,10 +102,6 @@ namespace Valvavel.Core.Persistence.Runtime
       {
         result = this;
       }
-      else if (method.Name == "get_IsModified")
-      {
-        result = IsModified;
-      }
       else if (method.Name.StartsWith("get_", StringComparison.Ordinal))
       {
         object value;

@@ -6,7 +6,6 @@ namespace Valvavel.Core.Persistence.SqlQuery
   public enum CompareOperator
   {
     Equal,
-    NotEqual,
   }
 
   /// <summary>A filter over one entity's table: its terms are joined with AND.</summary>
@@ -22,11 +21,12 @@ namespace Valvavel.Core.Persistence.SqlQuery
 
   public sealed class TermCollection
   {
-    private readonly List<KeyValuePair<string, KeyValuePair<CompareOperator, object>>> _terms = new List<KeyValuePair<string, KeyValuePair<CompareOperator, object>>>();
+    private readonly List<KeyValuePair<string, object>> _terms = new List<KeyValuePair<string, object>>();
 
+    /// <summary>Adds the term field = value (Equal is the only operator).</summary>
     public void AddCompare(IFieldInfo field, CompareOperator compareOperator, object value)
     {
-      _terms.Add(new KeyValuePair<string, KeyValuePair<CompareOperator, object>>(field.Name, new KeyValuePair<CompareOperator, object>(compareOperator, value)));
+      _terms.Add(new KeyValuePair<string, object>(field.Name, value));
     }
 
     internal string ToSql(List<KeyValuePair<string, object>> values)
@@ -38,8 +38,8 @@ namespace Valvavel.Core.Persistence.SqlQuery
 
       var conditions = _terms.Select((term, i) =>
       {
-        values.Add(new KeyValuePair<string, object>("p" + i, term.Value.Value));
-        return $"[{term.Key}] {(term.Value.Key == CompareOperator.Equal ? "=" : "<>")} @p{i}";
+        values.Add(new KeyValuePair<string, object>("p" + i, term.Value));
+        return $"[{term.Key}] = @p{i}";
       });
       return " WHERE " + string.Join(" AND ", conditions.ToList());
     }

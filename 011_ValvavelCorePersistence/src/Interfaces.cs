@@ -12,9 +12,6 @@ namespace Valvavel.Core.Persistence
   /// <summary>Row identity of a loaded or new entity.</summary>
   public interface IEntityHandle
   {
-    long RowId { get; }
-
-    bool IsNew { get; }
   }
 
   public interface IEntityHandleProvider
@@ -24,7 +21,6 @@ namespace Valvavel.Core.Persistence
 
   public interface IModifiedFlagProvider
   {
-    bool IsModified { get; }
   }
 
   public interface IEntityData
@@ -64,8 +60,6 @@ namespace Valvavel.Core.Persistence
 
   public interface IFieldInfo
   {
-    Type EntityType { get; }
-
     string Name { get; }
   }
 
@@ -93,11 +87,8 @@ namespace Valvavel.Core.Persistence
   {
     public FieldInfo(Type entityType, string name)
     {
-      EntityType = entityType;
       Name = name;
     }
-
-    public Type EntityType { get; }
 
     public string Name { get; }
   }

@@ -1,13 +1,9 @@
 using System;
-using System.Collections.Generic;
 
 namespace Valvavel.Core.Persistence.Runtime
 {
   public interface IEntityManager<T> where T : class, IEntity
   {
-    IList<T> LoadEntities();
-
-    T New();
   }
 
   public interface IEntityManagerFactory

@@ -81,29 +81,6 @@ namespace Lannetra.Components.Elster.DbUtilities
     }
 
     /// <summary>
-    /// Gets the attribute value from child node.
-    /// </summary>
-    protected string GetAttributeFromChildNode(XmlNode node, string child)
-    {
-      CheckIfObjectIsDisposed();
-      if (node == null)
-      {
-        return null;
-      }
-      var xmlNode = node.SelectSingleNode(child);
-      if (xmlNode == null || xmlNode.Attributes == null)
-      {
-        return null;
-      }
-      var xmlAttribute = xmlNode.Attributes["info"];
-      if (xmlAttribute != null)
-      {
-        return xmlAttribute.Value;
-      }
-      return null;
-    }
-
-    /// <summary>
     /// Gets the outer XML of the child node.
     /// </summary>
     protected static string GetInnerXmlFromNode(XmlNode node, string child)

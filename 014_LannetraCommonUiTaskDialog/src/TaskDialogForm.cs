@@ -15,7 +15,7 @@ namespace Lannetra.Common.UI.TaskDialog
   internal sealed class TaskDialogForm : Form
   {
     private const int Gap = 10;
-    private static readonly Regex Anchor = new Regex("<a(?:\\s+href\\s*=\\s*\"([^\"]*)\")?\\s*>(.*?)</a>",
+    private static readonly Regex AnchorTagPattern = new Regex("<a(?:\\s+href\\s*=\\s*\"([^\"]*)\")?\\s*>(.*?)</a>",
       RegexOptions.IgnoreCase | RegexOptions.Singleline);
 
     private readonly TaskDialogPage _page;
@@ -342,7 +342,7 @@ namespace Lannetra.Common.UI.TaskDialog
     /// </summary>
     private Label CreateText(string text)
     {
-      if (!_page.EnableHyperlinks || !Anchor.IsMatch(text))
+      if (!_page.EnableHyperlinks || !AnchorTagPattern.IsMatch(text))
       {
         return new Label { Text = text, UseMnemonic = false };
       }
@@ -350,7 +350,7 @@ namespace Lannetra.Common.UI.TaskDialog
       var plain = new StringBuilder();
       var links = new List<Tuple<int, int, string>>();
       var last = 0;
-      foreach (Match m in Anchor.Matches(text))
+      foreach (Match m in AnchorTagPattern.Matches(text))
       {
         plain.Append(text, last, m.Index - last);
         var href = m.Groups[1].Success ? m.Groups[1].Value : m.Groups[2].Value;

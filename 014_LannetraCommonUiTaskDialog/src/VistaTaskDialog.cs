@@ -7,7 +7,6 @@ namespace Lannetra.Common.UI.TaskDialog
   /// <summary>Notifications a <see cref="VistaTaskDialogCallback"/> gets (native TDN_* values).</summary>
   public enum VistaTaskDialogNotification
   {
-    Created = TaskDialogPage.Created,
     ButtonClicked = TaskDialogPage.ButtonClicked,
     HyperlinkClicked = TaskDialogPage.HyperlinkClicked
   }
@@ -40,16 +39,8 @@ namespace Lannetra.Common.UI.TaskDialog
   /// <summary>The dialog while it is shown.</summary>
   public class VistaActiveTaskDialog
   {
-    private readonly TaskDialogForm _form;
-
-    internal VistaActiveTaskDialog(TaskDialogForm form)
+    internal VistaActiveTaskDialog()
     {
-      _form = form;
-    }
-
-    public void EnableButton(int buttonId, bool enable)
-    {
-      _form.EnableButton(buttonId, enable);
     }
   }
 
@@ -101,7 +92,7 @@ namespace Lannetra.Common.UI.TaskDialog
       if (callback != null)
       {
         page.Callback = (form, notification, buttonId, hyperlink, verificationChecked) => callback(
-          new VistaActiveTaskDialog(form),
+          new VistaActiveTaskDialog(),
           new VistaTaskDialogNotificationArgs
           {
             Notification = (VistaTaskDialogNotification) notification,

@@ -16,8 +16,7 @@ namespace Lannetra.Components.Elster.TransmissionInterfaces
     Software = 0,
     SoftwarePse = Software,
     Stick = 1,
-    Personal = Stick,
-    Crypt = 2
+    Personal = Stick
   }
 
   /// <summary>Whom the certificate was registered for at ELSTER.</summary>

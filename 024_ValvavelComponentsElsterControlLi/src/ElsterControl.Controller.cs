@@ -19,17 +19,15 @@ namespace Valvavel.Components.ElsterControl20
     public partial class ElsterControl
     {
         private ElsterController _controller;
-        private IElsterDataServer _dataServer;
         private IElsterTabContainer _rightsHost;
 
         /// <summary>The LStB state checker of this list's data server (set by Initialize).</summary>
         public LstbStateChecker LstbStateChecker { get; private set; }
 
-        /// <summary>Keeps controller and data server; DataPath and AppId stay as set before.</summary>
+        /// <summary>Keeps the controller and checks the LStB states of the data server; DataPath and AppId stay as set before.</summary>
         public void Initialize(ElsterController controller, IElsterDataServer dataServer)
         {
             _controller = controller;
-            _dataServer = dataServer;
             LstbStateChecker = new LstbStateChecker(dataServer);
         }
 

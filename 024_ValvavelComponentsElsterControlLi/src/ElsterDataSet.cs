@@ -54,11 +54,6 @@ namespace Valvavel.Components.ElsterControl20
             public DataColumn InfoTypeColumn { get; }
             public DataColumn PeriodColumn { get; }
 
-            public ElsterDatenRow this[int index]
-            {
-                get { return (ElsterDatenRow)Rows[index]; }
-            }
-
             public ElsterDatenRow NewElsterDatenRow()
             {
                 return (ElsterDatenRow)NewRow();

@@ -62,13 +62,6 @@ namespace Lannetra.Components.ElsterUiLibrary
         /// <summary>The protocol shown below the fields.</summary>
         public string ProtocolXml { get; set; }
 
-        /// <summary>The PDF that "PDF anzeigen" opens; written when it is first asked for.</summary>
-        [Browsable(false)]
-        public string PdfFile
-        {
-            get { return _pdfFile; }
-        }
-
         /// <summary>Shows a case's data on its print form.</summary>
         public DialogResult ShowModal(IntPtr owner, string xmlData, string formular, string taxTypeName, string displayDate, PrintActionType actionType, IElsterDataServer dataServer)
         {
