@@ -44,19 +44,17 @@ namespace ElsterHost
             control.Dock = DockStyle.Fill;
             Controls.Add(control);
 
-            // The host calls the COM interface once its window is there.
-            Shown += (sender, e) =>
-            {
-                var elster = (IElsterContainer20)control;
-                elster.SetDataPath(dataPath);
-                elster.SetAppId(appId);
-                if (view == "history")
-                    elster.ShowHistory();
-                else
-                    elster.ShowOutbox();
-                if (printPreview.Length > 0)
-                    elster.PrintPreview(container == "tab" ? printPreview : System.IO.File.ReadAllText(printPreview), Handle.ToInt32());
-            };
+            // The host calls the COM interface before the control loads (the outbox's Load sizes the
+            // send button for the app id); the print preview once its window is there.
+            var elster = (IElsterContainer20)control;
+            elster.SetDataPath(dataPath);
+            elster.SetAppId(appId);
+            if (view == "history")
+                elster.ShowHistory();
+            else
+                elster.ShowOutbox();
+            if (printPreview.Length > 0)
+                Shown += (sender, e) => elster.PrintPreview(container == "tab" ? printPreview : System.IO.File.ReadAllText(printPreview), Handle.ToInt32());
         }
     }
 
