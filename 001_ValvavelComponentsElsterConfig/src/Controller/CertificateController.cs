@@ -90,10 +90,11 @@ namespace Valvavel.Components.ElsterConfig.Controller
 
                 // The type must be stored first: the SelectedCertificateModel setter switches on
                 // SelectedCertificateType. That setter ignores null, so a type with no
-                // certificates leaves the previous model selected.
+                // certificates leaves the previous model selected. The model is chosen before the
+                // list is rebuilt, so the bound combo's write-back finds it already selected.
                 SetSelectedCertificateType(value);
-                SetCertificates(value);
                 SelectedCertificateModel = GetSelectedCertificate(value);
+                SetCertificates(value);
             }
         }
 
@@ -141,6 +142,9 @@ namespace Valvavel.Components.ElsterConfig.Controller
 
         public void SetSelectedCertificate(CertificateModel certificateModel)
         {
+            // Stored first: rebuilding the list makes the bound combo write its selection back,
+            // which must then find this model already selected.
+            _selectedCertificateModel = certificateModel;
             switch (SelectedCertificateType.TypeId)
             {
                 case CertificateType.Software:
@@ -153,9 +157,7 @@ namespace Valvavel.Components.ElsterConfig.Controller
                     throw new ArgumentOutOfRangeException("MissingConfigurationType");
             }
 
-            // The model is stored and announced before the flags, active info and PIN are written
-            // from it.
-            _selectedCertificateModel = certificateModel;
+            // The model is announced before the flags, active info and PIN are written from it.
             OnPropertyChanged("SelectedCertificateModel");
             SetCertificateFlag(certificateModel);
             SetActiveCertificateInfo(certificateModel.Info);
