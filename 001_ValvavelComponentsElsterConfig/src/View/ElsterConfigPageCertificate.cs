@@ -859,7 +859,7 @@ namespace Valvavel.Components.ElsterConfig.View
             // 
             this.lblValidTo.Location = new System.Drawing.Point(182, 3);
             this.lblValidTo.Name = "lblValidTo";
-            this.lblValidTo.Size = new System.Drawing.Size(95, 13);
+            this.lblValidTo.Size = new System.Drawing.Size(95, 17);
             this.lblValidTo.TabIndex = 5;
             this.lblValidTo.Text = "Gültig bis";
             this.lblValidTo.TextAlign = System.Drawing.ContentAlignment.TopRight;
