@@ -249,10 +249,10 @@ namespace Valvavel.Components.ElsterConfig.View
                 return;
             }
 
-            // A failed save of support options returns without cancelling, so the window still
-            // closes with exit code -1.
+            // A failed save of support options has shown its hint; the window stays open.
             if (ShowElsterSupportOptionPage && this.DialogResult != DialogResult.Cancel && !PageSupportOptions.SaveSupportOptions())
             {
+                e.Cancel = true;
                 return;
             }
 
