@@ -531,8 +531,8 @@ namespace Valvavel.Components.ElsterConfig.View
         private void cboValue_TextUpdate(object sender, EventArgs e)
         {
             // Typed text goes straight into the history item's Path on every keystroke, with no
-            // validation.
-            _controller.Data.Zentrale.SendungsLieferant.HistoryItemList.HistoryItem.Path = cboValue.Text;
+            // validation; an empty history gets its first item here.
+            (_controller.Data.Zentrale.SendungsLieferant.HistoryItemList.HistoryItem ??= new HistoryItem()).Path = cboValue.Text;
         }
 
         /// <summary>
