@@ -157,13 +157,21 @@ namespace Valvavel.Components.ElsterConfig.View
                                                     UpdateCertificateInfoPanel();
                                                 };
 
+            // The binding switches the controller before SelectionChangeCommitted comes, so the
+            // type and certificate before a change are kept here, ahead of the binding's handler.
+            CertificateModel selectedCertModel = null;
+            CertificateTypeModel selectedCertType = null;
+            cboType.SelectedValueChanged += (sender, args) =>
+                {
+                    selectedCertModel = certificateController.SelectedCertificateModel;
+                    selectedCertType = certificateController.SelectedCertificateType;
+                };
+
             // SelectionChangeCommitted fires only on user picks. Setting SelectedItem back below
             // therefore raises SelectedIndexChanged but not this event again, so a refused switch
             // cannot loop.
             cboType.SelectionChangeCommitted += (sender, args) =>
                 {
-                    var selectedCertModel = certificateController.SelectedCertificateModel;
-                    var selectedCertType = certificateController.SelectedCertificateType;
                     var newSelectedCertType = cboType.SelectedItem as CertificateTypeModel;
 
                     // With no current certificate, no current type or no new type, there is
