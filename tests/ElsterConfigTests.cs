@@ -1,6 +1,9 @@
 using System;
 using System.IO;
+using System.Windows.Forms;
+using Lannetra.Components.ElsterUtilities;
 using Valvavel.Components.ElsterConfig.Controller;
+using Valvavel.Components.ElsterConfig.View;
 using Xunit;
 
 public sealed class ElsterConfigTests : IDisposable
@@ -47,5 +50,32 @@ public sealed class ElsterConfigTests : IDisposable
 
     // Nothing changed: nothing to save.
     Assert.False(reloaded.Save());
+  }
+
+  [Fact]
+  public void CertificateChosenOnThePageStaysSelectedAndIsSavedIntoTheDatabase()
+  {
+    // The certificate types and sticks ship beside the program, which the test runner shadow-copies.
+    File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PKCS_11DLL.xml"), Path.Combine(Helper.GetElsterDatenPath(), "PKCS_11DLL.xml"), true);
+    var pfx = Path.Combine(_dataPath, "zertifikat.pfx");
+    var controller = new ConfigController();
+    controller.Init("LG", _dataPath);
+    using (var form = new Form())
+    {
+      var page = new ElsterConfigPageCertificate();
+      page.Initialize(controller);
+      form.Controls.Add(page);
+      form.Show();
+
+      // "Durchsuchen": the page's certificate combo writes its selection back into the controller.
+      var chosen = controller.CertificateController.AddSoftwareCertificate(pfx);
+      Assert.Same(chosen, controller.CertificateController.SelectedCertificateModel);
+      Assert.Same(chosen, ((ComboBox)page.Controls["cboValue"]).SelectedItem);
+    }
+    Assert.True(controller.Save());
+
+    var reloaded = new ConfigController();
+    reloaded.Init("LG", _dataPath);
+    Assert.Equal(pfx, reloaded.CertificateController.SelectedCertificateModel.Identifier);
   }
 }
