@@ -157,13 +157,21 @@ namespace Valvavel.Components.ElsterConfig.View
                                                     UpdateCertificateInfoPanel();
                                                 };
 
+            // The binding switches the controller before SelectionChangeCommitted comes, so the
+            // type and certificate before a change are kept here, ahead of the binding's handler.
+            CertificateModel selectedCertModel = null;
+            CertificateTypeModel selectedCertType = null;
+            cboType.SelectedValueChanged += (sender, args) =>
+                {
+                    selectedCertModel = certificateController.SelectedCertificateModel;
+                    selectedCertType = certificateController.SelectedCertificateType;
+                };
+
             // SelectionChangeCommitted fires only on user picks. Setting SelectedItem back below
             // therefore raises SelectedIndexChanged but not this event again, so a refused switch
             // cannot loop.
             cboType.SelectionChangeCommitted += (sender, args) =>
                 {
-                    var selectedCertModel = certificateController.SelectedCertificateModel;
-                    var selectedCertType = certificateController.SelectedCertificateType;
                     var newSelectedCertType = cboType.SelectedItem as CertificateTypeModel;
 
                     // With no current certificate, no current type or no new type, there is
@@ -531,8 +539,8 @@ namespace Valvavel.Components.ElsterConfig.View
         private void cboValue_TextUpdate(object sender, EventArgs e)
         {
             // Typed text goes straight into the history item's Path on every keystroke, with no
-            // validation.
-            _controller.Data.Zentrale.SendungsLieferant.HistoryItemList.HistoryItem.Path = cboValue.Text;
+            // validation; an empty history gets its first item here.
+            (_controller.Data.Zentrale.SendungsLieferant.HistoryItemList.HistoryItem ??= new HistoryItem()).Path = cboValue.Text;
         }
 
         /// <summary>
@@ -859,7 +867,7 @@ namespace Valvavel.Components.ElsterConfig.View
             // 
             this.lblValidTo.Location = new System.Drawing.Point(182, 3);
             this.lblValidTo.Name = "lblValidTo";
-            this.lblValidTo.Size = new System.Drawing.Size(95, 13);
+            this.lblValidTo.Size = new System.Drawing.Size(95, 17);
             this.lblValidTo.TabIndex = 5;
             this.lblValidTo.Text = "Gültig bis";
             this.lblValidTo.TextAlign = System.Drawing.ContentAlignment.TopRight;
