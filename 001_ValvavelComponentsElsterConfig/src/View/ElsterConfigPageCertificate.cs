@@ -157,6 +157,15 @@ namespace Valvavel.Components.ElsterConfig.View
                                                     UpdateCertificateInfoPanel();
                                                 };
 
+            // A typed path is taken like a chosen one when the combo is left (for "Passwort" or OK).
+            cboValue.Leave += (sender, args) =>
+                {
+                    if (cboValue.Text.Length > 0 && cboValue.Text != certificateController.SelectedCertificateModel?.Identifier)
+                    {
+                        certificateController.AddSoftwareCertificate(cboValue.Text);
+                    }
+                };
+
             // The binding switches the controller before SelectionChangeCommitted comes, so the
             // type and certificate before a change are kept here, ahead of the binding's handler.
             CertificateModel selectedCertModel = null;
