@@ -157,10 +157,11 @@ namespace Valvavel.Components.ElsterConfig.View
                                                     UpdateCertificateInfoPanel();
                                                 };
 
-            // A typed path is taken like a chosen one when the combo is left (for "Passwort" or OK).
+            // With no certificate to choose from, a typed path is taken like a chosen one when the
+            // combo is left (for "Passwort" or OK).
             cboValue.Leave += (sender, args) =>
                 {
-                    if (cboValue.Text.Length > 0 && cboValue.Text != certificateController.SelectedCertificateModel?.Identifier)
+                    if (cboValue.Text.Length > 0 && certificateController.SelectedCertificateModel == null)
                     {
                         certificateController.AddSoftwareCertificate(cboValue.Text);
                     }
