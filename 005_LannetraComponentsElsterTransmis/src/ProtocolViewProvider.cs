@@ -56,9 +56,9 @@ namespace Lannetra.Components.Elster.Transmission.Dialog
                 }
                 catch (Exception ex)
                 {
-                    // Errors are logged and their message is shown; the caller goes on.
+                    // Errors are logged and rethrown unchanged, leaving the message to the caller.
                     ProtocolViewProvider.Log.Error(ex.ToString());
-                    System.Windows.Forms.MessageBox.Show(ex.Message);
+                    throw;
                 }
             }
         }
@@ -99,7 +99,7 @@ namespace Lannetra.Components.Elster.Transmission.Dialog
                 catch (Exception ex)
                 {
                     ProtocolViewProvider.Log.Error(ex.ToString());
-                    System.Windows.Forms.MessageBox.Show(ex.Message);
+                    throw;
                 }
             }
         }

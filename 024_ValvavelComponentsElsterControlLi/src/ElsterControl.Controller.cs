@@ -114,15 +114,26 @@ namespace Valvavel.Components.ElsterControl20
             return ElsterControlItem.GetZeitraum(taxCaseType, strCode, strJahr);
         }
 
-        /// <summary>"Vorschau": the print preview of the case; otherwise its error protocol (erroneous cases) or transmission protocol.</summary>
+        /// <summary>
+        /// "Vorschau": the print preview of the case; otherwise its error protocol (erroneous cases)
+        /// or transmission protocol, whose errors ProtocolViewProvider leaves to this caller: their
+        /// message is shown and the list goes on.
+        /// </summary>
         partial void OnRowAction(ElsterDataSet.ElsterDatenRow row, string action)
         {
-            if (action == "Vorschau")
-                new CPrintPreview { AppId = AppId, DataPath = DataPath }.PrintPreview(row.Guid.ToString(), Handle);
-            else if (row.StatusID == (int)StatusIDs.SendError || row.StatusID == (int)StatusIDs.AcceptedWithError)
-                ProtocolViewProvider.ShowErrorProtocol(this, DataPath, AppId, row.Guid);
-            else
-                ProtocolViewProvider.ShowTransmissionProtocol(this, DataPath, AppId, row.Guid);
+            try
+            {
+                if (action == "Vorschau")
+                    new CPrintPreview { AppId = AppId, DataPath = DataPath }.PrintPreview(row.Guid.ToString(), Handle);
+                else if (row.StatusID == (int)StatusIDs.SendError || row.StatusID == (int)StatusIDs.AcceptedWithError)
+                    ProtocolViewProvider.ShowErrorProtocol(this, DataPath, AppId, row.Guid);
+                else
+                    ProtocolViewProvider.ShowTransmissionProtocol(this, DataPath, AppId, row.Guid);
+            }
+            catch (Exception ex)
+            {
+                System.Windows.Forms.MessageBox.Show(ex.Message);
+            }
         }
 
         partial void FormatStatus(int statusId, ref string text, ref Color color)
