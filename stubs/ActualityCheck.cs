@@ -18,13 +18,9 @@ namespace Lannetra.Components.ElsterUtilities
     public enum ElsterProgramId
     {
       LogeStd = 0,
-      LogePro = 1,
       BuhaStd = 2,
-      BuhaPro = 3,
       Bueroeasy = 4,
-      Quickbooks = 5,
-      Finanzmanager = 6,
-      NotDefined = 7
+      Finanzmanager = 6
     }
 
     private readonly string _progPath;
