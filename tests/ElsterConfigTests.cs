@@ -58,6 +58,11 @@ public sealed class ElsterConfigTests : IDisposable
     // The certificate types and sticks ship beside the program, which the test runner shadow-copies.
     File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PKCS_11DLL.xml"), Path.Combine(Helper.GetElsterDatenPath(), "PKCS_11DLL.xml"), true);
     var pfx = Path.Combine(_dataPath, "zertifikat.pfx");
+    // The history already holds a certificate, so choosing another one rebuilds a filled list.
+    var earlier = new ConfigController();
+    earlier.Init("LG", _dataPath);
+    earlier.CertificateController.AddSoftwareCertificate(Path.Combine(_dataPath, "frueher.pfx"));
+    Assert.True(earlier.Save());
     var controller = new ConfigController();
     controller.Init("LG", _dataPath);
     using (var form = new Form())
@@ -67,9 +72,20 @@ public sealed class ElsterConfigTests : IDisposable
       form.Controls.Add(page);
       form.Show();
 
-      // "Durchsuchen": the page's certificate combo writes its selection back into the controller.
-      var chosen = controller.CertificateController.AddSoftwareCertificate(pfx);
-      Assert.Same(chosen, controller.CertificateController.SelectedCertificateModel);
+      // "Durchsuchen": the file dialog is answered with the certificate's path once it is open.
+      File.WriteAllText(pfx, "");
+      var answer = new Timer { Interval = 500 };
+      answer.Tick += (sender, args) =>
+      {
+        answer.Stop();
+        var dialog = Application.OpenForms[Application.OpenForms.Count - 1];
+        dialog.ActiveControl.Text = pfx;
+        dialog.AcceptButton.PerformClick();
+      };
+      answer.Start();
+      ((Button)page.Controls["btnDirectory"]).PerformClick();
+      var chosen = controller.CertificateController.SelectedCertificateModel;
+      Assert.Equal(pfx, chosen.Identifier);
       Assert.Same(chosen, ((ComboBox)page.Controls["cboValue"]).SelectedItem);
     }
     Assert.True(controller.Save());

@@ -543,6 +543,9 @@ namespace Valvavel.Components.ElsterConfig.View
             if (selectedCertificateModel == null)
                 return;
 
+            // The rebuilt list can leave the combo without a selection; the chosen file is
+            // selected again, as after a type change.
+            cboValue.SelectedItem = selectedCertificateModel;
             UpdateCertificateInfoPanel();
         }
 
