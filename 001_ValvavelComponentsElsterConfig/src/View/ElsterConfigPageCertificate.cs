@@ -213,9 +213,14 @@ namespace Valvavel.Components.ElsterConfig.View
                                                     }
                                                 };
 
+            // The binding also switches the certificate before SelectionChangeCommitted comes, and
+            // rebuilds the list, so the certificate before a pick is kept when the list is opened.
+            CertificateModel certModelBeforePick = null;
+            cboValue.DropDown += (sender, args) => certModelBeforePick = certificateController.SelectedCertificateModel;
+
             cboValue.SelectionChangeCommitted += (sender, args) =>
                 {
-                    var selectedCertModel = certificateController.SelectedCertificateModel;
+                    var selectedCertModel = certModelBeforePick;
 
                     if (selectedCertModel == null)
                         return;
