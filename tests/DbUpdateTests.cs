@@ -51,6 +51,14 @@ public sealed class DbUpdateTests : IDisposable
   [Fact]
   public void AssistantUpdatesTheOldDatabaseAndTheNewOneHoldsItsValues()
   {
+    // A certificate row without a name is taken over too.
+    using (var connection = new System.Data.SQLite.SQLiteConnection("Data Source=" + Path.Combine(_dataPath, "Elster.sdb")))
+    {
+      connection.Open();
+      using (var command = new System.Data.SQLite.SQLiteCommand("INSERT INTO Certificates (Key, CertificateName) VALUES (2, '')", connection))
+        command.ExecuteNonQuery();
+    }
+
     Assert.True(new ElsterDbUpdateAssistant { DataPath = _dataPath }.StartElsterDbUpdate(IntPtr.Zero));
     Assert.True(File.Exists(Path.Combine(_dataPath, "Magpie.sdb")));
 

@@ -1,8 +1,10 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Lannetra.Components.ElsterUtilities;
 using Valvavel.Components.ElsterConfig.Controller;
+using Valvavel.Components.ElsterConfig.Data;
 using Valvavel.Components.ElsterConfig.View;
 using Xunit;
 
@@ -93,5 +95,69 @@ public sealed class ElsterConfigTests : IDisposable
     var reloaded = new ConfigController();
     reloaded.Init("LG", _dataPath);
     Assert.Equal(pfx, reloaded.CertificateController.SelectedCertificateModel.Identifier);
+  }
+
+  [Fact]
+  public void CertificatePageResetsAStickTypeWhoseStickIsNoneOfTheKnownOnes()
+  {
+    File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PKCS_11DLL.xml"), Path.Combine(Helper.GetElsterDatenPath(), "PKCS_11DLL.xml"), true);
+    var controller = new ConfigController();
+    controller.Init("LG", _dataPath);
+    var supplier = controller.Data.Zentrale.SendungsLieferant;
+    supplier.SignaturType = "1";
+    supplier.StickName = "Unbekannter Stick";
+
+    new ElsterConfigPageCertificate().Initialize(controller);
+
+    Assert.Equal("0", supplier.SignaturType);
+  }
+
+  [Fact]
+  public void CertificateHistoryReplacedByAShorterOneKeepsNoOldEntries()
+  {
+    var data = ElsterConfigData.FromXml("<ElsterDaten><Zentrale><SendungsLieferant><HistoryItemList><HistoryItem>/a.pfx</HistoryItem><HistoryItem0>/b.pfx</HistoryItem0>"
+      + "<HistoryItem1>/c.pfx</HistoryItem1><HistoryItem2>/d.pfx</HistoryItem2><HistoryItem3>/e.pfx</HistoryItem3></HistoryItemList></SendungsLieferant></Zentrale></ElsterDaten>");
+    var history = data.Zentrale.SendungsLieferant.HistoryItemList;
+
+    history.Replace(new[] { new HistoryItem { Path = "/e.pfx" }, new HistoryItem { Path = "/a.pfx" } });
+
+    var saved = ElsterConfigData.FromXml(data.ToXml()).Zentrale.SendungsLieferant.HistoryItemList.Items;
+    Assert.Equal(new[] { "/e.pfx", "/a.pfx" }, saved.Select(item => item.Path));
+  }
+
+  [Fact]
+  public void SupportOptionsAreNotSavedWhenTheLoggingConfigurationCannotBeWritten()
+  {
+    const string options = @"HKEY_CURRENT_USER\Software\Tallatix\Elektronische Steueranmeldung\Optionen\";
+    RegUtil.SetRegString(options + "LoggingPath", Path.Combine(_dataPath, "log"));
+    RegUtil.SetRegLong(options + "CopyActive", 1);
+    RegUtil.SetRegLong(options + "CopyType", 2);
+    // A folder where logging.config belongs cannot be written over.
+    var blocked = Path.Combine(Helper.GetElsterProgPath(), "logging.config");
+    Directory.CreateDirectory(blocked);
+    try
+    {
+      using (var form = new Form())
+      {
+        var page = new ElsterConfigPageSupportOptions();
+        page.Initialize(new OptionsController());
+        form.Controls.Add(page);
+        form.Show();
+        var answer = new Timer { Interval = 300 };
+        // The message boxes of the failure are answered with OK.
+        answer.Tick += (sender, args) =>
+          Application.OpenForms.Cast<Form>().LastOrDefault(f => f != form && f.Visible)?.Controls.OfType<Button>().FirstOrDefault()?.PerformClick();
+        answer.Start();
+
+        Assert.False(page.SaveSupportOptions());
+        answer.Stop();
+      }
+    }
+    finally
+    {
+      Directory.Delete(blocked);
+      foreach (var name in new[] { "LoggingPath", "CopyActive", "CopyType" })
+        RegUtil.DeleteValue(Microsoft.Win32.Registry.CurrentUser, @"Software\Tallatix\Elektronische Steueranmeldung\Optionen", name);
+    }
   }
 }

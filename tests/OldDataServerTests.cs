@@ -229,6 +229,11 @@ public sealed class OldDataServerTests : IDisposable
 
     DataServerTools.SetSingleFieldToElsterDatabase(guid, "UserIdSender", "Max", _dataPath, "LG");
     Assert.Equal("Max", DataServerTools.GetSingleFieldFromElsterDatabase(guid, "UserIdSender", _dataPath, "LG"));
+
+    // A data path that is a file gives no data server and nothing to read.
+    var file = Path.Combine(_dataPath, "keinOrdner");
+    File.WriteAllText(file, "");
+    Assert.Equal("", DataServerTools.GetSingleFieldFromElsterDatabase(guid, "UserIdSender", file, "LG"));
   }
 
   [Fact]

@@ -152,6 +152,19 @@ public sealed class PrintingTests : IDisposable
   }
 
   [Fact]
+  public void EmployerOfAPayrollCertificateIsFoundUnderTheNamespaceOfItsYearAndType()
+  {
+    var xml = "<ElsterDaten><Steuerdaten><Verwaltung><LX_Elsa><FirmaId>7</FirmaId></LX_Elsa></Verwaltung><RealData><Elster xmlns='" + Ns + "'><DatenTeil><Nutzdatenblock><Nutzdaten>"
+      + $"<Lohnsteuerbescheinigung xmlns='http://finkonsens.de/rms/elo/lstb/v{DateTime.Now.Year}02'><Besteuerungsgrundlagen><Arbeitgeber><ArbGName>Muster GmbH</ArbGName></Arbeitgeber></Besteuerungsgrundlagen></Lohnsteuerbescheinigung>"
+      + "</Nutzdaten></Nutzdatenblock></DatenTeil></Elster></RealData></Steuerdaten></ElsterDaten>";
+
+    new PrintManager(null).GetCompanyIdName(xml, TaxType.BdW, out var companyId, out var companyName);
+
+    Assert.Equal("7", companyId);
+    Assert.Equal("Muster GmbH", companyName);
+  }
+
+  [Fact]
   public void PdfExportWritesAReadablePdfOfTheCase()
   {
     var file = Path.Combine(_dataPath, "export.pdf");

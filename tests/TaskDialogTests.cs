@@ -151,8 +151,12 @@ namespace Elster.Tests
       {
         RegUtil.DeleteValue(Registry.CurrentUser, OptionsSubKey, "UserDidReadTemporaryCertificateStoringNote");
         var result = answer == "Nein";
-        Drive(() => result = ElsterTaskDialogs.UserDidReadTemporaryCertificateStoringNote(null), f => Click(f, answer));
+        var accept = string.Empty;
+        Drive(() => result = ElsterTaskDialogs.UserDidReadTemporaryCertificateStoringNote(null),
+          f => accept = ((Button) f.AcceptButton).Text,
+          f => Click(f, answer));
 
+        Assert.Equal("&Nein", accept);
         Assert.Equal(answer == "Ja", result);
         Assert.Equal(answer == "Ja" ? "1" : "0",
           RegUtil.GetRegString(Options.OptionsKey + @"\UserDidReadTemporaryCertificateStoringNote"));

@@ -224,6 +224,85 @@ public sealed class ZentraleTests : IDisposable
   }
 
   [Fact]
+  public void ResendStartsNoTransmissionWhenTheSendListIsNotSaved()
+  {
+    Ui(() =>
+    {
+      Options.UserDidReadEricDataProtection = true;
+      var args = FakeProgram("LxElster.exe");
+      Column("CREATE TRIGGER refuse BEFORE INSERT ON SendCases BEGIN SELECT RAISE(ABORT, 'voll'); END");
+      var outbox = Outbox();
+      var messages = 0;
+      var answer = new Timer { Interval = 300 };
+      answer.Tick += (sender, e) =>
+      {
+        var ok = Application.OpenForms.Cast<Form>().LastOrDefault(f => f != _form && f.Visible)?.Controls.OfType<Button>().FirstOrDefault();
+        if (ok != null)
+        {
+          messages++;
+          ok.PerformClick();
+        }
+      };
+      answer.Start();
+
+      Click(outbox, "buttonsend_Click");
+      answer.Stop();
+
+      Assert.Equal(1, messages);
+      Assert.False(File.Exists(args));
+    });
+  }
+
+  [Fact]
+  public void ContainerThatFailsToLoadOrIsNeverShownEndsItsLoadingStateAndCloses()
+  {
+    Ui(() =>
+    {
+      Options.SilentDbUpdate = 0;
+      // A data path that is a file: the data server cannot be opened.
+      var file = Path.Combine(_dataPath, "keinOrdner");
+      File.WriteAllText(file, "");
+      var failing = new ElsterContainer();
+      var neverShown = new ElsterContainer();
+      _form = new Form();
+      _form.Controls.Add(failing);
+      _form.Controls.Add(neverShown);
+      _form.Show();
+      failing.SetDataPath(file);
+      failing.SetAppId("LG");
+      neverShown.SetAppId("LG");
+
+      Assert.ThrowsAny<IOException>(() => failing.ShowOutbox());
+      Assert.True(Field<AusgangskorbControl>(failing, "ausgangskorbControl").Enabled);
+      Assert.False(failing.UseWaitCursor);
+
+      // Closing the window releases both, though neither has loaded its lists.
+      Exception thrown = null;
+      System.Threading.ThreadExceptionEventHandler noted = (sender, e) => thrown = e.Exception;
+      Application.ThreadException += noted;
+      try { _form.Dispose(); }
+      finally { Application.ThreadException -= noted; }
+      Assert.Null(thrown);
+    });
+  }
+
+  [Fact]
+  public void TabContainerShownAgainReleasesTheDataServerOfTheShowBefore()
+  {
+    Ui(() =>
+    {
+      var container = Host(new ElsterTabContainer());
+      var first = Field<IElsterDataServer>(container, "_dataServer");
+
+      container.ShowOutbox();
+      for (var i = 0; i < 100; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+
+      Assert.NotSame(first, Field<IElsterDataServer>(container, "_dataServer"));
+      Assert.Throws<InvalidOperationException>(() => first.GetField(_error.ToString(), "Status", out _));
+    });
+  }
+
+  [Fact]
   public void LstbStateWarningIsNotifiedOnceThenHintedUntilTurnedOff()
   {
     Ui(() =>

@@ -26,8 +26,12 @@ namespace Valvavel.Components.ElsterConfig
       Application.SetCompatibleTextRenderingDefault(false);
       try
       {
-        // The sheet shows itself in its constructor.
-        Application.Run(new ElsterConfigSheet());
+        // The sheet shows itself in its constructor; a forced shutdown has already closed it.
+        var sheet = new ElsterConfigSheet();
+        if (!sheet.IsDisposed)
+        {
+          Application.Run(sheet);
+        }
       }
       catch (Exception ex)
       {

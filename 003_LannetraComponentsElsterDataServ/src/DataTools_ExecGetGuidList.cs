@@ -229,7 +229,8 @@ namespace Lannetra.Components.Elster.DataServer
             {
                 // The marker is the prefix plus the method name, cut to at most the first 30
                 // characters.
-                Lannetra.Components.ElsterUtilities.Options.EchoPosition = string.Format("OutOfMem: {0}", System.Reflection.MethodBase.GetCurrentMethod().Name.ToString()).Substring(0, 30);
+                var echoPosition = string.Format("OutOfMem: {0}", System.Reflection.MethodBase.GetCurrentMethod().Name.ToString());
+                Lannetra.Components.ElsterUtilities.Options.EchoPosition = echoPosition.Substring(0, Math.Min(30, echoPosition.Length));
             }
         }
 

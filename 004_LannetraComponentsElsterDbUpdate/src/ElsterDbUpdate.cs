@@ -612,9 +612,9 @@ namespace Lannetra.Components.Elster.DbUpdate
 							var dummy = splittedPathToCertificateAndName.Length > 1 ? splittedPathToCertificateAndName[1] : "";
 
 						}
-						// With no stored value both GetDirectoryName and GetFileName get an empty
-						// string.
-						certificateEntityMagpie.PathToCertificate = Path.GetDirectoryName(pathToCertificateAndName);
+						// With no stored path the directory stays empty: GetDirectoryName refuses an
+						// empty string.
+						certificateEntityMagpie.PathToCertificate = pathToCertificateAndName.Length == 0 ? string.Empty : Path.GetDirectoryName(pathToCertificateAndName);
 						certificateEntityMagpie.Password = string.Empty;
 						certificateEntityMagpie.Filename = Path.GetFileName(pathToCertificateAndName);
 						certificateEntityMagpie.CertificateName = c.CertificateName;

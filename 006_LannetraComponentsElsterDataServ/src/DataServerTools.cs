@@ -132,7 +132,12 @@ namespace Lannetra.Components.ElsterDataServerUtilities
 			string value;
 			using (IElsterDataServer dataServer = DataServerProvider.GetInitializedDataServer(path, appId))
 			{
-				// Unlike the setter, there is no null check on dataServer here.
+				// Like the setter, nothing is read when no data server could be initialized.
+				if (dataServer == null)
+				{
+					return string.Empty;
+				}
+
 				dataServer.GetField(guid.ToString(), field, out value);
 				return value;
 			}

@@ -281,8 +281,8 @@ namespace Lannetra.Components.ElsterUiLibrary
 
         commonButtons = TaskDialogCommonButtons.YesNo;
 
-        // 2 is the common-button id of No, so Enter declines by default.
-        defaultButton = 2;
+        // No is the default button, so Enter declines.
+        defaultButton = (int) DialogResult.No;
 
         width = 330;
 

@@ -189,6 +189,13 @@ namespace Valvavel.Components.ElsterControl20
                         DataServer.SetData(DataProviderActionType.CentralData, "",
                             ref scope, "", xml, ref errorCode, ref errorMessage);
 
+                        // A send list that was not saved is not sent.
+                        if (errorCode != ErrorCode.NO_ERROR)
+                        {
+                            MessageBox.Show("Die Liste der zu sendenden Steuerfälle kann nicht erstellt werden.\n" + errorMessage);
+                            return;
+                        }
+
                         // If sXML = "<SendCase></SendCase>" ELSTER Software will not be called
                         if (sXML != "<SendCase></SendCase>")
                         {
@@ -432,7 +439,7 @@ namespace Valvavel.Components.ElsterControl20
             }
 
             // assume that the graphics is already created -> matches the current DPI
-            var graphics = this.CreateGraphics();
+            using var graphics = this.CreateGraphics();
 
             // Offset example: at 96 dpi (int)(0.625 * 96) + 30 = 90 pixels, at 144 dpi 90 + 30 =
             // 120.
@@ -517,7 +524,8 @@ namespace Valvavel.Components.ElsterControl20
             catch (OutOfMemoryException)
             {
                 // Only the first 30 characters of the position text are kept.
-                Options.EchoPosition = $"OutOfMem: {MethodBase.GetCurrentMethod().Name.ToString()}".Substring(0, 30);
+                var echoPosition = $"OutOfMem: {MethodBase.GetCurrentMethod().Name.ToString()}";
+                Options.EchoPosition = echoPosition.Substring(0, Math.Min(30, echoPosition.Length));
             }
             return returnMessage;
         }

@@ -122,19 +122,30 @@ namespace Valvavel.Components.ElsterControl20
             }
 
             // This first call disables both lists and sets the wait cursor. The second call in
-            // OnShowControlAfterLoading undoes it, so the calls must stay paired.
+            // OnShowControlAfterLoading undoes it, so the calls must stay paired; when loading
+            // throws before it, the finally block undoes it.
             ToggleLoadingState();
 
-            // Statistics
-            InfoIdMeasurementRecorder.Instance.ReloadStatistics();
-            LoadDataFromDb();
+            try
+            {
+                // Statistics
+                InfoIdMeasurementRecorder.Instance.ReloadStatistics();
+                LoadDataFromDb();
 
-            // The argument is true for the outbox. Wait blocks the UI thread until the view models
-            // exist; if the task faults, Wait throws AggregateException here and
-            // OnShowControlAfterLoading is not called.
-            var updateDataSetTask = _controller.CreateViewModelsAsync(!showHistory);
-            updateDataSetTask.Wait();
-            OnShowControlAfterLoading(updateDataSetTask);
+                // The argument is true for the outbox. Wait blocks the UI thread until the view
+                // models exist; if the task faults, Wait throws AggregateException here and
+                // OnShowControlAfterLoading is not called.
+                var updateDataSetTask = _controller.CreateViewModelsAsync(!showHistory);
+                updateDataSetTask.Wait();
+                OnShowControlAfterLoading(updateDataSetTask);
+            }
+            finally
+            {
+                if (_isLoading)
+                {
+                    ToggleLoadingState();
+                }
+            }
         }
 
         private void LoadDataFromDb()
@@ -146,6 +157,8 @@ namespace Valvavel.Components.ElsterControl20
                 // Statistics
                 InfoIdMeasurementRecorder.Instance.StartLoadingTimeInitElsterDb();
 
+                // A server left by a load that failed after opening it is released first.
+                _dataServer?.Dispose();
                 _dataServer = GetDataServer(_dataPath, _appId);
 
                 // Statistics
@@ -261,7 +274,8 @@ namespace Valvavel.Components.ElsterControl20
                 _dataServer = null;
             }
 
-            _controller.Clear();
+            // Without a show there is no controller yet.
+            _controller?.Clear();
             historyControl.EcObject.Clear();
             ausgangskorbControl.EcObject.Clear();
 

@@ -526,14 +526,12 @@ namespace Valvavel.Components.ElsterControl20
                     xmlNodesArbeitnehmer = xmlDoc.SelectNodes("//an:Arbeitnehmer", namespaceManager);
                 }
                 // Anmelden, Abmelden and Wechsel namespaces are tried in turn, the first one with
-                // employee nodes wins. On an empty payload namespaceManager stays null and
-                // SelectNodes with a prefix throws, which the catch below logs, leaving the stored
-                // year as text.
-                if (xmlNodesArbeitnehmer == null || xmlNodesArbeitnehmer.Count == 0)
+                // employee nodes wins. An empty payload has no employees to look for.
+                if (xmlNodesArbeitnehmer != null && xmlNodesArbeitnehmer.Count == 0)
                 {
                     xmlNodesArbeitnehmer = xmlDoc.SelectNodes("//ab:Arbeitnehmer", namespaceManager);
                 }
-                if (xmlNodesArbeitnehmer == null || xmlNodesArbeitnehmer.Count == 0)
+                if (xmlNodesArbeitnehmer != null && xmlNodesArbeitnehmer.Count == 0)
                 {
                     xmlNodesArbeitnehmer = xmlDoc.SelectNodes("//um:Arbeitnehmer", namespaceManager);
                 }
@@ -548,18 +546,14 @@ namespace Valvavel.Components.ElsterControl20
                                 // refDatumAG and abmeldeDatum are read as yyyyMMdd. The period
                                 // shows the year plus month name, e.g. "20240315" gives "2024
                                 // März" in a German culture. Across several employees a later
-                                // month replaces the text only if its year is not smaller than the
-                                // last one taken.
+                                // year and month replaces the text.
                                 if ((Type == TaxType.ElstamAn || Type == TaxType.ElstamUm) && itemNodeAttribute.Name == "refDatumAG")
                                 {
                                     // Anmelde-/Wechelgueltigkeit als Zeitraum interpretieren
                                     var refDatumAGstr = itemNodeAttribute.InnerText; // Format: ggggMMtt
                                     elsterYear = int.Parse(refDatumAGstr.Substring(0, 4));
                                     var elsterMonth_temp = int.Parse(refDatumAGstr.Substring(4, 2));
-                                    // Because the month test is strict, a later year with a
-                                    // smaller or equal month does not win: 202311 followed by
-                                    // 202402 keeps November 2023.
-                                    if (elsterYear >= elsterTimestamp && elsterMonth_temp > elsterMonth)
+                                    if (elsterYear > elsterTimestamp || (elsterYear == elsterTimestamp && elsterMonth_temp > elsterMonth))
                                     {
                                         var elsterDate = new DateTime(elsterYear, elsterMonth_temp, 1);
                                         periodYear = refDatumAGstr.Substring(0, 4) + elsterDate.ToString(" MMMM");
@@ -574,7 +568,7 @@ namespace Valvavel.Components.ElsterControl20
                                     var abmeldungsDatumStr = itemNodeAttribute.InnerText; // Format: ggggMMtt
                                     elsterYear = int.Parse(abmeldungsDatumStr.Substring(0, 4));
                                     var elsterMonth_temp = int.Parse(abmeldungsDatumStr.Substring(4, 2));
-                                    if (elsterYear >= elsterTimestamp && elsterMonth_temp > elsterMonth)
+                                    if (elsterYear > elsterTimestamp || (elsterYear == elsterTimestamp && elsterMonth_temp > elsterMonth))
                                     {
                                         var elsterDate = new DateTime(elsterYear, elsterMonth_temp, 1);
                                         periodYear = abmeldungsDatumStr.Substring(0, 4) + elsterDate.ToString(" MMMM");
@@ -827,7 +821,7 @@ namespace Valvavel.Components.ElsterControl20
             // else one year back. The earliest choice is the first year with data within the last
             // nine years.
             var maxYear = firstQuarter ? DateTime.Now.Year - 2 : DateTime.Now.Year - 1;
-            var dialog = new YearSelectComboboxDialog(GetMinYearWithNumberOfRecordsNotNull(DateTime.Now.Year - 9, maxYear, dataServer), maxYear);
+            using var dialog = new YearSelectComboboxDialog(GetMinYearWithNumberOfRecordsNotNull(DateTime.Now.Year - 9, maxYear, dataServer), maxYear);
             dialog.ShowDialog();
 
             // The whole chosen calendar year is used; the dialog result is not checked, so

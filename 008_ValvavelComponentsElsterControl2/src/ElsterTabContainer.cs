@@ -118,6 +118,8 @@ namespace Valvavel.Components.ElsterControl20
 			InfoIdMeasurementRecorder.Instance.ReloadStatistics();
 			InfoIdMeasurementRecorder.Instance.StartLoadingTimeInitElsterDb();
 
+			// A second show opens a new server, so the one of the show before is released.
+			_dataServer?.Dispose();
 			_dataServer = GetDataServer(_dataPath, _appId);
 
 			// Statistics
@@ -139,6 +141,7 @@ namespace Valvavel.Components.ElsterControl20
 
 		protected override void OnLoad(EventArgs eventArgs)
 		{
+			base.OnLoad(eventArgs);
 			historyControl.RegisterControl();
 			ausgangskorbControl.RegisterControl();
 		}

@@ -25,7 +25,7 @@ namespace Valvavel.Components.ElsterControl20
         private const string SchemeElsterV11 = "http://www.elster.de/elsterxml/schema/v11";
         private const string ElsterSchemeContentLstbTemplateDeprecated = "http://www.elsterlohn.de/{0}-{1}/XMLSchema";
         private const string ElsterSchemeNameLstbTemplate = "Lstb{0}{1}";
-        private const string ElsterSchemeContentLstbTemplate = "http://finkonsens.de/rms/elo/lstb/v{0}";
+        private const string ElsterSchemeContentLstbTemplate = "http://finkonsens.de/rms/elo/lstb/v{0}{1}";
         private const string SchemeElsterYr = "schemeElsterYr";
         private const string Scheme = "scheme";
 
@@ -201,7 +201,8 @@ namespace Valvavel.Components.ElsterControl20
                             // On out of memory, the method name is recorded in
                             // Options.EchoPosition and "" is returned, so sending proceeds without
                             // a report.
-                            Options.EchoPosition = string.Format("OutOfMem: {0}", MethodBase.GetCurrentMethod().Name.ToString()).Substring(0, 30);
+                            var echoPosition = string.Format("OutOfMem: {0}", MethodBase.GetCurrentMethod().Name.ToString());
+                            Options.EchoPosition = echoPosition.Substring(0, Math.Min(30, echoPosition.Length));
                         }
                     }
                 }

@@ -451,13 +451,14 @@ namespace Tallatix.Elster.DataServer
                 {
                     // For ELSTAM cases with an unknown year, or a year from 2015 on, a DateAbrech
                     // in the form yyyyMMdd decides the year; for example, "20230115" gives 2023.
-                    // An unparsable DateAbrech falls back to taxYear, which may be -1.
+                    // An unparsable DateAbrech falls back to taxYear, or keeps the year read from the
+                    // XML when the lookup found none.
                     if ((taxYear == -1 || taxYear >= 2015) && !(string.IsNullOrEmpty(anforderungszeitraum)))
                     {
                         taxDataEntity.Year = DateTime.TryParseExact(anforderungszeitraum, "yyyyMMdd", CultureInfo.InvariantCulture
                             , DateTimeStyles.None,out DateTime anforderungszeitraumDateTime) 
                             ? anforderungszeitraumDateTime.Year 
-                            : taxYear;
+                            : taxYear != -1 ? taxYear : taxDataEntity.Year;
                     }
                     else if (taxYear != -1)
                     {

@@ -203,10 +203,10 @@ namespace Valvavel.Components.ElsterConfig.Controller
         private void CheckNumberOfSoftwareCertificates()
         {
             // Runs before the reorder, so the count it sees does not yet include a newly added
-            // file. It removes at most one entry, the one at position 10, and only when there are
-            // more than 11.
+            // file. It removes at most one entry, the oldest (last), and only when there are more
+            // than 11.
             if (SoftwareCertificates.Count > 11)
-                SoftwareCertificates.RemoveAt(10);
+                SoftwareCertificates.RemoveAt(SoftwareCertificates.Count - 1);
         }
 
         private CertificateModel GetSelectedCertificate(CertificateTypeModel certificateType)

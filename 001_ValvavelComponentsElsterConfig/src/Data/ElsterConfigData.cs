@@ -252,8 +252,7 @@ namespace Valvavel.Components.ElsterConfig.Data
         }
 
         /// <summary>
-        /// Only the cached list is emptied; the slot properties keep their old values until
-        /// overwritten.
+        /// Empties the cached list and every slot.
         /// </summary>
         public void Clear()
         {
@@ -262,6 +261,10 @@ namespace Valvavel.Components.ElsterConfig.Data
                 _historyItems = new List<HistoryItem>();
             }
             _historyItems.Clear();
+            for (var i = 0; i <= 10; i++)
+            {
+                AssignHistoryItem(i, null);
+            }
         }
 
         public void Replace(IEnumerable<HistoryItem> newHistoryItems)
@@ -271,8 +274,6 @@ namespace Valvavel.Components.ElsterConfig.Data
                 return;
             }
 
-            // Because Clear leaves the slots set, replacing five entries with two keeps the old
-            // HistoryItem1 through HistoryItem3 in the serialized output.
             Clear();
 
             var i = 0;
@@ -294,9 +295,9 @@ namespace Valvavel.Components.ElsterConfig.Data
 
         private void AssignHistoryItem(int i, HistoryItem historyItem)
         {
-            // Position 10 and above has no slot, so those items exist only in memory and are never
+            // Position 11 and above has no slot, so those items exist only in memory and are never
             // saved.
-            if (i > 9) { return; }
+            if (i > 10) { return; }
 
             // Position 0 maps to "HistoryItem" and position n to "HistoryItem" plus n-1, e.g. 3
             // gives HistoryItem2.

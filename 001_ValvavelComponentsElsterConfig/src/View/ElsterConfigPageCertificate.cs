@@ -63,11 +63,11 @@ namespace Valvavel.Components.ElsterConfig.View
                 controller.Data.Zentrale.SendungsLieferant.HistoryItemList.HistoryItem = new HistoryItem();
             }
 
-            // For type "1", the stick name is compared against fixed names. The type is reset only
-            // inside this branch.
+            // For type "1", a stick name other than the two fixed names resets the type and the
+            // history item like the corrupt type above.
             if (controller.Data.Zentrale.SendungsLieferant.SignaturType == "1")
             {
-                if (String.Equals(controller.Data.Zentrale.SendungsLieferant.StickName, "StarKey100 (ELSTER-Stick)") && String.Equals(controller.Data.Zentrale.SendungsLieferant.StickName, "G&D StarSign USB Token für ELSTER"))
+                if (!String.Equals(controller.Data.Zentrale.SendungsLieferant.StickName, "StarKey100 (ELSTER-Stick)") && !String.Equals(controller.Data.Zentrale.SendungsLieferant.StickName, "G&D StarSign USB Token für ELSTER"))
                 {
                     controller.Data.Zentrale.SendungsLieferant.SignaturType = "0";
                     controller.Data.Zentrale.SendungsLieferant.HistoryItemList.HistoryItem = new HistoryItem();

@@ -318,13 +318,13 @@ namespace Valvavel.Components.ElsterConfig.View
    
         /// <summary>
         /// Returns false for a missing resource or an empty path. Exceptions during copying are
-        /// shown in a message box.
+        /// shown in a message box and return false as well.
         /// </summary>
         private bool WriteResourceToFile(string resourceName, string fileName, CopyType eCopyType)
         {
             try
             {
-                Stream source = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName);
+                using Stream source = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName);
                 if (source == null)
                 {
                     MessageBox.Show("Fehler beim Kopieren der config Datei");
@@ -346,7 +346,7 @@ namespace Valvavel.Components.ElsterConfig.View
 
                 // FileMode.Create truncates an existing logging.config, so the previously
                 // installed level is replaced entirely.
-                FileStream destination = new FileStream(fileName, FileMode.Create, FileAccess.ReadWrite);
+                using FileStream destination = new FileStream(fileName, FileMode.Create, FileAccess.ReadWrite);
                 // The copy runs for source.Length iterations, one byte per ReadByte call.
                 for (int i = 0; i < source.Length; i++)
                 {
@@ -361,6 +361,7 @@ namespace Valvavel.Components.ElsterConfig.View
             catch(Exception e)
             {
                 MessageBox.Show(e.ToString());
+                return false;
             }
             return true;
         }

@@ -63,6 +63,12 @@ namespace Valvavel.Components.ElsterConfig.View
             // Must run before InitializePages: it initialises both controllers with the app id and
             // data path that page initialisation then relies on, and sets _page used on Load.
             this.ParseCommandLine();
+            // A forced shutdown has closed and disposed the sheet; nothing more is set up.
+            if (this.IsDisposed)
+            {
+                return;
+            }
+
             this.InitializePages();
 
             this.Load += this.ElsterConfigsheetLoad;
@@ -166,9 +172,8 @@ namespace Valvavel.Components.ElsterConfig.View
             {
                 version = creator.CreateEricUtilities().GetEricVersion();
                 FileVersion = EricVersion.GetEricFileVersionInMajorMinorFormat();
-                // Ordinal string comparison, not numeric: "9.1" sorts after "10.2", so the larger
-                // string wins, not necessarily the newer version.
-                version = version.CompareTo(FileVersion) > 0 ? version : FileVersion;
+                // Compared as versions, so "10.2" is newer than "9.1".
+                version = Version.Parse(version).CompareTo(Version.Parse(FileVersion)) > 0 ? version : FileVersion;
             }
 
             var versionLabel = new System.Windows.Forms.Label
@@ -488,11 +493,12 @@ namespace Valvavel.Components.ElsterConfig.View
 
                 ControllerFactory.ConfigController.Init(appId, dataPath);
 
-                // Close is called from the constructor, yet the options controller still
-                // initialises and the version labels are still added.
+                // Close is called from the constructor, which disposes the sheet, so nothing
+                // more is initialised.
                 if (ControllerFactory.ConfigController.ForceShutdown)
                 {
                     Close();
+                    return;
                 }
 
                 ControllerFactory.OptionsController.Init(appId, dataPath);
