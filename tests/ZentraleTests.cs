@@ -81,8 +81,13 @@ public sealed class ZentraleTests : IDisposable
     container.SetDataPath(_dataPath);
     container.SetAppId("LG");
     if (history) container.ShowHistory(); else container.ShowOutbox();
-    for (var i = 0; i < 150; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+    Pump();
     return container;
+  }
+
+  private static void Pump()
+  {
+    for (var i = 0; i < 150; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
   }
 
   /// <summary>Runs the body on a thread of its own, so the controls pump only their own messages.</summary>
@@ -295,7 +300,7 @@ public sealed class ZentraleTests : IDisposable
       var first = Field<IElsterDataServer>(container, "_dataServer");
 
       container.ShowOutbox();
-      for (var i = 0; i < 100; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+      Pump();
 
       Assert.NotSame(first, Field<IElsterDataServer>(container, "_dataServer"));
       Assert.Throws<InvalidOperationException>(() => first.GetField(_error.ToString(), "Status", out _));
