@@ -69,7 +69,7 @@ namespace Tallatix.Elster.DataServer
         BuchhaltungDatev = 17,
 
         /// <summary>
-        /// Prepayment kinds the Tallatix host names in its rights requests (part 009); the old
+        /// Prepayment kinds the Tallatix host names in its rights requests; the old
         /// kinds are asked as the monthly ones.
         /// </summary>
         ADV_MONTHLY = 18,
