@@ -26,30 +26,30 @@ namespace Tallatix.Elster.DataServer
         private void RemoveReferencedXmlFilesInLogeDatabase(string guid)
         {
             var lgVersion = new string[] { @"lohn + gehalt pro", @"lohn + gehalt" };
-            var lgDbFirmaFieldName = new string[] { @"Tallatix professional", @"lohn + gehalt" };
+            var lgRegistryKeyName = new string[] { @"Tallatix professional", @"lohn + gehalt" };
 
             // The loop walks the arrays backwards, so the "lohn + gehalt" registry key is tried
             // before "Tallatix professional". Each install with a database path gets its own
             // search, and both can delete a file for the same guid.
             for (int i = lgVersion.Length - 1; i >= 0; i--)
             {
-                string lgPath = Lannetra.Components.ElsterUtilities.RegUtil.GetRegString($@"HKEY_LOCAL_MACHINE\SOFTWARE\Tallatix\{lgDbFirmaFieldName[i]}\Verzeichnisse\Datenbank");
+                string lgPath = Lannetra.Components.ElsterUtilities.RegUtil.GetRegString($@"HKEY_LOCAL_MACHINE\SOFTWARE\Tallatix\{lgRegistryKeyName[i]}\Verzeichnisse\Datenbank");
                 // An empty registry value means the product is not installed, and that entry is
                 // skipped.
                 if (lgPath != "")
                 {
-                    string firmenname = "";
-                    ExecGetField(guid, "FirmaId", ref firmenname);
+                    string firmaId = "";
+                    ExecGetField(guid, "FirmaId", ref firmaId);
                     string ordNr = "";
                     ExecGetField(guid, "DateSupplied", ref ordNr);
                     // Both the FirmaId and the DateSupplied stored for the guid are needed to
                     // build the folder and to choose a file. If either is empty, nothing is
                     // touched.
-                    if (firmenname != "" && ordNr != "")
+                    if (firmaId != "" && ordNr != "")
                     {
                         try
                         {
-                            lgPath = $@"{lgPath}\F{firmenname}\LG\Elster\";
+                            lgPath = $@"{lgPath}\F{firmaId}\LG\Elster\";
                             // This start value is larger than any difference between two 14-digit
                             // stamps, so the first candidate always replaces it.
                             long minDelta = 99999999999999L;
@@ -107,11 +107,11 @@ namespace Tallatix.Elster.DataServer
                                     int taxYear = -1;
                                     int taxCode = -1;
                                     string taxTypeDb = "", firmaKeyDb = "", crypValueDb = "";
-                                    int taxYearInt = 0;
-                                    int taxCodeInt = 0;
+                                    int taxYearDb = 0;
+                                    int taxCodeDb = 0;
                                     string xmlContent = System.IO.File.ReadAllText(xmlFilePath);
                                     // Content starting with "LxCrypt" is not parsed. The
-                                    // identifiers then keep taxYear -1 against taxYearInt 0, so
+                                    // identifiers then keep taxYear -1 against taxYearDb 0, so
                                     // the year check below fails and such a file is never deleted.
                                     // A file shorter than 7 characters makes Substring throw,
                                     // which ends in the ElsterException below.
@@ -137,12 +137,12 @@ namespace Tallatix.Elster.DataServer
 
                                         // If neither lookup finds the recipient node, this access
                                         // throws, and the exception is wrapped below.
-                                        var NdhEmpfaenger = nodeNdh.InnerText;
+                                        var ndhEmpfaenger = nodeNdh.InnerText;
                                         string bulaShort;
                                         long bulaKey;
                                         // The federal state key taken from the recipient is needed
                                         // to read the identifier fields of this LSTB data.
-                                        GetBuLaKeyFromBuLaShortString(NdhEmpfaenger, out bulaShort, out bulaKey);
+                                        GetBuLaKeyFromBuLaShortString(ndhEmpfaenger, out bulaShort, out bulaKey);
 
                                         GetTaxCaseIdentifierFieldsOfLstbData(elsterNode, xmlFileDoc.NameTable, bulaKey, ref realDataXml, ref taxType, ref firmaKey, ref crypValue, ref taxYear, ref taxCode);
                                         ExecGetField(guid, "TaxType", ref taxTypeDb);
@@ -150,10 +150,10 @@ namespace Tallatix.Elster.DataServer
                                         ExecGetField(guid, "TaxIdentNr", ref crypValueDb);
                                         var taxYearStr = "";
                                         ExecGetField(guid, "Year", ref taxYearStr);
-                                        Int32.TryParse(taxYearStr, out taxYearInt);
+                                        Int32.TryParse(taxYearStr, out taxYearDb);
                                         var taxCodeStr = "";
                                         ExecGetField(guid, "Code", ref taxCodeStr);
-                                        Int32.TryParse(taxCodeStr, out taxCodeInt);
+                                        Int32.TryParse(taxCodeStr, out taxCodeDb);
                                     }
 
                                     // The file is deleted only when tax type, year and code all
@@ -163,7 +163,7 @@ namespace Tallatix.Elster.DataServer
                                     {
                                         if (firmaKey == firmaKeyDb || crypValue == crypValueDb)
                                         {
-                                            if (taxYear == taxYearInt && taxCode == taxCodeInt)
+                                            if (taxYear == taxYearDb && taxCode == taxCodeDb)
                                             {
                                                 System.IO.File.Delete(xmlFilePath);
                                                 // The companion file differs only by the "MA"
@@ -227,7 +227,7 @@ namespace Tallatix.Elster.DataServer
                         var sendCasesEntityAccessor = new EntityAccessor<SendCasesEntity>();
                         var certificatesEntityAccessor = new EntityAccessor<CertificatesEntity>();
                         var listGeneralEntity = generalEntityAccessor.LoadEntities();
-                        using (var t = new EntityTransactionScope())
+                        using (var transaction = new EntityTransactionScope())
                         {
                             GeneralEntity generalEntity;
                             // The stored row is reused only when exactly one exists. With zero
@@ -244,7 +244,7 @@ namespace Tallatix.Elster.DataServer
                             WriteConfigDataToDb(generalEntity, sendCasesEntityAccessor, certificatesEntityAccessor, generalNode);
                             // The writes commit only if Complete is reached. An exception before
                             // it makes the scope's disposal drop them.
-                            t.Complete();
+                            transaction.Complete();
                         }
                     }
                 }
