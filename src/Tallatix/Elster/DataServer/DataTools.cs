@@ -366,10 +366,9 @@ namespace Tallatix.Elster.DataServer
                     taxDataEntity.DatLiefEmail = GetStringFromChildNode(ifVarsNode, "IFSenderEmail");
                     var periodType = this.GetLongFromChildNode(ifVarsNode, "IFZeitraumArt", 0, 3);
                     var periodTimeRange = this.GetLongFromChildNode(ifVarsNode, "IFZeitraumWahl", 0, 54);
-                    PeriodType en = (PeriodType)periodType;
                     // Quarter choices 1 to 4 are stored as 41 to 44; for example, quarter 2 is
                     // stored as 42. All other period types and values are stored as read.
-                    if (en == PeriodType.Quarter && periodTimeRange >= 1 && periodTimeRange <= 4)
+                    if ((PeriodType)periodType == PeriodType.Quarter && periodTimeRange >= 1 && periodTimeRange <= 4)
                     {
                         periodTimeRange = 40 +  periodTimeRange;
                     }
