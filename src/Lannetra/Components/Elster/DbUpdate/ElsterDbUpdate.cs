@@ -308,10 +308,10 @@ namespace Lannetra.Components.Elster.DbUpdate
 
 				// private memory
 				var proc = System.Diagnostics.Process.GetCurrentProcess();
-                long bytes1 = proc.PrivateMemorySize64;
+                long privateBytes = proc.PrivateMemorySize64;
                 // Values are logged in kilobytes rounded to two decimals; a negative byte count is
                 // passed through unconverted.
-                double privateMemory = bytes1 >= 0 ? Math.Round(bytes1 / 1024.0, 2) : bytes1;
+                double privateMemory = privateBytes >= 0 ? Math.Round(privateBytes / 1024.0, 2) : privateBytes;
 
 				// physical allocated Memory
                 long bytes = proc.WorkingSet64;
