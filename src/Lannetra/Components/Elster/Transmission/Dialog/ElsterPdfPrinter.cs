@@ -74,9 +74,9 @@ namespace Lannetra.Components.Elster.Transmission.Dialog
                 dateDelivered = DataServerProvider.GetDateSuppliedAsString(dataServer, guid);
             }
 
-            ContentDialog protocolDlg1 = new ContentDialog { AppId = string.Empty, DataPath = string.Empty, ProtocolXml = DataServerProvider.GetProtocol(dataServer, guid) };
-            Collection<PreviewObject> preview1 = new Collection<PreviewObject>() { preview };
-            protocolDlg1.ShowModalPreview(Handle, preview1, dateDelivered, guid);
+            ContentDialog previewDlg = new ContentDialog { AppId = string.Empty, DataPath = string.Empty, ProtocolXml = DataServerProvider.GetProtocol(dataServer, guid) };
+            Collection<PreviewObject> previews = new Collection<PreviewObject>() { preview };
+            previewDlg.ShowModalPreview(Handle, previews, dateDelivered, guid);
 
             // True means a PDF or preview dialog was shown and closed.
             return true;

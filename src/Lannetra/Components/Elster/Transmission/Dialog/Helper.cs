@@ -27,17 +27,17 @@ namespace Lannetra.Components.Elster.Transmission.Dialog
             string resource = typeof(Helper).Namespace + "." + resourceName;
 
             // Get the manifest stream for the "resource" file.
-            using (System.IO.Stream stream1 = Assembly.GetExecutingAssembly().GetManifestResourceStream(resource))
+            using (System.IO.Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resource))
             {
                 // GetManifestResourceStream returns null for an unknown name, so a missing
                 // resource yields null instead of an exception and callers must check for it.
-                if (stream1 != null)
+                if (stream != null)
                 {
                     // Disposing the reader also disposes the underlying stream, after which the
                     // outer using disposes it again; a second Dispose on a stream does nothing.
-                    using (StreamReader stream2 = new StreamReader(stream1))
+                    using (StreamReader reader = new StreamReader(stream))
                     {
-                        return stream2.ReadToEnd();
+                        return reader.ReadToEnd();
                     }
                 }
             }
