@@ -82,13 +82,13 @@ namespace Lannetra.Components.ElsterDataServerUtilities
 
 		public static string GetElsterTaxDataXmlString(IElsterDataServer dataServer, Guid guid)
 		{
-			string errormessage, date;
-			dataServer.GetData(DataProviderActionType.DataProviderGetDEI, guid.ToString(), out date, "", out errormessage, ElsterNamespaceVersion.Version10);
+			string taxDataXml, date;
+			dataServer.GetData(DataProviderActionType.DataProviderGetDEI, guid.ToString(), out date, "", out taxDataXml, ElsterNamespaceVersion.Version10);
 
 			XmlDocument dec = new XmlDocument();
-			// The XML is read from the errormessage out parameter, not from date. LoadXml throws
+			// The XML comes in taxDataXml, the supply date in date. LoadXml throws
 			// an XmlException if that text is empty or not well-formed.
-			dec.LoadXml(errormessage);
+			dec.LoadXml(taxDataXml);
 
 			// The first RealData element at any depth wins; without one, an empty string is
 			// returned.
