@@ -68,17 +68,16 @@ namespace Lannetra.Components.ElsterUiLibrary
         {
           return (taskDialog, args, data) =>
           {
-            var ret = false;
             switch (args.Notification)
             {
               case ActiveTaskDialogNotification.RadioButtonClicked:
                 // Any id other than currentYear, meaning formerYears, sets false. The last radio
                 // clicked wins when the dialog closes.
-                ButtonValue = args.ButtonId == (int)RadioButtons.currentYear ? true : false;
+                ButtonValue = args.ButtonId == (int)RadioButtons.currentYear;
                 break;
             }
 
-            return ret;
+            return false;
           };
         }
       }

@@ -360,8 +360,6 @@ namespace Lannetra.Components.ElsterUiLibrary
 
       d.Callback = (dialog, args, data) =>
       {
-        var ret2 = false;
-
         if (args.Notification == VistaTaskDialogNotification.ButtonClicked)
         {
           const int OKBUTTON = 1;
@@ -386,7 +384,7 @@ namespace Lannetra.Components.ElsterUiLibrary
         }
 
         // Always false, so every button click closes the dialog.
-        return ret2;
+        return false;
       };
       d.MainIcon = GetVistaTaskDialogIcon(icon);
       d.Width = 150;
