@@ -212,13 +212,13 @@ namespace Lannetra.Components.ElsterUiLibrary
               case ActiveTaskDialogNotification.ClickVerificationBox:
 
                 VerificationBtnChecked = args.VerificationFlagChecked; // Verwaltungsvariable setzen
-                // Button id 1 is OK. It is disabled at Created and enabled while the box is ticked.
-                taskDialog.EnableButton(1, args.VerificationFlagChecked);
+                // The OK button is disabled at Created and enabled while the box is ticked.
+                taskDialog.EnableButton((int) DialogResult.OK, args.VerificationFlagChecked);
                 ret = true;
                 break;
 
               case ActiveTaskDialogNotification.Created:
-                taskDialog.EnableButton(1, false);
+                taskDialog.EnableButton((int) DialogResult.OK, false);
                 break;
 
               case ActiveTaskDialogNotification.Navigated:
@@ -243,7 +243,7 @@ namespace Lannetra.Components.ElsterUiLibrary
         return true;
       }
 
-      if (new EricDataProtectionDialog().Show(parent) == 1 && VerificationBtnChecked) // Doppelte Sicherung
+      if (new EricDataProtectionDialog().Show(parent) == (int) DialogResult.OK && VerificationBtnChecked) // Doppelte Sicherung
       {
         Options.UserDidReadEricDataProtection = true;
       }
