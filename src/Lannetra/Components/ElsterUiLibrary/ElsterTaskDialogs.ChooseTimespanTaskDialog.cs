@@ -44,7 +44,7 @@ namespace Lannetra.Components.ElsterUiLibrary
         // With no common buttons, the dialog can only be closed with the window close button.
         commonButtons = 0;
         
-        buttonArray = (new NativeDialogButton[0]);
+        buttonArray = new NativeDialogButton[0];
         radioButtonArray = new NativeDialogButton[]
         {
           new NativeDialogButton((int)RadioButtons.currentYear, _currentYearButtonText),

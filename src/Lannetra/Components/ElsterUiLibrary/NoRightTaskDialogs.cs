@@ -24,8 +24,8 @@ namespace Lannetra.Components.ElsterUiLibrary
       footer = "";
       flags = 0;
       commonButtons = TaskDialogCommonButtons.Ok;
-      buttonArray = (new NativeDialogButton[0]);
-      radioButtonArray = (new NativeDialogButton[0]);
+      buttonArray = new NativeDialogButton[0];
+      radioButtonArray = new NativeDialogButton[0];
       defaultButton = 0;
       defaultRadioButton = 0;
       width = 0;
@@ -59,8 +59,8 @@ namespace Lannetra.Components.ElsterUiLibrary
       footer = "";
       flags = 0;
       commonButtons = TaskDialogCommonButtons.Ok;
-      buttonArray = (new NativeDialogButton[0]);
-      radioButtonArray = (new NativeDialogButton[0]);
+      buttonArray = new NativeDialogButton[0];
+      radioButtonArray = new NativeDialogButton[0];
       defaultButton = 0;
       defaultRadioButton = 0;
       width = 0;
@@ -98,8 +98,8 @@ namespace Lannetra.Components.ElsterUiLibrary
       footer = "";
       flags = 0;
       commonButtons = TaskDialogCommonButtons.Ok;
-      buttonArray = (new NativeDialogButton[0]);
-      radioButtonArray = (new NativeDialogButton[0]);
+      buttonArray = new NativeDialogButton[0];
+      radioButtonArray = new NativeDialogButton[0];
       defaultButton = 0;
       defaultRadioButton = 0;
       width = 0;
