@@ -118,8 +118,8 @@ namespace Lannetra.Components.Elster.DataServer
                 var xmlToCheck = LoadXmlFile(fileNameOfMinDiff);
 
                 var xmlnsManager = new XmlNamespaceManager(xmlToCheck.NameTable);
-                xmlnsManager.AddNamespace("elsterV11", "http://www.elster.de/elsterxml/schema/v11");
-                var xmlnsPrefix = $"{"elsterV11"}:";
+                xmlnsManager.AddNamespace(ElsterSchemeNameV11, ElsterSchemeContentV11);
+                var xmlnsPrefix = $"{ElsterSchemeNameV11}:";
 
                 // The node is looked up first without a namespace and then in the v11 Elster
                 // namespace, so both forms of file are accepted.
