@@ -232,7 +232,7 @@ namespace Lannetra.Components.Elster.DataServer
             using (var transaction = new EntityTransactionScope())
             {
               // new or loaded entity
-              GeneralEntity generalEntity = entities.Count == 1 ? entities[index: 0] : generalTable.New();
+              GeneralEntity generalEntity = entities.Count == 1 ? entities[0] : generalTable.New();
               // write server spec data
               WriteConfigDataToDb(generalEntity, sendCasesTable, certificateTable, headNode);
               // Without Complete the scope does not commit and the configuration changes are
