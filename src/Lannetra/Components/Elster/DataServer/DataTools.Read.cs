@@ -343,15 +343,15 @@ namespace Lannetra.Components.Elster.DataServer
         ifZeitaRaumWahl = (int)taxDataEntity.Zeitraum.Value;
         if ((1 <= ifZeitaRaumWahl) && (ifZeitaRaumWahl <= 12))
         {
-          ifZeitRaumArt = 0;
+          ifZeitRaumArt = (int)ElsterDbDeclarations.PeriodType.Month;
         }
         if ((41 <= ifZeitaRaumWahl) && (ifZeitaRaumWahl <= 44))
         {
-          ifZeitRaumArt = 1; // Kalendervierteljahr
+          ifZeitRaumArt = (int)ElsterDbDeclarations.PeriodType.Quarter; // Kalendervierteljahr
         }
         if (ifZeitaRaumWahl == 19 || (ifZeitaRaumWahl == 0 && taxDataEntity.TaxType == "UStDV"))
         {
-          ifZeitRaumArt = 2; // Jahr
+          ifZeitRaumArt = (int)ElsterDbDeclarations.PeriodType.Year; // Jahr
         }
       }
       var ifZeitRaumARtnew = GetNewChildNode(ref doc, "IFZeitraumArt", ifZeitRaumArt);
