@@ -40,7 +40,7 @@ namespace Valvavel.Components.ElsterConfig.View
             InitializeComponent();
         }
 
-        public new void Initialize(Controller.OptionsController controller)
+        public void Initialize(Controller.OptionsController controller)
         {
             rbTrace.Enabled = false;
             rbDebug.Enabled = false;
