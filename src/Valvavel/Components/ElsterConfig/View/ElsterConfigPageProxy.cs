@@ -134,7 +134,7 @@ namespace Valvavel.Components.ElsterConfig.View
             IPControl ipControl = sender as IPControl;
 
             const string PUNKT = ".";
-            string[] strPaths = { PUNKT };
+            string[] strSeparators = { PUNKT };
 
             // The IP control shows an empty address as "...", which is treated as unchanged and
             // accepted without parsing.
@@ -146,7 +146,7 @@ namespace Valvavel.Components.ElsterConfig.View
                     {
                         // An empty octet stays an empty string, so the zero checks below only
                         // parse parts that hold digits.
-                        string[] szIpParts = ipControl.Ip.Replace(" ", "").Split(strPaths, System.StringSplitOptions.None);
+                        string[] szIpParts = ipControl.Ip.Replace(" ", "").Split(strSeparators, System.StringSplitOptions.None);
                         
                         // A non-numeric octet makes int.Parse throw here, which lands in the catch
                         // and marks the address invalid.

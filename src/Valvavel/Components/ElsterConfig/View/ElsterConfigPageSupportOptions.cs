@@ -433,11 +433,11 @@ namespace Valvavel.Components.ElsterConfig.View
 
             try
             {
-                string d = System.Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-                string s = Path.Combine(d, "logs");
+                string sDesktop = System.Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+                string sLogFolder = Path.Combine(sDesktop, "logs");
                 // The initial selection defaults to a logs folder on the desktop. The folder does
                 // not have to exist yet, because WriteResourceToFile creates it.
-                folderBrowserDialogSupport.SelectedPath = string.IsNullOrWhiteSpace(s) ? d : s;
+                folderBrowserDialogSupport.SelectedPath = string.IsNullOrWhiteSpace(sLogFolder) ? sDesktop : sLogFolder;
                 if (folderBrowserDialogSupport.ShowDialog(this) == DialogResult.OK)
                 {
                     _loggingPath = folderBrowserDialogSupport.SelectedPath;
