@@ -1,6 +1,7 @@
 namespace Lannetra.Components.ElsterUtilities
 {
   using System.Linq;
+  using System.Text.RegularExpressions;
   using System.Xml;
   using Tallatix.Elster.DataServer;
 
@@ -19,8 +20,13 @@ namespace Lannetra.Components.ElsterUtilities
   }
 
   /// <summary>Fills in what ELSTER XML lacks so that it passes the plausibility check.</summary>
-  public partial class PlausibilityRepairer
+  public class PlausibilityRepairer
   {
+    // local-part@domain with at least one dot in the domain; no spaces, one '@'.
+    private static readonly Regex EmailPattern = new Regex(
+      @"^[A-Za-z0-9!#$%&'*+/=?^_`{|}~-]+(\.[A-Za-z0-9!#$%&'*+/=?^_`{|}~-]+)*@([A-Za-z0-9]([A-Za-z0-9-]*[A-Za-z0-9])?\.)+[A-Za-z]{2,}$",
+      RegexOptions.CultureInvariant);
+
     private readonly XmlDocument _doc;
     private readonly ElsterTaxType _taxType;
 
@@ -40,6 +46,12 @@ namespace Lannetra.Components.ElsterUtilities
       }
 
       return new PlausibilityRepairer(doc, taxType);
+    }
+
+    /// <summary>Whether the text is an e-mail address ELSTER accepts for the data transmitter.</summary>
+    public static bool IsEmailValid(string email)
+    {
+      return !string.IsNullOrEmpty(email) && EmailPattern.IsMatch(email);
     }
 
     /// <summary>
