@@ -7,7 +7,7 @@ namespace Lannetra.Components.ElsterUtilities
   /// Registry access by full key path ("HKEY_CURRENT_USER\Software\...\ValueName"): the last part
   /// of the path is the value name.
   /// </summary>
-  public static partial class RegUtil
+  public static class RegUtil
   {
     public static string GetRegString(string fullPath)
     {

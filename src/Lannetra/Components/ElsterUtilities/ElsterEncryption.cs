@@ -8,7 +8,7 @@ namespace Lannetra.Components.ElsterUtilities
   /// Encrypts secrets kept in the ELSTER database (the saved signature PIN) for the current user
   /// (data protection API); only the same user can read them back.
   /// </summary>
-  public static partial class ElsterEncryption
+  public static class ElsterEncryption
   {
     private static readonly byte[] Entropy = Encoding.UTF8.GetBytes("Lannetra.Components.ElsterUtilities.ElsterEncryption");
 

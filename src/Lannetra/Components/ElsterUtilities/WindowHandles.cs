@@ -3,7 +3,7 @@ using System.Diagnostics;
 
 namespace Lannetra.Components.ElsterUtilities
 {
-  public partial class WindowHandles
+  public class WindowHandles
   {
     /// <summary>The main window of this process, to own dialogs shown before the program's own window; zero if there is none yet.</summary>
     public IntPtr GetMainProcessWindowHandle()

@@ -7,7 +7,7 @@ namespace Lannetra.Components.ElsterUtilities
   /// Splits a whole command line (program first) into flags: "/name:value", "/name=value" or
   /// "/name value" ('-' works like '/'); double quotes group text with spaces.
   /// </summary>
-  public partial class CommandLineParser
+  public class CommandLineParser
   {
     public CommandLineParser(string commandLine)
     {

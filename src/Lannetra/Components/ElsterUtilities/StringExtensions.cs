@@ -2,7 +2,7 @@ using System.Text;
 
 namespace Lannetra.Components.ElsterUtilities
 {
-  public static partial class StringExtensions
+  public static class StringExtensions
   {
     /// <summary>
     /// The text without the characters ERiC rejects: tab and line breaks become a space, other

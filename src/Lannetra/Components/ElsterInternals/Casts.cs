@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 
 namespace Lannetra.Components.ElsterInternals
 {
-  public static partial class Casts
+  public static class Casts
   {
     private static readonly Regex GuidPattern = new Regex(
       @"[0-9A-Fa-f]{8}-[0-9A-Fa-f]{4}-[0-9A-Fa-f]{4}-[0-9A-Fa-f]{4}-[0-9A-Fa-f]{12}", RegexOptions.CultureInvariant);
