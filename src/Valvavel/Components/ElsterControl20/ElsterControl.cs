@@ -13,7 +13,7 @@ namespace Valvavel.Components.ElsterControl20
     /// The list of the ELSTER-Zentrale (outbox or history): filter lists for tax type, year, user
     /// and company above a grid of the ElsterDaten rows with status, tax type, period, company,
     /// user, delivery date and the row actions "Vorschau/Anzeigen/Details". The members that work
-    /// with the controller and the data server are in ElsterControl.Controller.cs.
+    /// with the controller and the data server are in ElsterControl.TaxCases.cs.
     /// </summary>
     public partial class ElsterControl : UserControl
     {

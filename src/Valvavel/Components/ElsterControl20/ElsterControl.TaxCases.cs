@@ -1,8 +1,3 @@
-// PENDING: belongs in 024_ValvavelComponentsElsterControlLi/src/ once part 008 and the old data
-// server (Tallatix.Elster.DataServer: IElsterDataServer, StatusIDs, TaxType, ErrorCode,
-// LstbStateError.LstbStateChecker) and CPrintPreview compile. It is the half of ElsterControl that
-// works with ElsterController and the data server; the grid and the filter lists are in
-// 024/src/ElsterControl.cs.
 namespace Valvavel.Components.ElsterControl20
 {
     using System;
@@ -31,7 +26,7 @@ namespace Valvavel.Components.ElsterControl20
             LstbStateChecker = new LstbStateChecker(dataServer);
         }
 
-        /// <summary>As Initialize, with the Tallatix host that answers the rights checks (part 009).</summary>
+        /// <summary>As Initialize, with the Tallatix host that answers the rights checks.</summary>
         public void Initialize(IElsterTabContainer rightsHost, ElsterController controller, IElsterDataServer dataServer)
         {
             _rightsHost = rightsHost;
@@ -62,7 +57,7 @@ namespace Valvavel.Components.ElsterControl20
         }
 
         /// <summary>
-        /// Whether the user may send or delete the case. Under a Tallatix host (part 009) the host
+        /// Whether the user may send or delete the case. Under a Tallatix host the host
         /// answers a rights request; the other hosts have no rights of their own, so all is allowed.
         /// </summary>
         public bool GetElsterRights(Guid guid, out ErrorCode errorCode, out string errorMessage)
