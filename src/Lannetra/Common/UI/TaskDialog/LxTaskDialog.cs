@@ -32,7 +32,7 @@ namespace Lannetra.Common.UI.TaskDialog
         page.Buttons.Add(new System.Collections.Generic.KeyValuePair<int, string>(FirstCommandId + i, commands[i]));
       }
 
-      var result = TaskDialogForm.ShowPage(page, (IWin32Window) null);
+      var result = TaskDialogForm.ShowPage(page, null);
       return result >= FirstCommandId ? result - FirstCommandId : -1;
     }
   }
