@@ -8,7 +8,7 @@ using Tallatix.Elster.DataServer.Provider;
 namespace Valvavel.Components.ElsterControl20
 {
 	/// <summary>
-	/// The members the Tallatix container (part 009, Tallatix.Components.ElsterControl.ElsterTabContainer)
+	/// The members the Tallatix container (Tallatix.Components.ElsterControl.ElsterTabContainer)
 	/// calls on its outbox and history pages; AusgangskorbControl inherits them.
 	/// </summary>
 	public partial class HistoryControl
