@@ -268,22 +268,22 @@ namespace Valvavel.Components.ElsterControl20
             {
                 Guid sendCaseGuid = elsterItem.Id;
 
-                bool strictlyNecessary = this._elsterListControl.GetElsterRights(sendCaseGuid, out ErrorCode errorCode, out string errorMessage);
+                bool hasElsterRights = this._elsterListControl.GetElsterRights(sendCaseGuid, out ErrorCode errorCode, out string errorMessage);
 
-                bool certificateRequired = true;
+                bool certificateRuleMet = true;
 
                 // Annual wage reports from year 2009 on are skipped when no certificate is used;
                 // other types ignore this rule.
                 if (elsterItem.Type == TaxType.AnnualWageReport && elsterItem.Year >= 2009 && !certificateUsed)
                 {
-                    certificateRequired = false;
+                    certificateRuleMet = false;
                 }
 
                 var blockedByEngel = elsterItem.IsBlockedByEngel(this.Handle, this.DataServer);
 
                 // Each failing condition shows its own message, so one item can produce both the
                 // rights and the certificate dialog.
-                if (!strictlyNecessary || !certificateRequired || blockedByEngel)
+                if (!hasElsterRights || !certificateRuleMet || blockedByEngel)
                 {
                     // German display name of the tax type, used only in the skip messages.
                     string type = string.Empty;
@@ -332,7 +332,7 @@ namespace Valvavel.Components.ElsterControl20
                             type = "Steuerdaten-Zusammenstellung";
                             break;
                     }
-                    if (!strictlyNecessary)
+                    if (!hasElsterRights)
                     {
                         // NO_BEBUH shows the server's own message; any other rights failure shows
                         // the generic no-right dialog.
@@ -350,7 +350,7 @@ namespace Valvavel.Components.ElsterControl20
                             new VersandNoRightTaskDialog(type, elsterItem.Company).Show();
                         }
                     }
-                    if (!certificateRequired)
+                    if (!certificateRuleMet)
                     {
                         MessageBox.Show(
                             $"Die {type} der Firma \"{elsterItem.Company}\" kann nicht versendet werden, weil kein Zertifikat ausgewählt wurde. Sie wird daher beim Versand übersprungen.\n\n"
