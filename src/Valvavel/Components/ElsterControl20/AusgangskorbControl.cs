@@ -524,7 +524,7 @@ namespace Valvavel.Components.ElsterControl20
             catch (OutOfMemoryException)
             {
                 // Only the first 30 characters of the position text are kept.
-                var echoPosition = $"OutOfMem: {MethodBase.GetCurrentMethod().Name.ToString()}";
+                var echoPosition = $"OutOfMem: {MethodBase.GetCurrentMethod().Name}";
                 Options.EchoPosition = echoPosition.Substring(0, Math.Min(30, echoPosition.Length));
             }
             return returnMessage;

@@ -201,7 +201,7 @@ namespace Valvavel.Components.ElsterControl20
                             // On out of memory, the method name is recorded in
                             // Options.EchoPosition and "" is returned, so sending proceeds without
                             // a report.
-                            var echoPosition = string.Format("OutOfMem: {0}", MethodBase.GetCurrentMethod().Name.ToString());
+                            var echoPosition = string.Format("OutOfMem: {0}", MethodBase.GetCurrentMethod().Name);
                             Options.EchoPosition = echoPosition.Substring(0, Math.Min(30, echoPosition.Length));
                         }
                     }
