@@ -19,7 +19,7 @@ namespace Valvavel.Components.ElsterControl20
 		private static readonly object SyncRoot = new Object();
 
 		private Statistics _statistics;
-		private readonly Stopwatch _LoadingTimeInitElsterDb;
+		private readonly Stopwatch _loadingTimeInitElsterDbStopwatch;
 		private readonly Stopwatch _loadingTimeSdbContentStopwatch;
 		private readonly Stopwatch _loadingTimeUiStopwatch;
 		private static volatile InfoIdMeasurementRecorder _instance;
@@ -49,7 +49,7 @@ namespace Valvavel.Components.ElsterControl20
 
 		public void StartLoadingTimeInitElsterDb()
 		{
-			_LoadingTimeInitElsterDb.Start();
+			_loadingTimeInitElsterDbStopwatch.Start();
 		}
 
 		/// <summary>
@@ -58,9 +58,9 @@ namespace Valvavel.Components.ElsterControl20
 		/// </summary>
 		public void StopLoadingTimeInitElsterDb()
 		{
-			_LoadingTimeInitElsterDb.Stop();
-			_statistics.LoadingTimeInitElsterDb.Add(_LoadingTimeInitElsterDb.ElapsedMilliseconds);
-			_LoadingTimeInitElsterDb.Reset();
+			_loadingTimeInitElsterDbStopwatch.Stop();
+			_statistics.LoadingTimeInitElsterDb.Add(_loadingTimeInitElsterDbStopwatch.ElapsedMilliseconds);
+			_loadingTimeInitElsterDbStopwatch.Reset();
 		}
 
 		public void StartLoadingTimeSdbContentStopwatch()
@@ -126,7 +126,7 @@ namespace Valvavel.Components.ElsterControl20
 		private InfoIdMeasurementRecorder()
 		{
 			ReloadStatistics();
-			_LoadingTimeInitElsterDb = new System.Diagnostics.Stopwatch();
+			_loadingTimeInitElsterDbStopwatch = new System.Diagnostics.Stopwatch();
 			_loadingTimeSdbContentStopwatch = new System.Diagnostics.Stopwatch();
 			_loadingTimeUiStopwatch = new System.Diagnostics.Stopwatch();
 		}
