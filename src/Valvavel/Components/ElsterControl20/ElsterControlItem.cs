@@ -338,8 +338,8 @@ namespace Valvavel.Components.ElsterControl20
                         // More than one hour after delivery, a Lstb transfer error is shown as a
                         // pending protocol fetch rather than as a certificate; at exactly one hour
                         // or less the normal label stays.
-                        var datumErsterAuftrag = (DateTime.Now - DateDelivered).TotalHours;
-                        if (datumErsterAuftrag > 1.0)
+                        var hoursSinceDelivery = (DateTime.Now - DateDelivered).TotalHours;
+                        if (hoursSinceDelivery > 1.0)
                         {
                             return LstbProtokollabholung;
                         }
@@ -410,8 +410,8 @@ namespace Valvavel.Components.ElsterControl20
                 switch (Type)
                 {
                     case TaxType.Lstb:
-                        var datumErsterAuftrag = (DateTime.Now - DateDelivered).TotalHours;
-                        if (datumErsterAuftrag > 1.0)
+                        var hoursSinceDelivery = (DateTime.Now - DateDelivered).TotalHours;
+                        if (hoursSinceDelivery > 1.0)
                         {
                             // Lstb transfer errors older than one hour become
                             // LstbDataTransferError; younger ones keep the plain value. This
