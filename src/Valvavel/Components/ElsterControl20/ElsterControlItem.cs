@@ -590,9 +590,9 @@ namespace Valvavel.Components.ElsterControl20
                     if (bestaetigungsListe != string.Empty)
                     {
                         xmlDoc.LoadXml(bestaetigungsListe);
-                        var namespaceManager1 = new XmlNamespaceManager(xmlDoc.NameTable);
-                        namespaceManager1.AddNamespace("ab", "http://www.elster.de/elo2/datenuebermittler");
-                        abmeldeBestaetigungsListeNode = xmlDoc.SelectSingleNode("//ab:TransferHeader", namespaceManager1);
+                        var protocolNamespaceManager = new XmlNamespaceManager(xmlDoc.NameTable);
+                        protocolNamespaceManager.AddNamespace("ab", "http://www.elster.de/elo2/datenuebermittler");
+                        abmeldeBestaetigungsListeNode = xmlDoc.SelectSingleNode("//ab:TransferHeader", protocolNamespaceManager);
                     }
                     if (abmeldeBestaetigungsListeNode != null && abmeldeBestaetigungsListeNode.Attributes != null)
                     {
