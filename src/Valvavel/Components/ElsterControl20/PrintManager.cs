@@ -173,11 +173,11 @@ namespace Valvavel.Components.ElsterControl20
 
                             if (info != null)
                             {
-                                var l = info.Items();
+                                var items = info.Items();
 
                                 // Only rule-check errors become list entries; other result items
                                 // are skipped.
-                                foreach (var it in (object[])l)
+                                foreach (var it in (object[])items)
                                 {
                                     if (it is IFehlerRegelpruefungTyp)
                                     {
