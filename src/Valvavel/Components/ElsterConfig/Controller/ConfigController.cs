@@ -179,10 +179,10 @@ namespace Valvavel.Components.ElsterConfig.Controller
 
       try
       {
-        var strickModel = certificateModel as StickCertificateModel;
-        Certificate certificate = strickModel == null
+        var stickModel = certificateModel as StickCertificateModel;
+        Certificate certificate = stickModel == null
                                     ? (Certificate)new SoftwareCertificate(certificateModel.Identifier, pin)
-                                    : new StickCertificate(strickModel.Device, strickModel.File, pin);
+                                    : new StickCertificate(stickModel.Device, stickModel.File, pin);
 
         using (var keyStoreHandler = new KeyStoreHandler(certificate))
         {
@@ -411,18 +411,18 @@ namespace Valvavel.Components.ElsterConfig.Controller
     }
 
     private static bool OnCheckIfPinIsValid(
-      CertificateModel certificate, string p)
+      CertificateModel certificate, string pin)
     {
       var softwareCertificateModel = certificate as SoftwareCertificateModel;
 
       if (softwareCertificateModel != null)
       {
-        if (!PinIsValid(softwareCertificateModel, p))
+        if (!PinIsValid(softwareCertificateModel, pin))
         {
           return false;
         }
 
-        softwareCertificateModel.Info = GetCertificateInfo(certificate, p);
+        softwareCertificateModel.Info = GetCertificateInfo(certificate, pin);
         return true;
       }
 
@@ -433,12 +433,12 @@ namespace Valvavel.Components.ElsterConfig.Controller
       if (stickCertificateModel != null &&
           stickCertificateModel.File.Equals("aetpkss1.dll"))
       {
-        if (!PinIsValid(stickCertificateModel, p))
+        if (!PinIsValid(stickCertificateModel, pin))
         {
           return false;
         }
 
-        stickCertificateModel.Info = GetCertificateInfo(certificate, p);
+        stickCertificateModel.Info = GetCertificateInfo(certificate, pin);
         return true;
       }
 
