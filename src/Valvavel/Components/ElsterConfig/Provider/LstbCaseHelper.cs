@@ -79,8 +79,7 @@ namespace Valvavel.Components.ElsterConfig.Provider
 
         private static IEnumerable<Guid> SplitGuidString(string guidList)
         {
-            var guids = Casts.GetGuidCollectionFromXml(guidList);
-            return guids;
+            return Casts.GetGuidCollectionFromXml(guidList);
         }
     }
 }
