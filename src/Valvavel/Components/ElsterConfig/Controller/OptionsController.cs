@@ -209,9 +209,9 @@ namespace Valvavel.Components.ElsterConfig.Controller
       RegUtil.SetRegString(StoreSendDateAtRegKey, sendDate.ToString("dd.MM.yyyy",  CultureInfo.InvariantCulture));
     }
 
-    internal void SetLstbDateToRegistry(DateTime sendDate)
+    internal void SetLstbDateToRegistry(DateTime date)
     {
-      RegUtil.SetRegString(StoreLstbAbholenDateAtRegKey, sendDate.ToString("dd.MM.yyyy",  CultureInfo.InvariantCulture));
+      RegUtil.SetRegString(StoreLstbAbholenDateAtRegKey, date.ToString("dd.MM.yyyy",  CultureInfo.InvariantCulture));
     }
 
     /// <summary>
