@@ -431,7 +431,7 @@ namespace Valvavel.Components.ElsterConfig.Controller
       // A stick using this exact library file is checked by PIN like a software certificate. Any
       // other stick only has its info read, and the check always returns true.
       if (stickCertificateModel != null &&
-          stickCertificateModel.File.Equals("aetpkss1.dll"))
+          stickCertificateModel.IsObsoleteCertificateStick)
       {
         if (!PinIsValid(stickCertificateModel, pin))
         {
