@@ -691,38 +691,25 @@ namespace Lannetra.Components.Elster.DbUpdate
 						{
 							var splSlEmail = g.SlEmail.Split('|');
 							// Email 
-							string dummySlEmail = string.Empty;
-
-							// Email 
-							dummySlEmail = splSlEmail.Length >= 1 ? splSlEmail[0] : "";
-							slEmail = dummySlEmail;
+							slEmail = splSlEmail.Length >= 1 ? splSlEmail[0] : "";
 							// Web 
-							dummySlEmail = splSlEmail.Length > 1 ? splSlEmail[1] : "";
-							slWeb = dummySlEmail;
+							slWeb = splSlEmail.Length > 1 ? splSlEmail[1] : "";
 							// DatBerName
-							dummySlEmail = splSlEmail.Length > 2 ? splSlEmail[2] : "";
-							datBerName = dummySlEmail;
+							datBerName = splSlEmail.Length > 2 ? splSlEmail[2] : "";
 							// DatBerStrasse 
-							dummySlEmail = splSlEmail.Length > 3 ? splSlEmail[3] : "";
-							datBerStrasse = dummySlEmail;
+							datBerStrasse = splSlEmail.Length > 3 ? splSlEmail[3] : "";
 							// DatBerPlz 
-							dummySlEmail = splSlEmail.Length > 4 ? splSlEmail[4] : "";
-							datBerPLZ = dummySlEmail;
+							datBerPLZ = splSlEmail.Length > 4 ? splSlEmail[4] : "";
 							// DatBerOrt 
-							dummySlEmail = splSlEmail.Length > 5 ? splSlEmail[5] : "";
-							datBerOrt = dummySlEmail;
+							datBerOrt = splSlEmail.Length > 5 ? splSlEmail[5] : "";
 							// DatBerTel 
-							dummySlEmail = splSlEmail.Length > 6 ? splSlEmail[6] : "";
-							datBerTel = dummySlEmail;
+							datBerTel = splSlEmail.Length > 6 ? splSlEmail[6] : "";
 							// DatBerEmail 
-							dummySlEmail = splSlEmail.Length > 7 ? splSlEmail[7] : "";
-							datBerEmail = dummySlEmail;
+							datBerEmail = splSlEmail.Length > 7 ? splSlEmail[7] : "";
 							// DatBerWeb 
-							dummySlEmail = splSlEmail.Length > 8 ? splSlEmail[8] : "";
-							datBerWeb = dummySlEmail;
+							datBerWeb = splSlEmail.Length > 8 ? splSlEmail[8] : "";
 							// DatBerIsCompany
-							dummySlEmail = splSlEmail.Length > 9 ? splSlEmail[9] : "1";
-							datBerIsCompany = dummySlEmail;
+							datBerIsCompany = splSlEmail.Length > 9 ? splSlEmail[9] : "1";
 						}
 						#endregion 
 
@@ -737,14 +724,9 @@ namespace Lannetra.Components.Elster.DbUpdate
 							// only.
 							var splSlTel = g.SlTel.Split('|');
 							// Tel
-							string dummySlTel = string.Empty;
-
-							// Tel
-							dummySlTel = splSlTel.Length >= 1 ? splSlTel[0] : "";
-							slTel = dummySlTel;
+							slTel = splSlTel.Length >= 1 ? splSlTel[0] : "";
 							// Certificatecharecteristic
-							dummySlTel = splSlTel.Length > 1 ? splSlTel[1] : "";
-							certificateCharacteristics = dummySlTel;
+							certificateCharacteristics = splSlTel.Length > 1 ? splSlTel[1] : "";
 						}
 						#endregion 
 
@@ -768,13 +750,11 @@ namespace Lannetra.Components.Elster.DbUpdate
 							var splCardName = g.SlCardName.Split('|');
 
 							// slSignaturePin
-							string dummy = splCardName.Length >= 1 ? splCardName[0] : "";
-							slSignaturPin = dummy;
+							slSignaturPin = splCardName.Length >= 1 ? splCardName[0] : "";
 							// slSignatureSavePin
-							dummy = splCardName.Length > 1 ? splCardName[1] : "";
 							// If SlCardName has only one field, the save-pin value becomes an
 							// empty string here, not the "1" used when SlCardName is empty.
-							slSignatureSavePin = dummy;
+							slSignatureSavePin = splCardName.Length > 1 ? splCardName[1] : "";
 						}
 
 						// The first SlCardName field is the PIN and the second the save-pin flag.
