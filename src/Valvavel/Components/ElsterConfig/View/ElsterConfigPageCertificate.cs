@@ -327,13 +327,13 @@ namespace Valvavel.Components.ElsterConfig.View
         {
             string testMerker = RegUtil.GetRegString("HKEY_CURRENT_USER\\Software\\Tallatix\\elektronische Steueranmeldung\\Testmerker");
             // The label shows only for the exact value "1". A missing value leaves it hidden.
-            lblTestmerker.Visible = (string.Equals(testMerker, "1"))? true : false;
+            lblTestmerker.Visible = string.Equals(testMerker, "1");
         }
 
         private void SetValidationModeInfo()
         {
             string onlyValidation = RegUtil.GetRegString("HKEY_CURRENT_USER\\Software\\Tallatix\\elektronische Steueranmeldung\\Optionen\\OnlyValidationNoTransmission");
-            lblOnlyValidation.Visible = (string.Equals(onlyValidation, "1")) ? true : false;
+            lblOnlyValidation.Visible = string.Equals(onlyValidation, "1");
         }
 
         /// <summary>
