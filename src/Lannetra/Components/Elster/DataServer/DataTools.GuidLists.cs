@@ -229,7 +229,7 @@ namespace Lannetra.Components.Elster.DataServer
             {
                 // The marker is the prefix plus the method name, cut to at most the first 30
                 // characters.
-                var echoPosition = string.Format("OutOfMem: {0}", System.Reflection.MethodBase.GetCurrentMethod().Name.ToString());
+                var echoPosition = string.Format("OutOfMem: {0}", System.Reflection.MethodBase.GetCurrentMethod().Name);
                 Lannetra.Components.ElsterUtilities.Options.EchoPosition = echoPosition.Substring(0, Math.Min(30, echoPosition.Length));
             }
         }
@@ -284,7 +284,7 @@ namespace Lannetra.Components.Elster.DataServer
                 }
                 catch (OutOfMemoryException)
                 {
-                    Lannetra.Components.ElsterUtilities.Options.EchoPosition = string.Format("OutOfMem: {0}", System.Reflection.MethodBase.GetCurrentMethod().Name.ToString()).Substring(0, 30);
+                    Lannetra.Components.ElsterUtilities.Options.EchoPosition = string.Format("OutOfMem: {0}", System.Reflection.MethodBase.GetCurrentMethod().Name).Substring(0, 30);
                 }
             }
         }
@@ -568,7 +568,7 @@ namespace Lannetra.Components.Elster.DataServer
                 }
                 catch (OutOfMemoryException)
                 {
-                    Lannetra.Components.ElsterUtilities.Options.EchoPosition = string.Format("OutOfMem: {0}", System.Reflection.MethodBase.GetCurrentMethod().Name.ToString()).Substring(0, 30);
+                    Lannetra.Components.ElsterUtilities.Options.EchoPosition = string.Format("OutOfMem: {0}", System.Reflection.MethodBase.GetCurrentMethod().Name).Substring(0, 30);
                 }
             }
         }
@@ -613,7 +613,7 @@ namespace Lannetra.Components.Elster.DataServer
                 }
                 catch (OutOfMemoryException)
                 {
-                    Lannetra.Components.ElsterUtilities.Options.EchoPosition = string.Format("OutOfMem: {0}", System.Reflection.MethodBase.GetCurrentMethod().Name.ToString()).Substring(0, 30);
+                    Lannetra.Components.ElsterUtilities.Options.EchoPosition = string.Format("OutOfMem: {0}", System.Reflection.MethodBase.GetCurrentMethod().Name).Substring(0, 30);
                 }
             }
         }
@@ -660,7 +660,7 @@ namespace Lannetra.Components.Elster.DataServer
                 }
                 catch (OutOfMemoryException)
                 {
-                    Lannetra.Components.ElsterUtilities.Options.EchoPosition = string.Format("OutOfMem: {0}", System.Reflection.MethodBase.GetCurrentMethod().Name.ToString()).Substring(0, 30);
+                    Lannetra.Components.ElsterUtilities.Options.EchoPosition = string.Format("OutOfMem: {0}", System.Reflection.MethodBase.GetCurrentMethod().Name).Substring(0, 30);
                 }
             }
         }
@@ -706,7 +706,7 @@ namespace Lannetra.Components.Elster.DataServer
                 }
                 catch (OutOfMemoryException)
                 {
-                    Lannetra.Components.ElsterUtilities.Options.EchoPosition = string.Format("OutOfMem: {0}", System.Reflection.MethodBase.GetCurrentMethod().Name.ToString()).Substring(0, 30);
+                    Lannetra.Components.ElsterUtilities.Options.EchoPosition = string.Format("OutOfMem: {0}", System.Reflection.MethodBase.GetCurrentMethod().Name).Substring(0, 30);
                 }
             }
         }
@@ -752,7 +752,7 @@ namespace Lannetra.Components.Elster.DataServer
                 }
                 catch (OutOfMemoryException)
                 {
-                    Lannetra.Components.ElsterUtilities.Options.EchoPosition = string.Format("OutOfMem: {0}", System.Reflection.MethodBase.GetCurrentMethod().Name.ToString()).Substring(0, 30);
+                    Lannetra.Components.ElsterUtilities.Options.EchoPosition = string.Format("OutOfMem: {0}", System.Reflection.MethodBase.GetCurrentMethod().Name).Substring(0, 30);
                 }
             }
         }

@@ -203,7 +203,7 @@ namespace Lannetra.Components.Elster.DataServer
         }
         catch (OutOfMemoryException)
         {
-          var echoPosition = string.Format("OutOfMem: {0}", System.Reflection.MethodBase.GetCurrentMethod().Name.ToString());
+          var echoPosition = string.Format("OutOfMem: {0}", System.Reflection.MethodBase.GetCurrentMethod().Name);
           Lannetra.Components.ElsterUtilities.Options.EchoPosition = echoPosition.Substring(0, Math.Min(30, echoPosition.Length));
         }
       }
