@@ -30,7 +30,7 @@ namespace Lannetra.Components.Elster.Transmission.Dialog
         {
             // The data server is disposed when the protocol view closes, because both views run
             // modally inside this using block.
-            using (var dataServer = global::Tallatix.Elster.DataServer.Provider.DataServerProvider.GetInitializedDataServer(dataPath, appId))
+            using (var dataServer = DataServerProvider.GetInitializedDataServer(dataPath, appId))
             {
                 try
                 {
@@ -72,7 +72,7 @@ namespace Lannetra.Components.Elster.Transmission.Dialog
         /// <param name="transmissionGuid">The transmission GUID.</param>
         public static void ShowErrorProtocol(System.Windows.Forms.IWin32Window parentWindow, string dataPath, string appId, Guid transmissionGuid)
         {
-            using (var dataServer = global::Tallatix.Elster.DataServer.Provider.DataServerProvider.GetInitializedDataServer(dataPath, appId))
+            using (var dataServer = DataServerProvider.GetInitializedDataServer(dataPath, appId))
             {
                 string protocol, printFormName, dateDelivered;
                 string code = null;
