@@ -11,7 +11,7 @@ using Tallatix.Elster.DataServer.Provider;
 using Valvavel.Components.ElsterControl20;
 using Xunit;
 
-/// <summary>Print preview, protocols and PDF (parts 005 and 008) on an Elster.sdb written through the old data server.</summary>
+/// <summary>Print preview, protocols and PDF on an Elster.sdb written through the old data server.</summary>
 public sealed class PrintingTests : IDisposable
 {
   private const string Ns = "http://www.elster.de/elsterxml/schema/v11";

@@ -13,7 +13,7 @@ using Xunit;
 namespace Elster.Tests
 {
   /// <summary>
-  /// The ELSTER task dialogs (part 007) on the WinForms task dialog: each test shows the modal
+  /// The ELSTER task dialogs on the WinForms task dialog: each test shows the modal
   /// dialog on the Xvfb display and clicks it through from a timer of the dialog's message loop.
   /// </summary>
   [Collection("WinForms")]

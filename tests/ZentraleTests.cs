@@ -12,7 +12,7 @@ using Tallatix.Elster.DataServer.Provider;
 using Valvavel.Components.ElsterControl20;
 using Xunit;
 
-/// <summary>The jobs of the ELSTER-Zentrale (part 008) on an Elster.sdb written as the programs write it.</summary>
+/// <summary>The jobs of the ELSTER-Zentrale on an Elster.sdb written as the programs write it.</summary>
 public sealed class ZentraleTests : IDisposable
 {
   private const string Alpha = "11111111-1111-1111-1111-111111111111", Beta = "22222222-2222-2222-2222-222222222222", Gamma = "33333333-3333-3333-3333-333333333333";

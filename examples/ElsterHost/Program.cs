@@ -11,7 +11,7 @@ namespace ElsterHost
     /// (/container:single, the default) or ElsterTabContainer (/container:tab) that gets the data
     /// path and application id of the command line and shows the outbox or (/view:history) the history;
     /// /printpreview: then calls PrintPreview: with the LStB XML of that file (single) or with that case GUID (tab);
-    /// or (/container:tallatix) part 009's container, which loads by itself and asks the host
+    /// or (/container:tallatix) the Tallatix container, which loads by itself and asks the host
     /// through its events (/companies:GUID,GUID the active companies).
     /// </summary>
     internal static class Program
@@ -59,7 +59,7 @@ namespace ElsterHost
     }
 
     /// <summary>
-    /// The Tallatix host of part 009: answers the container's events and writes each one to the
+    /// The host of the Tallatix container: answers the container's events and writes each one to the
     /// console; the title shows the help id of the shown list. CloseClick closes the window.
     /// </summary>
     internal class TallatixHostForm : Form

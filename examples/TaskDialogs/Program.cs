@@ -7,8 +7,8 @@ using Lannetra.Components.ElsterUiLibrary;
 namespace TaskDialogs
 {
     /// <summary>
-    /// Does a host program's part for part 007's task dialogs: shows the dialog named on the command
-    /// line (the method name in ElsterTaskDialogs, or the class name of another dialog of part 007) with
+    /// Does a host program's part for the ELSTER task dialogs: shows the dialog named on the command
+    /// line (the method name in ElsterTaskDialogs, or the class name of another dialog of its namespace) with
     /// example arguments and writes what it returns to the console.
     /// </summary>
     internal static class Program

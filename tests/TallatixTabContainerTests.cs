@@ -12,8 +12,8 @@ using Tallatix.Elster.DataServer.LstbStateError;
 using Tallatix.Elster.DataServer.Provider;
 using Xunit;
 
-/// <summary>The jobs of part 009's ELSTER-Zentrale in a host like examples/ElsterHost, on the Elster.sdb it opens by itself.</summary>
-public sealed class Tab009Tests
+/// <summary>The jobs of the Tallatix ELSTER-Zentrale in a host like examples/ElsterHost, on the Elster.sdb it opens by itself.</summary>
+public sealed class TallatixTabContainerTests
 {
   private const string Alpha = "11111111-1111-1111-1111-111111111111", Beta = "22222222-2222-2222-2222-222222222222";
   private const string ProtocolRejected = "<Elster xmlns='http://www.elster.de/elsterxml/schema/v11'><TransferHeader><RC><Rueckgabe><Code>0</Code></Rueckgabe></RC></TransferHeader>"
@@ -23,7 +23,7 @@ public sealed class Tab009Tests
     _sentAlpha = Guid.NewGuid(), _sentBeta = Guid.NewGuid(), _old = Guid.NewGuid();
   private readonly List<string> _events = new List<string>();
 
-  public Tab009Tests()
+  public TallatixTabContainerTests()
   {
     const string checkerKey = @"SOFTWARE\Tallatix\Elektronische Steueranmeldung\Optionen\LstbStateChecker";
     RegUtil.DeleteValue(Microsoft.Win32.Registry.CurrentUser, checkerKey, "Notified");
