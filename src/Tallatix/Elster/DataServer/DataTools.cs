@@ -33,7 +33,7 @@ namespace Tallatix.Elster.DataServer
             // search, and both can delete a file for the same guid.
             for (int i = lgVersion.Length - 1; i >= 0; i--)
             {
-                string lgPath = Lannetra.Components.ElsterUtilities.RegUtil.GetRegString($@"HKEY_LOCAL_MACHINE\SOFTWARE\Tallatix\{lgRegistryKeyName[i]}\Verzeichnisse\Datenbank");
+                string lgPath = RegUtil.GetRegString($@"HKEY_LOCAL_MACHINE\SOFTWARE\Tallatix\{lgRegistryKeyName[i]}\Verzeichnisse\Datenbank");
                 // An empty registry value means the product is not installed, and that entry is
                 // skipped.
                 if (lgPath != "")
@@ -109,7 +109,7 @@ namespace Tallatix.Elster.DataServer
                                     string taxTypeDb = "", firmaKeyDb = "", crypValueDb = "";
                                     int taxYearDb = 0;
                                     int taxCodeDb = 0;
-                                    string xmlContent = System.IO.File.ReadAllText(xmlFilePath);
+                                    string xmlContent = File.ReadAllText(xmlFilePath);
                                     // Content starting with "LxCrypt" is not parsed. The
                                     // identifiers then keep taxYear -1 against taxYearDb 0, so
                                     // the year check below fails and such a file is never deleted.
@@ -165,12 +165,12 @@ namespace Tallatix.Elster.DataServer
                                         {
                                             if (taxYear == taxYearDb && taxCode == taxCodeDb)
                                             {
-                                                System.IO.File.Delete(xmlFilePath);
+                                                File.Delete(xmlFilePath);
                                                 // The companion file differs only by the "MA"
                                                 // inserted after "LSTB_". It is removed together
                                                 // with the main file.
                                                 xmlFilePath = xmlFilePath.Replace(@"\LG\Elster\LSTB_20", @"\LG\Elster\LSTB_MA20");
-                                                System.IO.File.Delete(xmlFilePath);
+                                                File.Delete(xmlFilePath);
                                             }
                                         }
                                     }
