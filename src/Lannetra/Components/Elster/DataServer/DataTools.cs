@@ -29,12 +29,12 @@ namespace Lannetra.Components.Elster.DataServer
     private void RemoveReferencedXmlFilesInLogeDatabase(string guid)
     {
       var product = new[] { "lohn + gehalt pro", "lohn + gehalt" };
-      var product2 = new[] { "Tallatix professional", "lohn + gehalt" };
+      var productRegistryKeyName = new[] { "Tallatix professional", "lohn + gehalt" };
       // The loop runs backwards, so the second product entry is tried before the first; product
-      // itself is only used for its length, and the registry key name comes from product2.
+      // itself is only used for its length, and the registry key name comes from productRegistryKeyName.
       for (var index = product.Length - 1; index >= 0; index--)
       {
-        var regPath = RegUtil.GetRegString($"HKEY_LOCAL_MACHINE\\SOFTWARE\\Tallatix\\{product2[index]}\\Verzeichnisse\\Datenbank");
+        var regPath = RegUtil.GetRegString($"HKEY_LOCAL_MACHINE\\SOFTWARE\\Tallatix\\{productRegistryKeyName[index]}\\Verzeichnisse\\Datenbank");
         if (string.IsNullOrEmpty(regPath))
         {
           continue;
